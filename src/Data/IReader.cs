@@ -1,0 +1,21 @@
+using System;
+
+namespace SolreNia.Data
+{
+			public interface IReader
+			:IDisposable
+			{
+				Row					Read( int skip );
+                void                Reset();
+
+				SolreNia.Data.Columns		Columns
+				{
+					get;
+				}
+
+				int			Pos
+				{
+					get;
+				}
+			}
+}

@@ -1,0 +1,9 @@
+using SolreNia.Text.Matching;
+
+namespace SolreNia.Improve.Deduplication
+{
+		public interface IDetector
+		{
+			bool				Trace					{get; set;}
+		}
+}

@@ -1,0 +1,25 @@
+using System;
+
+namespace SolreNia.Number.Matching
+{
+    [Serializable]
+    public class EuclidianDistanceMatching : BaseNumberMatching
+    {
+        protected override double DoMatch(string text1, string text2)
+        {
+            try
+            {
+                decimal v1 = Convert.ToDecimal(text1);
+                decimal v2 = Convert.ToDecimal(text2);
+
+                decimal diff = Math.Abs(v1-v2) / Math.Max(v1, v2);
+
+                return 1 - (double)diff;
+            }
+            catch (Exception)
+            {
+            }
+            return 0;
+        }
+    }
+}

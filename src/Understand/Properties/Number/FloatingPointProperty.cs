@@ -1,0 +1,57 @@
+using System;
+
+namespace SolreNia.Understand.Properties.Number
+{
+    [Serializable]
+    public class FloatingPointProperty
+    {
+        protected int _minDecimalPlaces;
+        protected int _maxDecimalPlaces;
+
+        protected int _integerCount;
+
+        public virtual object Process(object value)
+        {
+            if (value == null || value is DBNull)
+            {
+                return null;
+            }
+
+            decimal val;
+            if (!decimal.TryParse(value.ToString(), out val))
+            {
+                return null;
+            }
+
+            string sVal = val.ToString();
+            sVal = sVal.TrimEnd(new char[] { '0' }).Trim();
+            int dotPos = sVal.IndexOf('.');
+            if (dotPos <= 0) { dotPos = sVal.IndexOf(','); }
+            if (dotPos >= 0)
+            {
+                int dp = sVal.Length - 1 - dotPos;
+                if (_minDecimalPlaces > dp)
+                {
+                    _minDecimalPlaces = dp;
+                }
+
+                if (_maxDecimalPlaces < dp)
+                {
+                    _maxDecimalPlaces = dp;
+                }
+            }
+
+            if (val == decimal.Truncate(val))
+            {
+                _integerCount++;
+            }
+
+            return value;
+        }
+
+        public virtual object Terminate()
+        {
+            return null;
+        }
+    }
+}
