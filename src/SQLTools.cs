@@ -13,6 +13,7 @@ using SolreNia.Data;
 using SolreNia.Data.Providers;
 using SolreNia.Repository;
 using SolreNia.Rules;
+using Rule = SolreNia.Rules.Rule;
 
 namespace SolreNia
 {

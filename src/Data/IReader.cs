@@ -5,7 +5,7 @@ namespace SolreNia.Data
 			public interface IReader
 			:IDisposable
 			{
-				Row					Read( int skip );
+				Row					Read( int skip = 0 );
                 void                Reset();
 
 				SolreNia.Data.Columns		Columns

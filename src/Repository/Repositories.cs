@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using SolreNia.Data;
+using Providers = SolreNia.Data.Providers;
 
 namespace SolreNia.Repository
 {

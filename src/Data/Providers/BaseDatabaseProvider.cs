@@ -41,7 +41,7 @@ namespace SolreNia.Data.Providers
 		{
 			return ExecuteNonQuery( sql, null );
 		}
-		public int ExecuteNonQuery( string sql, IDbDataParameter[] parameter ) 
+		public int ExecuteNonQuery( string sql, params IDbDataParameter[] parameter ) 
 		{
 			if( string.IsNullOrEmpty( sql ) ) 
 			{

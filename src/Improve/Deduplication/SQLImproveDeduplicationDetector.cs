@@ -1,7 +1,6 @@
 using System;
 using System.Data.SqlClient;
 using Microsoft.SqlServer.Server;
-using SolreNia.Text.Skeleton;
 using SolreNia.Text.Tokenizer;
 
 namespace SolreNia.Improve.Deduplication

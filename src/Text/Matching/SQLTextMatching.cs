@@ -72,7 +72,7 @@ namespace SolreNia.Text.Matching
 		[SqlFunction(IsDeterministic=true)]
 		public static SqlDouble MatchingLevenshtein( string text1, string text2 )
 		{
-			return (SqlDouble)(new LevenshteinApproximateMatching()).Match( text1, text2 );
+			return (SqlDouble)(new LevenshteinHjelmqvistApproximateMatching()).Match( text1, text2 );
 		}
 		[SqlFunction(IsDeterministic=true)]
 		public static SqlDouble MatchingLevenshteinHjelmqvist( string text1, string text2 )

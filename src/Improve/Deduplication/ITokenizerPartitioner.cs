@@ -1,0 +1,10 @@
+namespace SolreNia.Improve.Deduplication
+{
+	/// <summary>
+	/// Partitioner that builds several match keys for every record
+	/// </summary>
+	public interface ITokenizerPartitioner
+	:	IPartitioner
+	{
+	}
+}

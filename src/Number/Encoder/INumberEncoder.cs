@@ -1,0 +1,10 @@
+namespace SolreNia.Number.Encoder
+{
+	/// <summary>
+	/// Encoder for numbers
+	/// </summary>
+	public interface INumberEncoder
+	:	IEncoder
+	{
+	}
+}
