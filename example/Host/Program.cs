@@ -1,0 +1,135 @@
+// The start of the assembly Core: it does SQL Server's part in calling the assembly's
+// [SqlFunction], [SqlProcedure] and [SqlUserDefinedAggregate] entry points.
+using System;
+using System.Collections;
+using System.Data.SqlTypes;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using Microsoft.SqlServer.Server;
+
+namespace Host
+{
+	public static class Program
+	{
+		const string Usage = "usage: Host.exe <Class>.<Method> [arg ...] | <AggregateClass> [value ...]";
+
+		public static int Main( string[] args )
+		{
+			Assembly core = typeof( SolreNia.SQLTools ).Assembly;
+			if( args.Length == 0 )
+				return Fail( Usage );
+			string name = args[0];
+			string[] values = args.Skip( 1 ).ToArray();
+			int dot = name.LastIndexOf( '.' );
+			Type aggregate = FindType( core, name );
+			if( aggregate != null && aggregate.IsDefined( typeof( SqlUserDefinedAggregateAttribute ), false ) )
+			{
+				Console.WriteLine( Format( RunAggregate( aggregate, values ) ) );
+				return 0;
+			}
+			Type type = dot > 0 ? FindType( core, name.Substring( 0, dot ) ) : null;
+			MethodInfo method = type == null ? null : type.GetMethods( BindingFlags.Public | BindingFlags.Static ).FirstOrDefault( m =>
+				m.Name == name.Substring( dot + 1 ) && m.GetParameters().Length == values.Length
+				&& ( m.IsDefined( typeof( SqlFunctionAttribute ), false ) || m.IsDefined( typeof( SqlProcedureAttribute ), false ) ) );
+			if( method == null )
+				return Fail( Usage );
+			object[] arguments = method.GetParameters().Select( ( p, i ) => ToType( values[i], p.ParameterType ) ).ToArray();
+			object result = Invoke( method, null, arguments );
+			SqlFunctionAttribute function = (SqlFunctionAttribute)method.GetCustomAttributes( typeof( SqlFunctionAttribute ), false ).FirstOrDefault();
+			if( function != null && !string.IsNullOrEmpty( function.FillRowMethodName ) )
+			{
+				MethodInfo fill = type.GetMethod( function.FillRowMethodName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static );
+				foreach( object item in (IEnumerable)result )
+				{
+					object[] row = new object[fill.GetParameters().Length];
+					row[0] = item;
+					Invoke( fill, null, row );
+					Console.WriteLine( string.Join( "\t", row.Skip( 1 ).Select( Format ) ) );
+				}
+			}
+			else if( method.ReturnType != typeof( void ) )
+				Console.WriteLine( Format( result ) );
+			return 0;
+		}
+
+		/// <summary>Init, Accumulate for each value, Terminate, as SQL Server runs an aggregate</summary>
+		public static object RunAggregate( Type type, string[] values )
+		{
+			object aggregate = Activator.CreateInstance( type );
+			Invoke( type.GetMethod( "Init" ), aggregate, new object[0] );
+			MethodInfo accumulate = type.GetMethod( "Accumulate" );
+			Type valueType = accumulate.GetParameters()[0].ParameterType;
+			foreach( string value in values )
+				Invoke( accumulate, aggregate, new object[] { ToType( value, valueType ) } );
+			return Invoke( type.GetMethod( "Terminate" ), aggregate, new object[0] );
+		}
+
+		/// <summary>Converts an argument text to a parameter's type; NULL gives the type's null</summary>
+		public static object ToType( string text, Type type )
+		{
+			if( type.IsByRef )
+				type = type.GetElementType();
+			if( text == "NULL" )
+			{
+				FieldInfo nullField = type.GetField( "Null", BindingFlags.Public | BindingFlags.Static );
+				if( nullField != null )
+					return nullField.GetValue( null );
+				return type.IsValueType ? Activator.CreateInstance( type ) : null;
+			}
+			if( type == typeof( string ) )
+				return text;
+			if( type == typeof( object ) )
+			{
+				int i;
+				double d;
+				if( int.TryParse( text, NumberStyles.Integer, CultureInfo.InvariantCulture, out i ) )
+					return i;
+				if( double.TryParse( text, NumberStyles.Float, CultureInfo.InvariantCulture, out d ) )
+					return d;
+				return text;
+			}
+			if( type == typeof( SqlString ) )
+				return new SqlString( text );
+			if( type == typeof( SqlChars ) )
+				return new SqlChars( text );
+			if( type == typeof( SqlDateTime ) )
+				return new SqlDateTime( DateTime.Parse( text, CultureInfo.InvariantCulture ) );
+			MethodInfo parse = type.GetMethod( "Parse", new Type[] { typeof( string ) } );
+			if( typeof( INullable ).IsAssignableFrom( type ) && parse != null )
+				return parse.Invoke( null, new object[] { text } );
+			return Convert.ChangeType( text, type, CultureInfo.InvariantCulture );
+		}
+
+		static Type FindType( Assembly core, string name )
+		{
+			return core.GetTypes().FirstOrDefault( t => t.FullName == name || t.Name == name );
+		}
+
+		static object Invoke( MethodInfo method, object target, object[] arguments )
+		{
+			try
+			{
+				return method.Invoke( target, arguments );
+			}
+			catch( TargetInvocationException x )
+			{
+				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture( x.InnerException ).Throw();
+				throw;
+			}
+		}
+
+		static string Format( object value )
+		{
+			if( value == null || value is DBNull || ( value is INullable && ( (INullable)value ).IsNull ) )
+				return "NULL";
+			return Convert.ToString( value, CultureInfo.InvariantCulture );
+		}
+
+		static int Fail( string message )
+		{
+			Console.Error.WriteLine( message );
+			return 2;
+		}
+	}
+}
