@@ -75,6 +75,8 @@ namespace Host
 				FieldInfo nullField = type.GetField( "Null", BindingFlags.Public | BindingFlags.Static );
 				if( nullField != null )
 					return nullField.GetValue( null );
+				if( type == typeof( object ) )
+					return DBNull.Value;
 				return type.IsValueType ? Activator.CreateInstance( type ) : null;
 			}
 			if( type == typeof( string ) )

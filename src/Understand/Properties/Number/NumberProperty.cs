@@ -221,7 +221,7 @@ namespace SolreNia.Understand.Properties.Number
 
                     _stdDev = Convert.ToDouble(Math.Sqrt(Convert.ToDouble(_variance)));
 
-                    _stdErr = _stdDev / count;
+                    _stdErr = _stdDev / Math.Sqrt(count);
                 }
 
                 if (_maxValue != null && _minValue != null)
