@@ -29,11 +29,10 @@ namespace SolreNia.Text.Readability
 
             // This call must come first, because it also refreshes CountOfDifficultWords as a side
             // effect.
-            var rateDifficultWords = this.getRatioDifficultWords(text);
-            // With a ratio of 0.10 and 15 words per sentence, the score is 0.1579*0.10 + 0.0496*15
-            // + 3.6365 = 4.39614. The ratio term stays small because the ratio is a fraction
-            // between 0 and 1.
-            return 0.1579 * rateDifficultWords + 0.0496 * this.AverageSentenceLength + 3.6365;
+            var percentDifficultWords = 100 * this.getRatioDifficultWords(text);
+            // With 10 % unfamiliar words and 15 words per sentence, the score is 0.1579*10 + 0.0496*15
+            // + 3.6365 = 5.9594. The adjustment 3.6365 applies above 5 % unfamiliar words only.
+            return 0.1579 * percentDifficultWords + 0.0496 * this.AverageSentenceLength + (percentDifficultWords > 5 ? 3.6365 : 0);
         }
 
         /// <summary>

@@ -1,0 +1,33 @@
+using SolreNia.Text.Readability;
+using Xunit;
+
+namespace Core.Tests
+{
+	public class ReadabilityTests
+	{
+		const string Text = "Readability formulas estimate difficulty. Longer words raise the syllable count.";
+
+		// J25: counts by hand (2 sentences, 10 words, 24 syllables), Flesch reading ease from its formula
+		[Fact]
+		public void ReadabilityOfText()
+		{
+			FleschTextReadability flesch = new FleschTextReadability();
+			double score = flesch.Readability( Text );
+			Assert.Equal( 2, flesch.CountOfSentences );
+			Assert.Equal( 10, flesch.CountOfWords );
+			Assert.Equal( 24, flesch.CountOfSyllables );
+			Assert.Equal( 206.835 - 84.6 * 2.4 - 1.015 * 5, score, 4 );
+			Assert.Equal( 0.39 * 5 + 11.8 * 2.4 - 15.59, new FleschKincaidTextReadability().Readability( Text ), 4 );
+			Assert.Equal( 2, new CountOfSentencesReadability().Readability( Text ) );
+			Assert.Equal( 10, new CountOfWordsReadability().Readability( Text ) );
+			Assert.Equal( 24, new CountOfSyllablesReadability().Readability( Text ) );
+			DaleChallTextReadability daleChall = new DaleChallTextReadability();
+			double grade = daleChall.Readability( Text );
+			double percent = 100.0 * daleChall.CountOfDifficultWords / 10;
+			Assert.Equal( 0.1579 * percent + 0.0496 * 5 + ( percent > 5 ? 3.6365 : 0 ), grade, 4 );
+			Assert.InRange( new AmstadTextReadability().Readability( Text ), -200, 100 );
+			Assert.InRange( new FleschNewTextReadability().Readability( Text ), -100, 100 );
+			Assert.Equal( -1, flesch.Readability( "" ) );
+		}
+	}
+}
