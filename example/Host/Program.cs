@@ -16,6 +16,18 @@ namespace Host
 
 		public static int Main( string[] args )
 		{
+			try
+			{
+				return Run( args );
+			}
+			catch( Exception x )
+			{
+				return Fail( x.GetType().Name + ": " + x.Message );
+			}
+		}
+
+		static int Run( string[] args )
+		{
 			Assembly core = typeof( SolreNia.SQLTools ).Assembly;
 			if( args.Length == 0 )
 				return Fail( Usage );
@@ -131,7 +143,7 @@ namespace Host
 		static int Fail( string message )
 		{
 			Console.Error.WriteLine( message );
-			return 2;
+			return message == Usage ? 2 : 1;
 		}
 	}
 }
