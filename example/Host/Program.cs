@@ -1,7 +1,11 @@
 // The start of the assembly Core: it does SQL Server's part in calling the assembly's
-// [SqlFunction], [SqlProcedure] and [SqlUserDefinedAggregate] entry points.
+// [SqlFunction], [SqlProcedure] and [SqlUserDefinedAggregate] entry points, and runs T-SQL
+// (-sql "<T-SQL>" or -f file.sql) on the database stand-in stubs/SqlServer.
 using System;
 using System.Collections;
+using System.Data;
+using System.Data.Common;
+using System.IO;
 using System.Data.SqlTypes;
 using System.Globalization;
 using System.Linq;
@@ -12,10 +16,12 @@ namespace Host
 {
 	public static class Program
 	{
-		const string Usage = "usage: Host.exe <Class>.<Method> [arg ...] | <AggregateClass> [value ...]";
+		const string Usage = "usage: Host.exe <Class>.<Method> [arg ...] | <AggregateClass> [value ...] | -sql \"<T-SQL>\" | -f file.sql";
+		public const string ConnectionString = "Data Source=(local);Initial Catalog=q;Integrated Security=True";
 
 		public static int Main( string[] args )
 		{
+			SqlServerStandIn.SqlServerFactory.Register();
 			try
 			{
 				return Run( args );
@@ -31,6 +37,11 @@ namespace Host
 			Assembly core = typeof( SolreNia.SQLTools ).Assembly;
 			if( args.Length == 0 )
 				return Fail( Usage );
+			if( ( args[0] == "-sql" || args[0] == "-f" ) && args.Length == 2 )
+			{
+				RunSql( args[0] == "-f" ? File.ReadAllText( args[1] ) : args[1] );
+				return 0;
+			}
 			string name = args[0];
 			string[] values = args.Skip( 1 ).ToArray();
 			int dot = name.LastIndexOf( '.' );
@@ -63,6 +74,21 @@ namespace Host
 			else if( method.ReturnType != typeof( void ) )
 				Console.WriteLine( Format( result ) );
 			return 0;
+		}
+
+		/// <summary>Runs T-SQL with the connection string that the code uses and prints the result rows</summary>
+		static void RunSql( string sql )
+		{
+			using( DbConnection connection = DbProviderFactories.GetFactory( "System.Data.SqlClient" ).CreateConnection() )
+			{
+				connection.ConnectionString = ConnectionString;
+				connection.Open();
+				DbCommand command = connection.CreateCommand();
+				command.CommandText = sql;
+				using( IDataReader reader = command.ExecuteReader() )
+					while( reader.Read() )
+						Console.WriteLine( string.Join( "\t", Enumerable.Range( 0, reader.FieldCount ).Select( i => Format( reader.GetValue( i ) ) ) ) );
+			}
 		}
 
 		/// <summary>Init, Accumulate for each value, Terminate, as SQL Server runs an aggregate</summary>

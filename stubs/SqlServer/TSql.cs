@@ -1,0 +1,436 @@
+// Part of the SQL Server stand-in: runs a T-SQL batch on SQLite. It splits the batch into statements,
+// runs IF/ELSE and BEGIN..END itself and rewrites the T-SQL forms that Core sends (three-part and
+// bracketed names, sys.* catalog views, OBJECT_ID, TOP, GETDATE, NEWID, NVARCHAR(MAX), COLLATE,
+// ALTER TABLE ADD with a NEWID() default, DROP INDEX .. ON, OPENROWSET(BULK ..), SET PARSEONLY).
+// A schema s of catalog q becomes the table name prefix "s.": q.Repository.Rules is "Repository.Rules".
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Mono.Data.Sqlite;
+
+namespace SqlServerStandIn
+{
+	public static class TSql
+	{
+		public sealed class Result
+		{
+			public DataTable Table;
+			public int RowsAffected = -1;
+		}
+
+		sealed class Tok
+		{
+			public readonly string Kind, Text;
+			public Tok( string kind, string text ) { Kind = kind; Text = text; }
+			public string Up { get { return Kind == "w" ? Text.ToUpperInvariant() : null; } }
+			public bool Is( string text ) { return Kind == "p" ? Text == text : Up == text; }
+		}
+
+		sealed class Context
+		{
+			public SqliteConnection Connection;
+			public SqlParameterCollection Parameters;
+			public List<SqliteParameter> Extra = new List<SqliteParameter>();
+			public Result Result = new Result();
+			public bool ParseOnly;
+		}
+
+		static readonly Regex Lexer = new Regex( @"\s+|--[^\n]*|/\*[\s\S]*?\*/|(?<s>N?'(?:[^']|'')*')|(?<q>\[(?:[^\]]|\]\])*\]|""(?:[^""]|"""")*"")|(?<v>@@?\w+)|(?<n>\d+(?:\.\d+)?(?:[eE][-+]?\d+)?)|(?<w>[#\w$]+)|(?<p><>|!=|<=|>=|\|\||.)" );
+		static readonly string[] Kinds = { "s", "q", "v", "n", "w", "p" };
+		static readonly HashSet<string> Starts = new HashSet<string> { "SELECT", "INSERT", "UPDATE", "DELETE", "CREATE", "ALTER", "DROP", "IF", "ELSE", "BEGIN", "END", "USE", "DECLARE", "SET", "EXEC", "EXECUTE", "PRINT", "DISABLE", "ENABLE", "TRUNCATE" };
+		static readonly HashSet<string> Keywords = new HashSet<string> { "WHERE", "GROUP", "ORDER", "HAVING", "UNION", "ON", "SET", "EXCEPT", "INTERSECT", "JOIN", "INNER", "LEFT", "RIGHT", "OUTER", "CROSS", "FULL", "AS", "SELECT", "VALUES", "LIMIT", "FROM", "WITH" };
+		static readonly Dictionary<string, string> TextTypes = new Dictionary<string, string> { { "NVARCHAR", "TEXT" }, { "VARCHAR", "TEXT" }, { "NTEXT", "TEXT" }, { "SYSNAME", "TEXT" }, { "UNIQUEIDENTIFIER", "TEXT" }, { "SQL_VARIANT", "" }, { "VARBINARY", "BLOB" }, { "IMAGE", "BLOB" } };
+
+		/// <summary>Creates the sys.* catalog views that Core's statements probe, for one connection</summary>
+		public static void Prepare( SqliteConnection connection )
+		{
+			Execute( connection,
+				"CREATE TEMP VIEW \"sys.objects\" AS SELECT name COLLATE NOCASE AS name, name COLLATE NOCASE AS object_id, CASE type WHEN 'table' THEN 'U' WHEN 'view' THEN 'V' ELSE 'TR' END AS type FROM sqlite_master WHERE type IN ('table','view','trigger');" +
+				"CREATE TEMP VIEW \"sys.columns\" AS SELECT m.name COLLATE NOCASE AS object_id, c.name COLLATE NOCASE AS name FROM sqlite_master m, pragma_table_info(m.name) c WHERE m.type IN ('table','view');" +
+				"CREATE TEMP VIEW \"sys.indexes\" AS SELECT name COLLATE NOCASE AS name, tbl_name COLLATE NOCASE AS object_id FROM sqlite_master WHERE type = 'index';" +
+				"CREATE TEMP VIEW \"sys.triggers\" AS SELECT name COLLATE NOCASE AS name, name COLLATE NOCASE AS object_id FROM sqlite_master WHERE type = 'trigger';" );
+		}
+
+		public static Result Run( SqliteConnection connection, string sql, SqlParameterCollection parameters )
+		{
+			Context context = new Context { Connection = connection, Parameters = parameters };
+			List<List<Tok>> statements = Split( Lex( sql ) );
+			for( int i = 0; i < statements.Count; )
+				Unit( context, statements, ref i, true );
+			return context.Result;
+		}
+
+		static List<Tok> Lex( string sql )
+		{
+			List<Tok> tokens = new List<Tok>();
+			foreach( Match m in Lexer.Matches( sql ) )
+				foreach( string kind in Kinds )
+					if( m.Groups[kind].Success )
+					{
+						tokens.Add( new Tok( kind, m.Value ) );
+						break;
+					}
+			return tokens;
+		}
+
+		/// <summary>Splits a batch at ';' and where a new statement begins without one</summary>
+		static List<List<Tok>> Split( List<Tok> tokens )
+		{
+			List<List<Tok>> statements = new List<List<Tok>>();
+			List<Tok> current = new List<Tok>();
+			int depth = 0, cases = 0;
+			foreach( Tok t in tokens )
+			{
+				depth += t.Is( "(" ) ? 1 : t.Is( ")" ) ? -1 : 0;
+				if( depth == 0 && t.Is( ";" ) )
+				{
+					Flush( statements, ref current );
+					continue;
+				}
+				if( t.Is( "CASE" ) )
+					cases++;
+				else if( t.Is( "END" ) && cases > 0 )
+					cases--;
+				else if( depth == 0 && Starts.Contains( t.Up ?? "" ) && current.Count > 0 && StartsStatement( current, t.Up ) )
+					Flush( statements, ref current );
+				current.Add( t );
+			}
+			Flush( statements, ref current );
+			return statements;
+		}
+
+		static bool StartsStatement( List<Tok> current, string word )
+		{
+			string first = current[0].Up;
+			Tok last = current[current.Count - 1];
+			if( first == "CREATE" && current.Count > 1 && current[1].Is( "TRIGGER" ) )
+				return false;
+			if( word == "SELECT" )
+				return !( last.Is( "UNION" ) || last.Is( "ALL" ) || last.Is( "AS" ) || last.Is( "EXCEPT" ) || last.Is( "INTERSECT" ) || first == "INSERT" && !current.Any( t => t.Is( "VALUES" ) || t.Is( "SELECT" ) ) );
+			if( word == "SET" )
+				return first != "UPDATE";
+			if( word == "DROP" )
+				return first != "ALTER";
+			return true;
+		}
+
+		static void Flush( List<List<Tok>> statements, ref List<Tok> current )
+		{
+			if( current.Count > 0 )
+				statements.Add( current );
+			current = new List<Tok>();
+		}
+
+		/// <summary>Runs one statement, or an IF with its branches, or a BEGIN..END block</summary>
+		static void Unit( Context context, List<List<Tok>> statements, ref int i, bool run )
+		{
+			List<Tok> s = statements[i++];
+			if( s.Count == 1 && s[0].Is( "BEGIN" ) )
+			{
+				while( i < statements.Count && !( statements[i].Count == 1 && statements[i][0].Is( "END" ) ) )
+					Unit( context, statements, ref i, run );
+				i++;
+				return;
+			}
+			if( s[0].Is( "IF" ) )
+			{
+				bool condition = run && Scalar( context, "SELECT CASE WHEN " + Translate( context, s.Skip( 1 ).ToList() ) + " THEN 1 ELSE 0 END" ) == 1;
+				Unit( context, statements, ref i, run && condition );
+				if( i < statements.Count && statements[i].Count == 1 && statements[i][0].Is( "ELSE" ) )
+				{
+					i++;
+					Unit( context, statements, ref i, run && !condition );
+				}
+				return;
+			}
+			if( run )
+				Simple( context, s );
+		}
+
+		static void Simple( Context context, List<Tok> s )
+		{
+			string head = s[0].Up;
+			if( head == "USE" || head == "PRINT" || head == "CREATE" && s[1].Is( "SCHEMA" ) || head == "ALTER" && s.Any( t => t.Is( "CONSTRAINT" ) ) && s.Any( t => t.Is( "DROP" ) ) )
+				return;
+			if( head == "SET" )
+			{
+				if( s.Count > 2 && s[1].Is( "PARSEONLY" ) )
+					context.ParseOnly = s[2].Is( "ON" );
+				return;
+			}
+			if( head == "CREATE" && s.Count > 1 && s[1].Is( "TRIGGER" ) || head == "DISABLE" || head == "ENABLE" )
+				throw new NotSupportedException( "Triggers are not rebuilt by the SQL Server stand-in." );
+			string after = null;
+			int add = s.FindIndex( t => t.Is( "ADD" ) );
+			if( head == "ALTER" && add > 0 )
+			{
+				// ALTER TABLE t ADD c type [COLLATE x] [CONSTRAINT n] [DEFAULT NEWID()] [NOT NULL]: SQLite adds a
+				// column only with a constant default, so the new ids are written by an UPDATE
+				List<Tok> column = s.Skip( add + 1 ).ToList();
+				int constraint = column.FindIndex( t => t.Is( "CONSTRAINT" ) );
+				if( constraint >= 0 )
+					column.RemoveRange( constraint, 2 );
+				int notNull = column.FindIndex( t => t.Is( "NOT" ) );
+				if( notNull >= 0 )
+					column.RemoveRange( notNull, 2 );
+				int newId = column.FindIndex( t => t.Is( "NEWID" ) );
+				string table = Translate( context, s.Take( add ).ToList() ).Substring( "ALTER TABLE ".Length );
+				if( newId > 0 )
+				{
+					column.RemoveRange( newId - 1, 4 );
+					after = "UPDATE " + table + " SET " + Translate( context, column.Take( 1 ).ToList() ) + " = lower(hex(randomblob(16)))";
+				}
+				s = s.Take( add ).Concat( new[] { new Tok( "w", "ADD" ), new Tok( "w", "COLUMN" ) } ).Concat( column ).ToList();
+			}
+			string sql = Translate( context, s );
+			if( context.ParseOnly )
+			{
+				Execute( context, "EXPLAIN " + sql );
+				return;
+			}
+			if( Regex.IsMatch( sql, @"^\s*(SELECT|WITH)\b", RegexOptions.IgnoreCase ) )
+			{
+				DataTable table = Query( context, sql );
+				if( context.Result.Table == null )
+					context.Result.Table = table;
+				return;
+			}
+			int count = Execute( context, sql );
+			if( after != null )
+				Execute( context, after );
+			if( head == "INSERT" || head == "UPDATE" || head == "DELETE" )
+				context.Result.RowsAffected = Math.Max( context.Result.RowsAffected, 0 ) + count;
+		}
+
+		/// <summary>Rewrites the tokens of one statement or expression into SQLite</summary>
+		static string Translate( Context context, List<Tok> s )
+		{
+			StringBuilder sql = new StringBuilder();
+			string head = s.Count > 0 ? s[0].Up : null;
+			bool ddl = head == "CREATE" || head == "ALTER";
+			bool index = ( head == "CREATE" || head == "DROP" ) && s.Any( t => t.Is( "INDEX" ) );
+			Dictionary<int, bool> from = new Dictionary<int, bool>();
+			int depth = 0;
+			string limit = null;
+			Tok prev = null;
+			for( int k = 0; k < s.Count; k++ )
+			{
+				Tok t = s[k];
+				string up = t.Up;
+				Tok next = k + 1 < s.Count ? s[k + 1] : null;
+				if( t.Is( "(" ) )
+					depth++;
+				if( t.Is( ")" ) )
+					from[depth--] = false;
+				if( up == "FROM" )
+					from[depth] = true;
+				else if( up != null && Keywords.Contains( up ) && up != "AS" )
+					from[depth] = false;
+				bool inFrom = from.ContainsKey( depth ) && from[depth];
+				bool tableContext = prev != null && ( prev.Is( "FROM" ) || prev.Is( "JOIN" ) || prev.Is( "INTO" ) || prev.Is( "UPDATE" ) || prev.Is( "TABLE" ) || prev.Is( "," ) && inFrom || prev.Is( "ON" ) && index );
+				if( ( t.Kind == "w" || t.Kind == "q" ) && ( !Keywords.Contains( up ?? "" ) || t.Kind == "q" ) && ( tableContext || next != null && next.Is( "." ) ) )
+				{
+					List<string> parts = new List<string> { Name( t ) };
+					while( k + 2 < s.Count && s[k + 1].Is( "." ) && ( s[k + 2].Kind == "w" || s[k + 2].Kind == "q" ) )
+					{
+						parts.Add( Name( s[k + 2] ) );
+						k += 2;
+					}
+					next = k + 1 < s.Count ? s[k + 1] : null;
+					if( tableContext && next != null && next.Is( "(" ) && ( prev.Is( "FROM" ) || prev.Is( "JOIN" ) || prev.Is( "," ) ) )
+					{
+						k = TableFunction( context, s, k, parts, sql );
+					}
+					else if( tableContext )
+					{
+						string table = Table( parts );
+						sql.Append( Quote( table ) );
+						bool aliased = next != null && ( next.Is( "AS" ) || next.Kind == "q" || next.Kind == "w" && !Keywords.Contains( next.Up ) && !Starts.Contains( next.Up ) );
+						if( table.Contains( "." ) && !aliased && ( prev.Is( "FROM" ) || prev.Is( "JOIN" ) || prev.Is( "UPDATE" ) || prev.Is( "," ) ) )
+							sql.Append( " AS " + Quote( parts[parts.Count - 1] ) );
+						sql.Append( ' ' );
+					}
+					else
+						sql.Append( string.Join( ".", parts.Skip( Math.Max( 0, parts.Count - 2 ) ).Select( Quote ) ) + " " );
+					if( index && prev.Is( "ON" ) && head == "DROP" )
+						break;
+					prev = s[k];
+					continue;
+				}
+				if( up == "ON" && index && head == "DROP" )
+					break;
+				if( next != null && next.Is( "(" ) && k + 2 < s.Count && s[k + 2].Is( ")" ) && ( up == "GETDATE" || up == "NEWID" || up == "USER_NAME" || up == "HOST_NAME" || up == "APP_NAME" ) )
+				{
+					sql.Append( up == "GETDATE" ? "(datetime('now','localtime')) " : up == "NEWID" ? "(lower(hex(randomblob(16)))) " : up == "USER_NAME" ? "'dbo' " : up == "HOST_NAME" ? "'" + Environment.MachineName + "' " : "'Host' " );
+					k += 2;
+				}
+				else if( up == "OBJECT_ID" )
+				{
+					// OBJECT_ID('name' [, 'type']) is the table's name in SQLite, or NULL
+					int close = s.FindIndex( k, x => x.Is( ")" ) );
+					sql.Append( "(SELECT name FROM sqlite_master WHERE name = '" + Table( SplitName( Literal( s[k + 2] ) ) ).Replace( "'", "''" ) + "' COLLATE NOCASE) " );
+					k = close;
+				}
+				else if( up == "TOP" )
+				{
+					bool paren = next.Is( "(" );
+					limit = s[k + ( paren ? 2 : 1 )].Text;
+					k += paren ? 3 : 1;
+				}
+				else if( up == "COLLATE" )
+				{
+					sql.Append( "COLLATE NOCASE " );
+					k++;
+				}
+				else if( up != null && TextTypes.ContainsKey( up ) )
+				{
+					sql.Append( TextTypes[up] + ( ddl && TextTypes[up] == "TEXT" && !s.Skip( k + 1 ).Take( 5 ).Any( x => x.Is( "COLLATE" ) ) ? " COLLATE NOCASE " : " " ) );
+					if( next != null && next.Is( "(" ) )
+						k += 3;
+				}
+				else if( up == "LEN" || up == "ISNULL" )
+					sql.Append( up == "LEN" ? "length " : "ifnull " );
+				else if( t.Kind == "s" )
+					sql.Append( t.Text.TrimStart( 'N', 'n' ) + " " );
+				else if( t.Kind == "q" )
+					sql.Append( Quote( Name( t ) ) + " " );
+				else if( t.Is( "+" ) && ( prev != null && prev.Kind == "s" || next != null && next.Kind == "s" ) )
+					sql.Append( "|| " );
+				else
+					sql.Append( t.Text + " " );
+				prev = s[k];
+			}
+			if( limit != null )
+				sql.Append( "LIMIT " + limit );
+			return sql.ToString().Trim();
+		}
+
+		/// <summary>OPENROWSET(BULK 'file', SINGLE_BLOB) gives the file's bytes as one row</summary>
+		static int TableFunction( Context context, List<Tok> s, int k, List<string> parts, StringBuilder sql )
+		{
+			int close = k + 1, depth = 0;
+			for( ; close < s.Count; close++ )
+				if( ( depth += s[close].Is( "(" ) ? 1 : s[close].Is( ")" ) ? -1 : 0 ) == 0 )
+					break;
+			List<Tok> arguments = s.Skip( k + 2 ).Take( close - k - 2 ).Where( x => !x.Is( "," ) ).ToList();
+			if( parts.Count == 1 && parts[0].Equals( "OPENROWSET", StringComparison.OrdinalIgnoreCase ) )
+			{
+				string name = "@bulk" + context.Extra.Count;
+				context.Extra.Add( new SqliteParameter( name, File.ReadAllBytes( Literal( arguments[1] ) ) ) );
+				sql.Append( "(SELECT " + name + " AS BulkColumn) " );
+				return close;
+			}
+			throw new NotSupportedException( "The SQL Server stand-in has no table-valued function " + string.Join( ".", parts ) + "." );
+		}
+
+		static string Name( Tok t )
+		{
+			if( t.Kind != "q" )
+				return t.Text;
+			string inner = t.Text.Substring( 1, t.Text.Length - 2 );
+			return t.Text[0] == '[' ? inner.Replace( "]]", "]" ) : inner.Replace( "\"\"", "\"" );
+		}
+
+		static string Literal( Tok t )
+		{
+			return t.Text.TrimStart( 'N', 'n' ).Trim( '\'' ).Replace( "''", "'" );
+		}
+
+		static List<string> SplitName( string name )
+		{
+			return Lex( name ).Where( t => !t.Is( "." ) ).Select( Name ).ToList();
+		}
+
+		/// <summary>[db.]schema.name is "schema.name" (dbo is left off)</summary>
+		static string Table( List<string> parts )
+		{
+			string name = parts[parts.Count - 1];
+			string schema = parts.Count > 1 ? parts[parts.Count - 2] : null;
+			return schema == null || schema.Equals( "dbo", StringComparison.OrdinalIgnoreCase ) ? name : schema + "." + name;
+		}
+
+		static string Quote( string name )
+		{
+			return "\"" + name.Replace( "\"", "\"\"" ) + "\"";
+		}
+
+		static SqliteCommand Command( Context context, string sql )
+		{
+			SqliteCommand command = context.Connection.CreateCommand();
+			command.CommandText = sql;
+			foreach( SqlParameter p in context.Parameters )
+				command.Parameters.Add( new SqliteParameter( p.ParameterName, p.Value ?? DBNull.Value ) );
+			foreach( SqliteParameter p in context.Extra )
+				command.Parameters.Add( p );
+			return command;
+		}
+
+		static int Execute( Context context, string sql )
+		{
+			using( SqliteCommand command = Command( context, sql ) )
+				return command.ExecuteNonQuery();
+		}
+
+		static void Execute( SqliteConnection connection, string sql )
+		{
+			using( SqliteCommand command = connection.CreateCommand() )
+			{
+				command.CommandText = sql;
+				command.ExecuteNonQuery();
+			}
+		}
+
+		static long Scalar( Context context, string sql )
+		{
+			using( SqliteCommand command = Command( context, sql ) )
+				return Convert.ToInt64( command.ExecuteScalar() );
+		}
+
+		/// <summary>Reads a result into a table, typed as SQL Server returns it (a whole number that fits is an int)</summary>
+		static DataTable Query( Context context, string sql )
+		{
+			DataTable table = new DataTable();
+			using( SqliteCommand command = Command( context, sql ) )
+			using( SqliteDataReader reader = command.ExecuteReader() )
+			{
+				List<object[]> rows = new List<object[]>();
+				while( reader.Read() )
+				{
+					object[] values = new object[reader.FieldCount];
+					reader.GetValues( values );
+					rows.Add( values );
+				}
+				for( int i = 0; i < reader.FieldCount; i++ )
+				{
+					string name = reader.GetName( i );
+					while( table.Columns.Contains( name ) )
+						name += "1";
+					table.Columns.Add( name, ColumnType( reader.GetDataTypeName( i ) ?? "", rows.Select( r => r[i] ).Where( v => !( v is DBNull ) ).ToList() ) );
+				}
+				foreach( object[] values in rows )
+					table.Rows.Add( values.Select( ( v, i ) => v is DBNull || table.Columns[i].DataType == typeof( object ) ? v : Convert.ChangeType( v, table.Columns[i].DataType ) ).ToArray() );
+			}
+			return table;
+		}
+
+		static Type ColumnType( string declared, List<object> values )
+		{
+			declared = declared.ToUpperInvariant();
+			if( values.Count == 0 )
+				return declared.Contains( "BIGINT" ) ? typeof( long ) : declared.Contains( "INT" ) ? typeof( int ) : declared.Contains( "BIT" ) ? typeof( bool )
+					: declared.Contains( "FLOAT" ) || declared.Contains( "REAL" ) || declared.Contains( "DOUBLE" ) ? typeof( double ) : declared.Contains( "DEC" ) || declared.Contains( "NUM" ) ? typeof( decimal )
+					: declared.Contains( "DATE" ) ? typeof( DateTime ) : declared.Contains( "BLOB" ) || declared.Contains( "BINARY" ) ? typeof( byte[] ) : typeof( string );
+			if( values.All( v => v is long ) )
+				return !declared.Contains( "BIGINT" ) && values.All( v => (long)v >= int.MinValue && (long)v <= int.MaxValue ) ? typeof( int ) : typeof( long );
+			Type type = values[0].GetType();
+			if( values.All( v => v.GetType() == type ) )
+				return type;
+			return values.All( v => v is long || v is int || v is double ) ? typeof( double ) : typeof( object );
+		}
+	}
+}
