@@ -7,10 +7,13 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Data.SqlTypes;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
+using Microsoft.SqlServer.Server;
 using Mono.Data.Sqlite;
 
 namespace SqlServerStandIn
@@ -50,10 +53,10 @@ namespace SqlServerStandIn
 		public static void Prepare( SqliteConnection connection )
 		{
 			Execute( connection,
-				"CREATE TEMP VIEW \"sys.objects\" AS SELECT name COLLATE NOCASE AS name, name COLLATE NOCASE AS object_id, CASE type WHEN 'table' THEN 'U' WHEN 'view' THEN 'V' ELSE 'TR' END AS type FROM sqlite_master WHERE type IN ('table','view','trigger');" +
-				"CREATE TEMP VIEW \"sys.columns\" AS SELECT m.name COLLATE NOCASE AS object_id, c.name COLLATE NOCASE AS name FROM sqlite_master m, pragma_table_info(m.name) c WHERE m.type IN ('table','view');" +
-				"CREATE TEMP VIEW \"sys.indexes\" AS SELECT name COLLATE NOCASE AS name, tbl_name COLLATE NOCASE AS object_id FROM sqlite_master WHERE type = 'index';" +
-				"CREATE TEMP VIEW \"sys.triggers\" AS SELECT name COLLATE NOCASE AS name, name COLLATE NOCASE AS object_id FROM sqlite_master WHERE type = 'trigger';" );
+				"CREATE TEMP VIEW \"sys.objects\" AS SELECT name COLLATE NOCASE AS name, name COLLATE NOCASE AS object_id, CASE type WHEN 'table' THEN 'U' WHEN 'view' THEN 'V' ELSE 'TR' END AS type FROM main.sqlite_master WHERE type IN ('table','view','trigger');" +
+				"CREATE TEMP VIEW \"sys.columns\" AS SELECT m.name COLLATE NOCASE AS object_id, c.name COLLATE NOCASE AS name FROM main.sqlite_master m, pragma_table_info(m.name) c WHERE m.type IN ('table','view');" +
+				"CREATE TEMP VIEW \"sys.indexes\" AS SELECT name COLLATE NOCASE AS name, tbl_name COLLATE NOCASE AS object_id FROM main.sqlite_master WHERE type = 'index';" +
+				"CREATE TEMP VIEW \"sys.triggers\" AS SELECT name COLLATE NOCASE AS name, name COLLATE NOCASE AS object_id FROM main.sqlite_master WHERE type = 'trigger';" );
 		}
 
 		public static Result Run( SqliteConnection connection, string sql, SqlParameterCollection parameters )
@@ -269,7 +272,7 @@ namespace SqlServerStandIn
 					sql.Append( up == "GETDATE" ? "(datetime('now','localtime')) " : up == "NEWID" ? "(lower(hex(randomblob(16)))) " : up == "USER_NAME" ? "'dbo' " : up == "HOST_NAME" ? "'" + Environment.MachineName + "' " : "'Host' " );
 					k += 2;
 				}
-				else if( up == "OBJECT_ID" )
+				else if( up == "OBJECT_ID" && next != null && next.Is( "(" ) )
 				{
 					// OBJECT_ID('name' [, 'type']) is the table's name in SQLite, or NULL
 					int close = s.FindIndex( k, x => x.Is( ")" ) );
@@ -325,7 +328,41 @@ namespace SqlServerStandIn
 				sql.Append( "(SELECT " + name + " AS BulkColumn) " );
 				return close;
 			}
-			throw new NotSupportedException( "The SQL Server stand-in has no table-valued function " + string.Join( ".", parts ) + "." );
+			sql.Append( Quote( Clr( context, parts[parts.Count - 1], arguments ) ) + " " );
+			return close;
+		}
+
+		/// <summary>
+		/// A table-valued function of the loaded assemblies, called by its method's name as SQL Server calls a
+		/// registered CLR function; its rows go into a temporary table
+		/// </summary>
+		static string Clr( Context context, string name, List<Tok> arguments )
+		{
+			MethodInfo method = AppDomain.CurrentDomain.GetAssemblies().SelectMany( a => a.GetTypes() ).SelectMany( t => t.GetMethods( BindingFlags.Public | BindingFlags.Static ) )
+				.FirstOrDefault( m => m.Name == name && m.IsDefined( typeof( SqlFunctionAttribute ), false ) );
+			if( method == null )
+				throw new NotSupportedException( "The SQL Server stand-in has no table-valued function " + name + "." );
+			SqlFunctionAttribute function = (SqlFunctionAttribute)method.GetCustomAttributes( typeof( SqlFunctionAttribute ), false )[0];
+			ParameterInfo[] parameters = method.GetParameters();
+			object[] values = arguments.Select( ( a, i ) => a.Is( "NULL" ) ? null : Convert.ChangeType( a.Kind == "s" ? (object)Literal( a ) : long.Parse( a.Text ), parameters[i].ParameterType ) ).ToArray();
+			MethodInfo fill = method.DeclaringType.GetMethod( function.FillRowMethodName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static );
+			string[] columns = function.TableDefinition.Split( ',' ).Select( c => Name( Lex( c )[0] ) ).ToArray();
+			string table = "clr_" + Guid.NewGuid().ToString( "N" );
+			Execute( context.Connection, "CREATE TEMP TABLE " + Quote( table ) + " (" + string.Join( ", ", columns.Select( Quote ) ) + ")" );
+			foreach( object item in (System.Collections.IEnumerable)method.Invoke( null, values ) )
+			{
+				object[] row = new object[columns.Length + 1];
+				row[0] = item;
+				fill.Invoke( null, row );
+				using( SqliteCommand insert = context.Connection.CreateCommand() )
+				{
+					insert.CommandText = "INSERT INTO " + Quote( table ) + " VALUES (" + string.Join( ", ", columns.Select( ( c, i ) => "@p" + i ) ) + ")";
+					for( int i = 1; i < row.Length; i++ )
+						insert.Parameters.Add( new SqliteParameter( "@p" + ( i - 1 ), row[i] is INullable && ( (INullable)row[i] ).IsNull ? DBNull.Value : row[i].GetType().GetProperty( "Value" ).GetValue( row[i] ) ) );
+					insert.ExecuteNonQuery();
+				}
+			}
+			return table;
 		}
 
 		static string Name( Tok t )

@@ -1,0 +1,32 @@
+using SolreNia;
+using SolreNia.Repository;
+using Xunit;
+
+namespace Core.Tests
+{
+	[Collection( "Database" )]
+	public class FrequencyTests
+	{
+		// J15: value frequencies in a user table, and a frq table built through q.Text.TokenizerGenericFrequency
+		[Fact]
+		public void ValueFrequencies()
+		{
+			Database.Sql( "CREATE TABLE FrqCustomer (Name NVARCHAR(100), City NVARCHAR(100));" +
+				"INSERT INTO FrqCustomer VALUES ('Hans Meier', 'Berlin'), ('Hans Müller', 'Berlin'), ('Eva Meier', 'Potsdam'), ('Eva Meier', NULL)" );
+			Assert.Equal( 2.0 / 3, SQLTools.RelativeFrequency( "FrqCustomer", "City", "'Berlin'" ), 10 );
+
+			SQLTools.BuildFrequencyTable( "Words", "FrqCustomer", "Name", null, false, true );
+			FrequencyDistributionRepository words = new FrequencyDistributionRepository( "Words" );
+			Assert.Equal( 4, words.Count );
+			Assert.Equal( 3.0 / 8, words["Meier"], 10 );
+			Assert.Equal( 1.0 / 8, words.Min, 10 );
+
+			// distinct rows of two fields, whole values, rebuilt over the old table
+			SQLTools.BuildFrequencyTable( "Words", "FrqCustomer", "Name, City", "City IS NOT NULL", true, false );
+			words = new FrequencyDistributionRepository( "Words" );
+			Assert.Equal( 2.0 / 6, words["Berlin"], 10 );
+			Assert.Equal( 1.0 / 6, words["Eva Meier"], 10 );
+			Assert.Equal( 0, words["Meier"] );
+		}
+	}
+}
