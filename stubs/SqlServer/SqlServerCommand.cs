@@ -35,7 +35,7 @@ namespace SqlServerStandIn
 
 		TSql.Result Run()
 		{
-			return TSql.Run( ( (SqlServerConnection)DbConnection ).Sqlite, CommandText, _parameters );
+			return TSql.Run( (SqlServerConnection)DbConnection, CommandText, _parameters );
 		}
 
 		public override int ExecuteNonQuery()

@@ -20,6 +20,9 @@ namespace SqlServerStandIn
 
 		internal SqliteConnection Sqlite { get { return _sqlite; } }
 
+		/// <summary>SET PARSEONLY ON holds for the connection, as a session setting does</summary>
+		internal bool ParseOnly { get; set; }
+
 		public override string ConnectionString { get { return _connectionString; } set { _connectionString = value ?? ""; } }
 		public override string Database
 		{

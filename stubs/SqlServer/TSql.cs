@@ -36,11 +36,11 @@ namespace SqlServerStandIn
 
 		sealed class Context
 		{
+			public SqlServerConnection Owner;
 			public SqliteConnection Connection;
-			public SqlParameterCollection Parameters;
+			public Dictionary<string, object> Variables = new Dictionary<string, object>( StringComparer.OrdinalIgnoreCase );
 			public List<SqliteParameter> Extra = new List<SqliteParameter>();
 			public Result Result = new Result();
-			public bool ParseOnly;
 		}
 
 		static readonly Regex Lexer = new Regex( @"\s+|--[^\n]*|/\*[\s\S]*?\*/|(?<s>N?'(?:[^']|'')*')|(?<q>\[(?:[^\]]|\]\])*\]|""(?:[^""]|"""")*"")|(?<v>@@?\w+)|(?<n>\d+(?:\.\d+)?(?:[eE][-+]?\d+)?)|(?<w>[#\w$]+)|(?<p><>|!=|<=|>=|\|\||.)" );
@@ -59,12 +59,18 @@ namespace SqlServerStandIn
 				"CREATE TEMP VIEW \"sys.triggers\" AS SELECT name COLLATE NOCASE AS name, name COLLATE NOCASE AS object_id FROM main.sqlite_master WHERE type = 'trigger';" );
 		}
 
-		public static Result Run( SqliteConnection connection, string sql, SqlParameterCollection parameters )
+		/// <summary>Runs a batch; its @variables start with the parameters' values and hand on to the output parameters</summary>
+		public static Result Run( SqlServerConnection connection, string sql, SqlParameterCollection parameters )
 		{
-			Context context = new Context { Connection = connection, Parameters = parameters };
+			Context context = new Context { Owner = connection, Connection = connection.Sqlite };
+			foreach( SqlParameter p in parameters )
+				context.Variables[p.ParameterName] = p.Value ?? DBNull.Value;
 			List<List<Tok>> statements = Split( Lex( sql ) );
 			for( int i = 0; i < statements.Count; )
 				Unit( context, statements, ref i, true );
+			foreach( SqlParameter p in parameters )
+				if( p.Direction != ParameterDirection.Input && !( context.Variables[p.ParameterName] is DBNull ) )
+					p.Value = p.SqlDbType == SqlDbType.Bit ? Convert.ToBoolean( context.Variables[p.ParameterName] ) : context.Variables[p.ParameterName];
 			return context.Result;
 		}
 
@@ -142,12 +148,15 @@ namespace SqlServerStandIn
 			}
 			if( s[0].Is( "IF" ) )
 			{
-				bool condition = run && Scalar( context, "SELECT CASE WHEN " + Translate( context, s.Skip( 1 ).ToList() ) + " THEN 1 ELSE 0 END" ) == 1;
-				Unit( context, statements, ref i, run && condition );
+				// With PARSEONLY on, the condition and both branches are only compiled
+				string condition = "SELECT CASE WHEN " + Translate( context, s.Skip( 1 ).ToList() ) + " THEN 1 ELSE 0 END";
+				bool parse = context.Owner.ParseOnly;
+				bool value = run && ( parse ? Execute( context, "EXPLAIN " + condition ) != 0 : Convert.ToInt64( Query( context, condition ).Rows[0][0] ) == 1 );
+				Unit( context, statements, ref i, run && ( value || parse ) );
 				if( i < statements.Count && statements[i].Count == 1 && statements[i][0].Is( "ELSE" ) )
 				{
 					i++;
-					Unit( context, statements, ref i, run && !condition );
+					Unit( context, statements, ref i, run && ( !value || parse ) );
 				}
 				return;
 			}
@@ -160,12 +169,38 @@ namespace SqlServerStandIn
 			string head = s[0].Up;
 			if( head == "USE" || head == "PRINT" || head == "CREATE" && s[1].Is( "SCHEMA" ) || head == "ALTER" && s.Any( t => t.Is( "CONSTRAINT" ) ) && s.Any( t => t.Is( "DROP" ) ) )
 				return;
+			if( head == "DECLARE" )
+			{
+				if( !context.Variables.ContainsKey( s[1].Text ) )
+					context.Variables[s[1].Text] = DBNull.Value;
+				return;
+			}
+			if( head == "SET" && s.Count > 2 && s[1].Kind == "v" && s[2].Is( "=" ) )
+			{
+				string value = "SELECT " + Translate( context, s.Skip( 3 ).ToList() );
+				if( context.Owner.ParseOnly )
+					Execute( context, "EXPLAIN " + value );
+				else
+					context.Variables[s[1].Text] = Query( context, value ).Rows[0][0];
+				return;
+			}
 			if( head == "SET" )
 			{
 				if( s.Count > 2 && s[1].Is( "PARSEONLY" ) )
-					context.ParseOnly = s[2].Is( "ON" );
+					context.Owner.ParseOnly = s[2].Is( "ON" );
 				return;
 			}
+			int into = s.FindIndex( t => t.Is( "INTO" ) );
+			if( head == "SELECT" && into > 0 )
+			{
+				// SELECT .. INTO t FROM ..: CREATE TABLE t AS SELECT .. FROM ..
+				int end = into + 2;
+				while( end < s.Count && s[end].Is( "." ) )
+					end += 2;
+				s = new[] { new Tok( "w", "CREATE" ), new Tok( "w", "TABLE" ) }.Concat( s.Skip( into + 1 ).Take( end - into - 1 ) ).Concat( new[] { new Tok( "w", "AS" ) } ).Concat( s.Take( into ) ).Concat( s.Skip( end ) ).ToList();
+			}
+			if( head == "INSERT" && s.Any( t => t.Is( "DEFAULT" ) ) )
+				s = LeaveOutDefaults( s );
 			if( head == "CREATE" && s.Count > 1 && s[1].Is( "TRIGGER" ) || head == "DISABLE" || head == "ENABLE" )
 				throw new NotSupportedException( "Triggers are not rebuilt by the SQL Server stand-in." );
 			string after = null;
@@ -191,7 +226,7 @@ namespace SqlServerStandIn
 				s = s.Take( add ).Concat( new[] { new Tok( "w", "ADD" ), new Tok( "w", "COLUMN" ) } ).Concat( column ).ToList();
 			}
 			string sql = Translate( context, s );
-			if( context.ParseOnly )
+			if( context.Owner.ParseOnly )
 			{
 				Execute( context, "EXPLAIN " + sql );
 				return;
@@ -299,7 +334,7 @@ namespace SqlServerStandIn
 				else if( up == "LEN" || up == "ISNULL" )
 					sql.Append( up == "LEN" ? "length " : "ifnull " );
 				else if( t.Kind == "s" )
-					sql.Append( t.Text.TrimStart( 'N', 'n' ) + " " );
+					sql.Append( DateLiteral( t.Text.TrimStart( 'N', 'n' ) ) + " " );
 				else if( t.Kind == "q" )
 					sql.Append( Quote( Name( t ) ) + " " );
 				else if( t.Is( "+" ) && ( prev != null && prev.Kind == "s" || next != null && next.Kind == "s" ) )
@@ -365,6 +400,15 @@ namespace SqlServerStandIn
 			return table;
 		}
 
+		/// <summary>A date in the current culture's form, as SQL Server reads it, is written as SQLite stores dates</summary>
+		static string DateLiteral( string literal )
+		{
+			DateTime date;
+			if( Regex.IsMatch( literal, @"^'\d{1,4}[/.]\d{1,2}[/.]\d{1,4}( [\d:. APM]*)?'$" ) && DateTime.TryParse( literal.Trim( '\'' ), out date ) )
+				return date.ToString( "\\'yyyy-MM-dd HH:mm:ss\\'" );
+			return literal;
+		}
+
 		static string Name( Tok t )
 		{
 			if( t.Kind != "q" )
@@ -400,8 +444,8 @@ namespace SqlServerStandIn
 		{
 			SqliteCommand command = context.Connection.CreateCommand();
 			command.CommandText = sql;
-			foreach( SqlParameter p in context.Parameters )
-				command.Parameters.Add( new SqliteParameter( p.ParameterName, p.Value ?? DBNull.Value ) );
+			foreach( KeyValuePair<string, object> v in context.Variables )
+				command.Parameters.Add( new SqliteParameter( v.Key, v.Value ) );
 			foreach( SqliteParameter p in context.Extra )
 				command.Parameters.Add( p );
 			return command;
@@ -422,10 +466,29 @@ namespace SqlServerStandIn
 			}
 		}
 
-		static long Scalar( Context context, string sql )
+		/// <summary>INSERT INTO t (a, b) VALUES (1, DEFAULT): SQLite has no DEFAULT there, so column b is left out</summary>
+		static List<Tok> LeaveOutDefaults( List<Tok> s )
 		{
-			using( SqliteCommand command = Command( context, sql ) )
-				return Convert.ToInt64( command.ExecuteScalar() );
+			int columnsOpen = s.FindIndex( t => t.Is( "(" ) ), valuesOpen = s.FindIndex( t => t.Is( "VALUES" ) ) + 1;
+			List<List<Tok>> columns = Items( s, columnsOpen ), values = Items( s, valuesOpen );
+			List<int> keep = Enumerable.Range( 0, values.Count ).Where( i => !( values[i].Count == 1 && values[i][0].Is( "DEFAULT" ) ) ).ToList();
+			Func<List<List<Tok>>, IEnumerable<Tok>> list = items => new[] { new Tok( "p", "(" ) }.Concat( keep.SelectMany( ( i, n ) => ( n > 0 ? new[] { new Tok( "p", "," ) } : new Tok[0] ).Concat( items[i] ) ) ).Concat( new[] { new Tok( "p", ")" ) } );
+			return s.Take( columnsOpen ).Concat( list( columns ) ).Concat( new[] { new Tok( "w", "VALUES" ) } ).Concat( list( values ) ).ToList();
+		}
+
+		/// <summary>The comma-separated items of the parenthesised list that opens at s[open]</summary>
+		static List<List<Tok>> Items( List<Tok> s, int open )
+		{
+			List<List<Tok>> items = new List<List<Tok>> { new List<Tok>() };
+			for( int k = open + 1, depth = 0; k < s.Count && !( depth == 0 && s[k].Is( ")" ) ); k++ )
+			{
+				depth += s[k].Is( "(" ) ? 1 : s[k].Is( ")" ) ? -1 : 0;
+				if( depth == 0 && s[k].Is( "," ) )
+					items.Add( new List<Tok>() );
+				else
+					items[items.Count - 1].Add( s[k] );
+			}
+			return items;
 		}
 
 		/// <summary>Reads a result into a table, typed as SQL Server returns it (a whole number that fits is an int)</summary>
