@@ -49,6 +49,21 @@ namespace SqlServerStandIn
 		static readonly HashSet<string> Keywords = new HashSet<string> { "WHERE", "GROUP", "ORDER", "HAVING", "UNION", "ON", "SET", "EXCEPT", "INTERSECT", "JOIN", "INNER", "LEFT", "RIGHT", "OUTER", "CROSS", "FULL", "AS", "SELECT", "VALUES", "LIMIT", "FROM", "WITH" };
 		static readonly Dictionary<string, string> TextTypes = new Dictionary<string, string> { { "NVARCHAR", "TEXT" }, { "VARCHAR", "TEXT" }, { "NTEXT", "TEXT" }, { "SYSNAME", "TEXT" }, { "UNIQUEIDENTIFIER", "TEXT" }, { "SQL_VARIANT", "" }, { "VARBINARY", "BLOB" }, { "IMAGE", "BLOB" } };
 
+		/// <summary>T-SQL's NEWID() as SQLite function: a new uniqueidentifier in its text form</summary>
+		[SqliteFunction( Name = "NEWID", Arguments = 0, FuncType = FunctionType.Scalar )]
+		public sealed class NewId : SqliteFunction
+		{
+			public override object Invoke( object[] args )
+			{
+				return Guid.NewGuid().ToString().ToUpperInvariant();
+			}
+		}
+
+		static TSql()
+		{
+			SqliteFunction.RegisterFunction( typeof( NewId ) );
+		}
+
 		/// <summary>Creates the sys.* catalog views that Core's statements probe, for one connection</summary>
 		public static void Prepare( SqliteConnection connection )
 		{
@@ -221,7 +236,7 @@ namespace SqlServerStandIn
 				if( newId > 0 )
 				{
 					column.RemoveRange( newId - 1, 4 );
-					after = "UPDATE " + table + " SET " + Translate( context, column.Take( 1 ).ToList() ) + " = lower(hex(randomblob(16)))";
+					after = "UPDATE " + table + " SET " + Translate( context, column.Take( 1 ).ToList() ) + " = NEWID()";
 				}
 				s = s.Take( add ).Concat( new[] { new Tok( "w", "ADD" ), new Tok( "w", "COLUMN" ) } ).Concat( column ).ToList();
 			}
@@ -255,6 +270,8 @@ namespace SqlServerStandIn
 			Dictionary<int, bool> from = new Dictionary<int, bool>();
 			int depth = 0;
 			string limit = null;
+			// a schema's table is named by its last part too, unless a table of that name stands beside it
+			HashSet<string> single = new HashSet<string>( s.Where( ( t, k ) => k > 0 && ( s[k - 1].Is( "FROM" ) || s[k - 1].Is( "JOIN" ) || s[k - 1].Is( "," ) ) && ( k + 1 == s.Count || !s[k + 1].Is( "." ) ) && ( k < 2 || !s[k - 1].Is( "." ) ) ).Select( Name ), StringComparer.OrdinalIgnoreCase );
 			Tok prev = null;
 			for( int k = 0; k < s.Count; k++ )
 			{
@@ -289,12 +306,14 @@ namespace SqlServerStandIn
 						string table = Table( parts );
 						sql.Append( Quote( table ) );
 						bool aliased = next != null && ( next.Is( "AS" ) || next.Kind == "q" || next.Kind == "w" && !Keywords.Contains( next.Up ) && !Starts.Contains( next.Up ) );
-						if( table.Contains( "." ) && !aliased && ( prev.Is( "FROM" ) || prev.Is( "JOIN" ) || prev.Is( "UPDATE" ) || prev.Is( "," ) ) )
+						if( table.Contains( "." ) && !aliased && !single.Contains( parts[parts.Count - 1] ) && ( prev.Is( "FROM" ) || prev.Is( "JOIN" ) || prev.Is( "UPDATE" ) || prev.Is( "," ) ) )
 							sql.Append( " AS " + Quote( parts[parts.Count - 1] ) );
 						sql.Append( ' ' );
 					}
+					else if( parts.Count > 2 )
+						sql.Append( Quote( Table( parts.Take( parts.Count - 1 ).ToList() ) ) + "." + Quote( parts[parts.Count - 1] ) + " " );
 					else
-						sql.Append( string.Join( ".", parts.Skip( Math.Max( 0, parts.Count - 2 ) ).Select( Quote ) ) + " " );
+						sql.Append( string.Join( ".", parts.Select( Quote ) ) + " " );
 					if( index && prev.Is( "ON" ) && head == "DROP" )
 						break;
 					prev = s[k];
@@ -302,9 +321,9 @@ namespace SqlServerStandIn
 				}
 				if( up == "ON" && index && head == "DROP" )
 					break;
-				if( next != null && next.Is( "(" ) && k + 2 < s.Count && s[k + 2].Is( ")" ) && ( up == "GETDATE" || up == "NEWID" || up == "USER_NAME" || up == "HOST_NAME" || up == "APP_NAME" ) )
+				if( next != null && next.Is( "(" ) && k + 2 < s.Count && s[k + 2].Is( ")" ) && ( up == "GETDATE" || up == "USER_NAME" || up == "HOST_NAME" || up == "APP_NAME" ) )
 				{
-					sql.Append( up == "GETDATE" ? "(datetime('now','localtime')) " : up == "NEWID" ? "(lower(hex(randomblob(16)))) " : up == "USER_NAME" ? "'dbo' " : up == "HOST_NAME" ? "'" + Environment.MachineName + "' " : "'Host' " );
+					sql.Append( up == "GETDATE" ? "(datetime('now','localtime')) " :  up == "USER_NAME" ? "'dbo' " : up == "HOST_NAME" ? "'" + Environment.MachineName + "' " : "'Host' " );
 					k += 2;
 				}
 				else if( up == "OBJECT_ID" && next != null && next.Is( "(" ) )

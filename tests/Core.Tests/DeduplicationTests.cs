@@ -1,0 +1,114 @@
+using System;
+using System.Data;
+using System.Linq;
+using SolreNia.Improve.Deduplication;
+using Xunit;
+
+namespace Core.Tests
+{
+	/// <summary>Known duplicates: Hans Meier ~ Hans Meyer, Eva Schulz ~ Eva Schultz; Otto Lang has none</summary>
+	[Collection( "Database" )]
+	public class DeduplicationTests
+	{
+		const string Ns = "SolreNia.Improve.Deduplication.";
+		static readonly string[] Partitioners = { "BlockingPartitioner", "WindowingPartitioner", "TokenizerPartitioner", "CanopyPartitioner" };
+		static readonly string[] Detectors = { "SimpleDetector", "FellegiSunterDetector", "MatchKeyDetector", "TFIDFDetector", "SoftTFIDFDetector" };
+
+		static void Persons( string table )
+		{
+			Database.Sql( "CREATE TABLE " + table + " (Name NVARCHAR(100), City NVARCHAR(100));" +
+				"INSERT INTO " + table + " VALUES ('Hans Meier', 'Berlin'), ('Hans Meyer', 'Berlin'), ('Eva Schulz', 'Potsdam'), ('Eva Schultz', 'Potsdam'), ('Otto Lang', 'Bonn')" );
+		}
+
+		static string[] Groups( string table )
+		{
+			return Database.Sql( "SELECT [q.Group] FROM " + table ).Rows.Cast<DataRow>().Select( r => r[0] as string ).ToArray();
+		}
+
+		static void AssertKnownDuplicates( string[] g, string what )
+		{
+			Assert.True( g[0] != null && g[0] == g[1] && g[2] != null && g[2] == g[3] && g[0] != g[2] && g[4] == null, what + ": " + string.Join( ",", g ) );
+		}
+
+		// J17: set up partitioners and detectors, describe and remove them
+		[Fact]
+		public void SetUp()
+		{
+			Persons( "SetUpPersons" );
+			foreach( string type in Partitioners )
+			{
+				SQLImproveDeduplicationPartitioner.DeduplicationBuildPartitioner( "SetUpPersons", "SUBSTRING(Name, 1, 3)", "Name, City", null, "SetUp" + type, Ns + type, "Core", "" );
+				Assert.Contains( "Partitioner = " + Ns + type, SQLImproveDeduplicationPartitioner.DeduplicationInfoPartitioner( "SetUp" + type ) );
+				if( type == "BlockingPartitioner" )
+					Assert.Equal( new object[] { "Han", "Han", "Eva", "Eva", "Ott" }, Database.Sql( "SELECT [q.MatchKey] FROM SetUpPersons" ).Rows.Cast<DataRow>().Select( r => r[0] ) );
+			}
+			foreach( string type in Detectors )
+			{
+				SQLImproveDeduplicationDetector.DeduplicationBuildDetector( "SetUp" + type, Ns + type, "Core", "Threshold=0.85" );
+				Assert.Contains( "Threshold = 0.85", SQLImproveDeduplicationDetector.DeduplicationInfoDetector( "SetUp" + type ) );
+			}
+			SQLImproveDeduplicationPartitioner.DeduplicationDeletePartitioner( "SetUpBlockingPartitioner" );
+			Assert.Equal( 2, Database.Sql( "SELECT * FROM SetUpPersons" ).Columns.Count );
+			Assert.Throws<ArgumentException>( () => SQLImproveDeduplicationPartitioner.DeduplicationInfoPartitioner( "SetUpBlockingPartitioner" ) );
+			SQLImproveDeduplicationDetector.DeduplicationDeleteDetector( "SetUpSimpleDetector" );
+			Assert.Throws<ArgumentException>( () => SQLImproveDeduplicationDetector.DeduplicationInfoDetector( "SetUpSimpleDetector" ) );
+			Assert.Throws<ArgumentException>( () => SQLImproveDeduplication.Deduplicate( "SetUpWindowingPartitioner", "SetUpSimpleDetector", null ) );
+		}
+
+		// J18: every partitioner with every detector finds the known duplicate groups
+		[Fact]
+		public void Run()
+		{
+			Persons( "RunPersons" );
+			foreach( string detector in Detectors )
+				SQLImproveDeduplicationDetector.DeduplicationBuildDetector( "Run" + detector, Ns + detector, "Core", detector == "SimpleDetector" ? "Threshold=0.85" : "" );
+			foreach( string partitioner in Partitioners )
+			{
+				SQLImproveDeduplicationPartitioner.DeduplicationBuildPartitioner( "RunPersons", "SUBSTRING(Name, 1, 3)", "Name, City", null, "Run" + partitioner, Ns + partitioner, "Core", "" );
+				foreach( string detector in Detectors )
+				{
+					SQLImproveDeduplication.Deduplicate( "Run" + partitioner, "Run" + detector, null );
+					AssertKnownDuplicates( Groups( "RunPersons" ), partitioner + " / " + detector );
+				}
+			}
+			// the rule-based partitioner groups by a rule over the pair a, b; the match-key detector takes its groups
+			SQLImproveDeduplicationPartitioner.DeduplicationBuildPartitioner( "RunPersons", "SUBSTRING(a.Name, 1, 3) = SUBSTRING(b.Name, 1, 3)", "Name, City", null, "RunRulebased", Ns + "RulebasedPartitioner", "Core", "" );
+			SQLImproveDeduplication.Deduplicate( "RunRulebased", "RunMatchKeyDetector", null );
+			AssertKnownDuplicates( Groups( "RunPersons" ), "RulebasedPartitioner" );
+		}
+
+		[Fact]
+		public void ThresholdAndTransitiveGroups()
+		{
+			Persons( "ThresholdPersons" );
+			SQLImproveDeduplicationPartitioner.DeduplicationBuildPartitioner( "ThresholdPersons", "City", "Name, City", null, "ThresholdBlocking", Ns + "BlockingPartitioner", "Core", "" );
+			SQLImproveDeduplicationDetector.DeduplicationBuildDetector( "Threshold99", Ns + "SimpleDetector", "Core", "Threshold=0.99" );
+			SQLImproveDeduplication.Deduplicate( "ThresholdBlocking", "Threshold99", null );
+			Assert.All( Groups( "ThresholdPersons" ), Assert.Null );
+
+			// A ~ B by the first field, B ~ C by the second, A and C not alike: one group of three, through comparators named by type
+			Database.Sql( "CREATE TABLE Transitive (Name NVARCHAR(10), Code NVARCHAR(10)); INSERT INTO Transitive VALUES ('x', '1'), ('x', '2'), ('y', '2'), ('z', '3')" );
+			SQLImproveDeduplicationPartitioner.DeduplicationBuildPartitioner( "Transitive", "'all'", "Name, Code", null, "TransitiveBlocking", Ns + "BlockingPartitioner", "Core", "" );
+			SQLImproveDeduplicationDetector.DeduplicationBuildDetector( "Half", Ns + "SimpleDetector", "Core", "Threshold=0.5" );
+			SQLImproveDeduplication.Deduplicate( "TransitiveBlocking", "Half", "SolreNia.Text.Matching.ExactTextMatching|SolreNia.Text.Matching.ExactTextMatching" );
+			string[] g = Groups( "Transitive" );
+			Assert.True( g[0] != null && g[0] == g[1] && g[1] == g[2] && g[3] == null, string.Join( ",", g ) );
+			Assert.Throws<ArgumentException>( () => SQLImproveDeduplication.Deduplicate( "TransitiveBlocking", "Half", "SolreNia.Text.Matching.ExactTextMatching" ) );
+		}
+
+		// incremental run: new records are compared with the old ones of their partition and take their group
+		[Fact]
+		public void IncrementalRun()
+		{
+			Persons( "OldPersons" );
+			SQLImproveDeduplicationPartitioner.DeduplicationBuildPartitioner( "OldPersons", "SUBSTRING(Name, 1, 3)", "Name, City", null, "IncrementalBlocking", Ns + "BlockingPartitioner", "Core", "" );
+			SQLImproveDeduplicationDetector.DeduplicationBuildDetector( "IncrementalSimple", Ns + "SimpleDetector", "Core", "Threshold=0.85" );
+			SQLImproveDeduplication.Deduplicate( "IncrementalBlocking", "IncrementalSimple", null );
+			string[] old = Groups( "OldPersons" );
+			Database.Sql( "CREATE TABLE NewPersons (Name NVARCHAR(100), City NVARCHAR(100)); INSERT INTO NewPersons VALUES ('Hans Maier', 'Berlin'), ('Karl Neu', 'Köln')" );
+			SQLImproveDeduplication.DeduplicateIncremental( "NewPersons", "IncrementalBlocking", "IncrementalSimple", null );
+			Assert.Equal( new[] { old[0], null }, Groups( "NewPersons" ) );
+			Assert.Equal( old, Groups( "OldPersons" ) );
+		}
+	}
+}
