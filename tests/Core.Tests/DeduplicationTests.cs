@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Core.Tests
 {
-	/// <summary>Known duplicates: Hans Meier ~ Hans Meyer, Eva Schulz ~ Eva Schultz; Otto Lang has none</summary>
+	/// <summary>Known duplicates, in the order of the names: Eva Schultz ~ Eva Schulz, Hans Meier ~ Hans Meyer; Otto Lang has none</summary>
 	[Collection( "Database" )]
 	public class DeduplicationTests
 	{
@@ -22,7 +22,7 @@ namespace Core.Tests
 
 		static string[] Groups( string table )
 		{
-			return Database.Sql( "SELECT [q.Group] FROM " + table ).Rows.Cast<DataRow>().Select( r => r[0] as string ).ToArray();
+			return Database.Sql( "SELECT [q.Group] FROM " + table + " ORDER BY Name" ).Rows.Cast<DataRow>().Select( r => r[0] as string ).ToArray();
 		}
 
 		static void AssertKnownDuplicates( string[] g, string what )
@@ -40,7 +40,7 @@ namespace Core.Tests
 				SQLImproveDeduplicationPartitioner.DeduplicationBuildPartitioner( "SetUpPersons", "SUBSTRING(Name, 1, 3)", "Name, City", null, "SetUp" + type, Ns + type, "Core", "" );
 				Assert.Contains( "Partitioner = " + Ns + type, SQLImproveDeduplicationPartitioner.DeduplicationInfoPartitioner( "SetUp" + type ) );
 				if( type == "BlockingPartitioner" )
-					Assert.Equal( new object[] { "Han", "Han", "Eva", "Eva", "Ott" }, Database.Sql( "SELECT [q.MatchKey] FROM SetUpPersons" ).Rows.Cast<DataRow>().Select( r => r[0] ) );
+					Assert.Equal( new object[] { "Eva", "Eva", "Han", "Han", "Ott" }, Database.Sql( "SELECT [q.MatchKey] FROM SetUpPersons ORDER BY Name" ).Rows.Cast<DataRow>().Select( r => r[0] ) );
 			}
 			foreach( string type in Detectors )
 			{
@@ -107,7 +107,7 @@ namespace Core.Tests
 			string[] old = Groups( "OldPersons" );
 			Database.Sql( "CREATE TABLE NewPersons (Name NVARCHAR(100), City NVARCHAR(100)); INSERT INTO NewPersons VALUES ('Hans Maier', 'Berlin'), ('Karl Neu', 'Köln')" );
 			SQLImproveDeduplication.DeduplicateIncremental( "NewPersons", "IncrementalBlocking", "IncrementalSimple", null );
-			Assert.Equal( new[] { old[0], null }, Groups( "NewPersons" ) );
+			Assert.Equal( new[] { old[2], null }, Groups( "NewPersons" ) );
 			Assert.Equal( old, Groups( "OldPersons" ) );
 		}
 	}
