@@ -135,7 +135,7 @@ namespace SqlServerStandIn
 			if( first == "CREATE" && current.Count > 1 && current[1].Is( "TRIGGER" ) )
 				return false;
 			if( word == "SELECT" )
-				return !( last.Is( "UNION" ) || last.Is( "ALL" ) || last.Is( "AS" ) || last.Is( "EXCEPT" ) || last.Is( "INTERSECT" ) || first == "INSERT" && !current.Any( t => t.Is( "VALUES" ) || t.Is( "SELECT" ) ) );
+				return !( first == "WITH" || last.Is( "UNION" ) || last.Is( "ALL" ) || last.Is( "AS" ) || last.Is( "EXCEPT" ) || last.Is( "INTERSECT" ) || first == "INSERT" && !current.Any( t => t.Is( "VALUES" ) || t.Is( "SELECT" ) ) );
 			if( word == "SET" )
 				return first != "UPDATE";
 			if( word == "DROP" )

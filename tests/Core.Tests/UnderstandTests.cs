@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlTypes;
+using System.Linq;
+using System.Reflection;
+using SolreNia.Understand.Dependencies;
+using SolreNia.Understand.Properties;
+using SolreNia.Understand.Rules;
+using Xunit;
+
+namespace Core.Tests
+{
+	[Collection( "Database" )]
+	public class UnderstandTests
+	{
+		static UnderstandTests()
+		{
+			Database.Sql( "CREATE TABLE Dept (DeptId INT, DeptName NVARCHAR(50)); INSERT INTO Dept VALUES (1, 'Sales'), (2, 'IT'), (3, 'HR');" +
+				"CREATE TABLE Emp (EmpId INT, EmpName NVARCHAR(50), DeptId INT, Salary INT, Bonus INT, Hired DATETIME, Quit DATETIME);" +
+				"INSERT INTO Emp VALUES (1, 'Ann', 1, 5000, 500, '2020-01-01', '2021-01-01'), (2, 'Bob', 1, 6000, 600, '2020-02-01', '2022-01-01')," +
+				"(3, 'Cid', 2, 7000, 700, '2020-03-01', '2023-01-01'), (4, 'Dan', 9, 8000, 8000, '2020-04-01', NULL)" );
+		}
+
+		// J23: primary keys: share of distinct values; foreign keys: shared values and the values of one side only
+		[Fact]
+		public void FindKeys()
+		{
+			List<PrimaryKeyItem> keys = SQLUnderstandPrimaryKey.PrimaryKeyAnalyse( "Emp", "EmpId, DeptId", null ).Cast<PrimaryKeyItem>().ToList();
+			Assert.Equal( new[] { "EmpId, DeptId", "EmpId" }, keys.Select( k => k.Columns ) );
+			Assert.All( keys, k => Assert.Equal( 1, k.Ratio ) );
+			PrimaryKeyItem dept = SQLUnderstandPrimaryKey.PrimaryKey( "Emp", "DeptId", null, "SolreNia.Understand.Dependencies.PrimaryKeyAnalyse", "Core", "Threshold=0.5" ).Cast<PrimaryKeyItem>().Single();
+			Assert.Equal( 3.0 / 4, dept.Ratio );
+
+			// Emp.DeptId (1, 1, 2, 9) -> Dept.DeptId (1, 2, 3): 3 shared rows, 9 and 3 on one side only: 3 / 5
+			ForeignKeyItem fk = SQLUnderstandForeignKey.ForeignKeyAnalyse( "Emp", "DeptId", null, "Dept", "DeptId", null ).Cast<ForeignKeyItem>().Single();
+			Assert.Equal( "Emp.DeptId <==> Dept.DeptId", fk.Relation );
+			Assert.Equal( new int?[] { 3, 1, 1 }, new[] { fk.SharedValues, fk.LeftValues, fk.RightValues } );
+			Assert.Equal( 0.6, fk.Ratio, 10 );
+			Assert.Equal( new[] { "Emp.EmpId <==> Dept.DeptId" }, SQLUnderstandForeignKey.ForeignKey( "Emp", "EmpId, DeptId", null, "Dept", "DeptId", null, "SolreNia.Understand.Dependencies.ForeignKeyAnalyse", "Core", "Threshold=0.7" ).Cast<ForeignKeyItem>().Select( f => f.Relation ) );
+			Assert.Equal( new[] { "Emp.DeptId <==> Dept.DeptId", "Emp.DeptId <==> Dept.DeptName" }, SQLUnderstandForeignKey.ForeignKeyTextMatchingAnalyse( "Emp", "EmpId, DeptId", null, "Dept", "DeptId, DeptName", null ).Cast<ForeignKeyItem>().Select( f => f.Relation ) );
+		}
+
+		// J24: Salary >= Bonus in 4 of 4 rows, Hired < Quit in 3 of 3 (NULL left out), Salary > Bonus in 3 of 4
+		[Fact]
+		public void InduceRules()
+		{
+			List<LearnedRule> rules = SQLUnderstandRules.RuleInductionOperator( "Emp", "Salary, Bonus, Hired, Quit", null ).Cast<LearnedRule>().ToList();
+			Assert.Equal( new[] { "[Salary] >= [Bonus]", "[Hired] < [Quit]" }, rules.Select( r => r.Rule ) );
+			Assert.Equal( new int?[] { 4, 3 }, rules.Select( r => r.Frequency ) );
+			Assert.All( rules, r => Assert.Equal( 1, r.Support ) );
+			rules = SQLUnderstandRules.RuleInduction( "Emp", "Salary, Bonus", null, "SolreNia.Understand.Rules.OperatorRuleInduction", "Core", "MinSupport=0.5" ).Cast<LearnedRule>().ToList();
+			Assert.Equal( "[Salary] > [Bonus]", rules.Single().Rule );
+			Assert.Equal( 0.75, rules.Single().Support );
+			Assert.Null( rules.Single().Confidence );
+		}
+
+		// J22: the property lists open a SqlConnection of their own, which no stand-in serves; the properties that
+		// DataPropertyListGeneric gathers (Core's exported IDataProperty types) and the fill-row methods run here
+		[Fact]
+		public void ProfileParts()
+		{
+			Type[] types = typeof( IDataProperty ).Assembly.GetExportedTypes().Where( t => !t.IsAbstract && !t.IsInterface && t.GetInterface( "IDataProperty" ) != null ).ToArray();
+			Dictionary<string, string> figures = new Dictionary<string, string>();
+			foreach( Type type in types )
+			{
+				IDataProperty property = (IDataProperty)Activator.CreateInstance( type );
+				foreach( object value in new object[] { 2, 4, null, 4 } )
+					property.Process( value );
+				figures[property.Name] = property.Terminate().ToString();
+			}
+			Assert.Equal( "1", figures["Common.CountNull"] );
+			Assert.Equal( "2", figures["Common.UniqueCount"] );
+			Assert.Equal( "10", figures["Number.Sum"] );
+
+			object[] row = { new DataItem( "Salary", "Number.Sum", "10", "Sum.", "SumProperty" ), null, null, null, null, null };
+			typeof( SQLUnderstandDataProperties ).GetMethod( "fillRow", BindingFlags.NonPublic | BindingFlags.Static ).Invoke( null, row );
+			Assert.Equal( new object[] { new SqlString( "Salary" ), new SqlString( "Number.Sum" ), new SqlString( "10" ), new SqlString( "Sum." ), new SqlString( "SumProperty" ) }, row.Skip( 1 ) );
+			row = new object[] { new SchemaItem( "Salary", "DataType", "System.Int32", "Type" ), null, null, null, null };
+			typeof( SQLUnderstandSchemaProperties ).GetMethod( "fillRow", BindingFlags.NonPublic | BindingFlags.Static ).Invoke( null, row );
+			Assert.Equal( new SqlString( "System.Int32" ), row[3] );
+		}
+	}
+}
