@@ -1,7 +1,8 @@
 // Part of the SQL Server stand-in: runs a T-SQL batch on SQLite. It splits the batch into statements,
 // runs IF/ELSE and BEGIN..END itself and rewrites the T-SQL forms that Core sends (three-part and
 // bracketed names, sys.* catalog views, OBJECT_ID, TOP, GETDATE, NEWID, NVARCHAR(MAX), COLLATE,
-// ALTER TABLE ADD with a NEWID() default, DROP INDEX .. ON, OPENROWSET(BULK ..), SET PARSEONLY).
+// ALTER TABLE ADD with a NEWID() default, DROP INDEX .. ON, OPENROWSET(BULK ..), SET PARSEONLY, DECLARE/SET of
+// variables, SELECT .. INTO, DEFAULT in VALUES) and serves the assembly's own table-valued functions.
 // A schema s of catalog q becomes the table name prefix "s.": q.Repository.Rules is "Repository.Rules".
 using System;
 using System.Collections.Generic;
@@ -165,8 +166,11 @@ namespace SqlServerStandIn
 			{
 				// With PARSEONLY on, the condition and both branches are only compiled
 				string condition = "SELECT CASE WHEN " + Translate( context, s.Skip( 1 ).ToList() ) + " THEN 1 ELSE 0 END";
-				bool parse = context.Owner.ParseOnly;
-				bool value = run && ( parse ? Execute( context, "EXPLAIN " + condition ) != 0 : Convert.ToInt64( Query( context, condition ).Rows[0][0] ) == 1 );
+				bool parse = context.Owner.ParseOnly, value = false;
+				if( run && parse )
+					Execute( context, "EXPLAIN " + condition );
+				else if( run )
+					value = Convert.ToInt64( Query( context, condition ).Rows[0][0] ) == 1;
 				Unit( context, statements, ref i, run && ( value || parse ) );
 				if( i < statements.Count && statements[i].Count == 1 && statements[i][0].Is( "ELSE" ) )
 				{
@@ -314,8 +318,6 @@ namespace SqlServerStandIn
 						sql.Append( Quote( Table( parts.Take( parts.Count - 1 ).ToList() ) ) + "." + Quote( parts[parts.Count - 1] ) + " " );
 					else
 						sql.Append( string.Join( ".", parts.Select( Quote ) ) + " " );
-					if( index && prev.Is( "ON" ) && head == "DROP" )
-						break;
 					prev = s[k];
 					continue;
 				}
@@ -323,7 +325,7 @@ namespace SqlServerStandIn
 					break;
 				if( next != null && next.Is( "(" ) && k + 2 < s.Count && s[k + 2].Is( ")" ) && ( up == "GETDATE" || up == "USER_NAME" || up == "HOST_NAME" || up == "APP_NAME" ) )
 				{
-					sql.Append( up == "GETDATE" ? "(datetime('now','localtime')) " :  up == "USER_NAME" ? "'dbo' " : up == "HOST_NAME" ? "'" + Environment.MachineName + "' " : "'Host' " );
+					sql.Append( up == "GETDATE" ? "(datetime('now','localtime')) " : up == "USER_NAME" ? "'dbo' " : up == "HOST_NAME" ? "'" + Environment.MachineName + "' " : "'Host' " );
 					k += 2;
 				}
 				else if( up == "OBJECT_ID" && next != null && next.Is( "(" ) )
@@ -367,7 +369,7 @@ namespace SqlServerStandIn
 			return sql.ToString().Trim();
 		}
 
-		/// <summary>OPENROWSET(BULK 'file', SINGLE_BLOB) gives the file's bytes as one row</summary>
+		/// <summary>OPENROWSET(BULK 'file', SINGLE_BLOB) gives the file's bytes as one row; another function is the assembly's</summary>
 		static int TableFunction( Context context, List<Tok> s, int k, List<string> parts, StringBuilder sql )
 		{
 			int close = k + 1, depth = 0;
