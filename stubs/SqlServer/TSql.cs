@@ -60,19 +60,30 @@ namespace SqlServerStandIn
 			}
 		}
 
+		/// <summary>SQL Server's case-insensitive collation: compares by the culture, ignoring case, also beyond A-Z</summary>
+		[SqliteFunction( Name = "CI", FuncType = FunctionType.Collation )]
+		public sealed class CaseInsensitive : SqliteFunction
+		{
+			public override int Compare( string param1, string param2 )
+			{
+				return string.Compare( param1, param2, StringComparison.CurrentCultureIgnoreCase );
+			}
+		}
+
 		static TSql()
 		{
 			SqliteFunction.RegisterFunction( typeof( NewId ) );
+			SqliteFunction.RegisterFunction( typeof( CaseInsensitive ) );
 		}
 
 		/// <summary>Creates the sys.* catalog views that Core's statements probe, for one connection</summary>
 		public static void Prepare( SqliteConnection connection )
 		{
 			Execute( connection,
-				"CREATE TEMP VIEW \"sys.objects\" AS SELECT name COLLATE NOCASE AS name, name COLLATE NOCASE AS object_id, CASE type WHEN 'table' THEN 'U' WHEN 'view' THEN 'V' ELSE 'TR' END AS type FROM main.sqlite_master WHERE type IN ('table','view','trigger');" +
-				"CREATE TEMP VIEW \"sys.columns\" AS SELECT m.name COLLATE NOCASE AS object_id, c.name COLLATE NOCASE AS name FROM main.sqlite_master m, pragma_table_info(m.name) c WHERE m.type IN ('table','view');" +
-				"CREATE TEMP VIEW \"sys.indexes\" AS SELECT name COLLATE NOCASE AS name, tbl_name COLLATE NOCASE AS object_id FROM main.sqlite_master WHERE type = 'index';" +
-				"CREATE TEMP VIEW \"sys.triggers\" AS SELECT name COLLATE NOCASE AS name, name COLLATE NOCASE AS object_id FROM main.sqlite_master WHERE type = 'trigger';" );
+				"CREATE TEMP VIEW \"sys.objects\" AS SELECT name COLLATE CI AS name, name COLLATE CI AS object_id, CASE type WHEN 'table' THEN 'U' WHEN 'view' THEN 'V' ELSE 'TR' END AS type FROM main.sqlite_master WHERE type IN ('table','view','trigger');" +
+				"CREATE TEMP VIEW \"sys.columns\" AS SELECT m.name COLLATE CI AS object_id, c.name COLLATE CI AS name FROM main.sqlite_master m, pragma_table_info(m.name) c WHERE m.type IN ('table','view');" +
+				"CREATE TEMP VIEW \"sys.indexes\" AS SELECT name COLLATE CI AS name, tbl_name COLLATE CI AS object_id FROM main.sqlite_master WHERE type = 'index';" +
+				"CREATE TEMP VIEW \"sys.triggers\" AS SELECT name COLLATE CI AS name, name COLLATE CI AS object_id FROM main.sqlite_master WHERE type = 'trigger';" );
 		}
 
 		/// <summary>Runs a batch; its @variables start with the parameters' values and hand on to the output parameters</summary>
@@ -121,7 +132,7 @@ namespace SqlServerStandIn
 					cases++;
 				else if( t.Is( "END" ) && cases > 0 )
 					cases--;
-				else if( depth == 0 && Starts.Contains( t.Up ?? "" ) && current.Count > 0 && StartsStatement( current, t.Up ) )
+				else if( depth == 0 && cases == 0 && Starts.Contains( t.Up ?? "" ) && current.Count > 0 && StartsStatement( current, t.Up ) )
 					Flush( statements, ref current );
 				current.Add( t );
 			}
@@ -210,19 +221,25 @@ namespace SqlServerStandIn
 				return;
 			}
 			int into = s.FindIndex( t => t.Is( "INTO" ) );
+			string after = null;
 			if( head == "SELECT" && into > 0 )
 			{
-				// SELECT .. INTO t FROM ..: CREATE TABLE t AS SELECT .. FROM ..
+				// SELECT .. INTO t FROM ..: CREATE TABLE t with the source columns' declared types, then INSERT INTO t SELECT ..
 				int end = into + 2;
 				while( end < s.Count && s[end].Is( "." ) )
 					end += 2;
-				s = new[] { new Tok( "w", "CREATE" ), new Tok( "w", "TABLE" ) }.Concat( s.Skip( into + 1 ).Take( end - into - 1 ) ).Concat( new[] { new Tok( "w", "AS" ) } ).Concat( s.Take( into ) ).Concat( s.Skip( end ) ).ToList();
+				string select = Translate( context, s.Take( into ).Concat( s.Skip( end ) ).ToList() );
+				s = new[] { new Tok( "w", "CREATE" ), new Tok( "w", "TABLE" ) }.Concat( s.Skip( into + 1 ).Take( end - into - 1 ) ).ToList();
+				string table = Translate( context, s ).Substring( "CREATE TABLE ".Length );
+				using( SqliteCommand command = Command( context, select ) )
+				using( SqliteDataReader reader = command.ExecuteReader( CommandBehavior.SchemaOnly ) )
+					s.Add( new Tok( "p", "(" + string.Join( ", ", Enumerable.Range( 0, reader.FieldCount ).Select( i => Quote( reader.GetName( i ) ) + " " + reader.GetDataTypeName( i ) ) ) + ")" ) );
+				after = "INSERT INTO " + table + select;
 			}
 			if( head == "INSERT" && s.Any( t => t.Is( "DEFAULT" ) ) )
 				s = LeaveOutDefaults( s );
 			if( head == "CREATE" && s.Count > 1 && s[1].Is( "TRIGGER" ) || head == "DISABLE" || head == "ENABLE" )
 				throw new NotSupportedException( "Triggers are not rebuilt by the SQL Server stand-in." );
-			string after = null;
 			int add = s.FindIndex( t => t.Is( "ADD" ) );
 			if( head == "ALTER" && add > 0 )
 			{
@@ -325,14 +342,14 @@ namespace SqlServerStandIn
 					break;
 				if( next != null && next.Is( "(" ) && k + 2 < s.Count && s[k + 2].Is( ")" ) && ( up == "GETDATE" || up == "USER_NAME" || up == "HOST_NAME" || up == "APP_NAME" ) )
 				{
-					sql.Append( up == "GETDATE" ? "(datetime('now','localtime')) " : up == "USER_NAME" ? "'dbo' " : up == "HOST_NAME" ? "'" + Environment.MachineName + "' " : "'Host' " );
+					sql.Append( up == "GETDATE" ? "(datetime('now','localtime')) " : up == "USER_NAME" ? "'" + Environment.UserName.Replace( "'", "''" ) + "' " : "'" + ( up == "HOST_NAME" ? Environment.MachineName : AppDomain.CurrentDomain.FriendlyName ).Replace( "'", "''" ) + "' " );
 					k += 2;
 				}
 				else if( up == "OBJECT_ID" && next != null && next.Is( "(" ) )
 				{
 					// OBJECT_ID('name' [, 'type']) is the table's name in SQLite, or NULL
 					int close = s.FindIndex( k, x => x.Is( ")" ) );
-					sql.Append( "(SELECT name FROM sqlite_master WHERE name = '" + Table( SplitName( Literal( s[k + 2] ) ) ).Replace( "'", "''" ) + "' COLLATE NOCASE) " );
+					sql.Append( "(SELECT name FROM sqlite_master WHERE name = '" + Table( SplitName( Literal( s[k + 2] ) ) ).Replace( "'", "''" ) + "' COLLATE CI) " );
 					k = close;
 				}
 				else if( up == "TOP" )
@@ -343,12 +360,12 @@ namespace SqlServerStandIn
 				}
 				else if( up == "COLLATE" )
 				{
-					sql.Append( "COLLATE NOCASE " );
+					sql.Append( "COLLATE CI " );
 					k++;
 				}
 				else if( up != null && TextTypes.ContainsKey( up ) )
 				{
-					sql.Append( TextTypes[up] + ( ddl && TextTypes[up] == "TEXT" && !s.Skip( k + 1 ).Take( 5 ).Any( x => x.Is( "COLLATE" ) ) ? " COLLATE NOCASE " : " " ) );
+					sql.Append( TextTypes[up] + ( ddl && TextTypes[up] == "TEXT" && !s.Skip( k + 1 ).Take( 5 ).Any( x => x.Is( "COLLATE" ) ) ? " COLLATE CI " : " " ) );
 					if( next != null && next.Is( "(" ) )
 						k += 3;
 				}

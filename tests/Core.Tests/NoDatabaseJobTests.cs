@@ -80,6 +80,8 @@ namespace Core.Tests
 			Assert.Equal( "7", Sql.Aggregate<SQLUnderstandRangeProperty>( values ) );
 			Assert.Equal( "40", Sql.Aggregate<SQLUnderstandSumProperty>( values ) );
 			Assert.StartsWith( "0.00 % (30.10 %) | 12.50 % (17.60 %)", (string)Sql.Aggregate<SQLUnderstandBenfordsLawProperty>( values ) );
+			Assert.Equal( "1", Sql.Aggregate<SQLUnderstandMinDecimalPlacesProperty>( 1.25, 2.5, 3.125 ) );
+			Assert.Equal( "3", Sql.Aggregate<SQLUnderstandMaxDecimalPlacesProperty>( 1.25, 2.5, 3.125 ) );
 			Assert.Equal( "3", Sql.Aggregate<SQLUnderstandMaxTextLengthProperty>( "a b", "abc", null, "", "xy" ) );
 			Assert.Equal( "1", Sql.Aggregate<SQLUnderstandBlankCountProperty>( "a b", "abc", null, "", "xy" ) );
 			string prefix = "{SolreNia.Understand.Properties.MaxProperty|Core|MaxCount=2}";

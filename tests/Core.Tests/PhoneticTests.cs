@@ -16,6 +16,7 @@ namespace Core.Tests
 			Assert.Equal( "3412", SQLTextEncoder.PhoneticCologne( "Wikipedia" ).Value );
 			Assert.Equal( "SM0", SQLTextEncoder.PhoneticDoubleMetaphone( "Smith" ).Value );
 			Assert.Equal( "XMT", SQLTextEncoder.PhoneticDoubleMetaphone( "Schmidt" ).Value );
+			Assert.Equal( "KMST", SQLTextEncoder.PhoneticDoubleMetaphone( "Chemistry" ).Value );
 			Assert.True( SQLTextEncoder.PhoneticSoundex( null ).IsNull );
 		}
 	}

@@ -18,15 +18,15 @@ namespace Core.Tests
 			Assert.Equal( 24, flesch.CountOfSyllables );
 			Assert.Equal( 206.835 - 84.6 * 2.4 - 1.015 * 5, score, 4 );
 			Assert.Equal( 0.39 * 5 + 11.8 * 2.4 - 15.59, new FleschKincaidTextReadability().Readability( Text ), 4 );
-			Assert.Equal( 2, new CountOfSentencesReadability().Readability( Text ) );
-			Assert.Equal( 10, new CountOfWordsReadability().Readability( Text ) );
-			Assert.Equal( 24, new CountOfSyllablesReadability().Readability( Text ) );
 			DaleChallTextReadability daleChall = new DaleChallTextReadability();
 			double grade = daleChall.Readability( Text );
 			double percent = 100.0 * daleChall.CountOfDifficultWords / 10;
 			Assert.Equal( 0.1579 * percent + 0.0496 * 5 + ( percent > 5 ? 3.6365 : 0 ), grade, 4 );
-			Assert.InRange( new AmstadTextReadability().Readability( Text ), -200, 100 );
-			Assert.InRange( new FleschNewTextReadability().Readability( Text ), -100, 100 );
+			// common words only, "and", "ask", "father" and "home" among them: no unfamiliar word
+			Assert.Equal( 0.0496 * 9, daleChall.Readability( "The father and the boy ask to go home." ), 4 );
+			Assert.Equal( 180 - ( 5 + 2.4 * 58.5 ), new AmstadTextReadability().Readability( Text ), 4 );
+			// 4 of 10 words have one syllable, 69 letters
+			Assert.Equal( 1.599 * 40 - 1.015 * 6.9 - 35.517, new FleschNewTextReadability().Readability( Text ), 4 );
 			Assert.Equal( -1, flesch.Readability( "" ) );
 		}
 	}

@@ -11,10 +11,14 @@ namespace Core.Tests
 		[Fact]
 		public void DictionaryStandardising()
 		{
-			Database.Sql( "INSERT INTO q.Repository.stdStopwords VALUES ('the', '', NULL), ('Str', 'Strasse', NULL);" +
-				"INSERT INTO q.Repository.stdNamedEntity VALUES ('Hans', 'FirstName', NULL), ('Müller', 'LastName', NULL), ('^[0-9]{5}$', 'ZipCode', '.Regex')" );
+			Database.Sql( "INSERT INTO q.Repository.stdStopwords VALUES ('the', '', NULL), ('Str', 'Strasse', NULL), ('über', '', NULL);" +
+				"INSERT INTO q.Repository.stdNamedEntity VALUES ('Hans', 'FirstName', NULL), ('Müller', 'LastName', NULL), ('^[0-9]{5}$', 'ZipCode', '.Regex'), ('Rom', 'LastName', NULL), ('Rom', 'City', NULL)" );
 			Assert.Equal( "Main Strasse ", SQLTextEncoder.PreparerRemoveStopwords( "the Main Str" ).Value );
-			Assert.Equal( "{FirstName} {LastName} {ZipCode} {Unknown} ", SQLTextEncoder.PatternsNamedEntity( "Hans Müller 12345 Berlin" ).Value );
+			Assert.Equal( "Brücke den Weg ", SQLTextEncoder.PreparerRemoveStopwords( "Brücke ÜBER den Weg" ).Value );
+			Assert.Equal( "{FirstName}{LastName}{ZipCode}{Unknown}", SQLTextEncoder.PatternsNamedEntity( "Hans Müller 12345 Berlin" ).Value );
+			// Rom is a last name or a city: the meaning that no other word of the text has taken
+			Assert.Equal( "{FirstName}{LastName}{City}", SQLTextEncoder.PatternsNamedEntity( "Hans Müller Rom" ).Value );
+			Assert.Equal( "Hans", new NamedEntityPatternEncoder { ExtractValue = "FirstName" }.Encode( "Müller Hans Rom" ) );
 		}
 
 		// J8: distance of zip codes from q.Repository.sysGeoData (Berlin 10115 - Potsdam 14467: about 27 km)

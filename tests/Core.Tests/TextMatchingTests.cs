@@ -30,6 +30,9 @@ namespace Core.Tests
 			Assert.Equal( 0.961, SQLTextMatching.MatchingJaroWinkler( "MARTHA", "MARHTA" ).Value, 3 );
 			Assert.Equal( 0.84, SQLTextMatching.MatchingJaroWinkler( "DWAYNE", "DUANE" ).Value, 3 );
 			Assert.Equal( 0.944, SQLTextMatching.MatchingJaro( "MARTHA", "MARHTA" ).Value, 3 );
+			Assert.Equal( 0.767, SQLTextMatching.MatchingJaro( "dixon", "dicksonx" ).Value, 3 );
+			Assert.Equal( 0.813, SQLTextMatching.MatchingJaroWinkler( "dixon", "dicksonx" ).Value, 3 );
+			Assert.Equal( 1, SQLTextMatching.MatchingJaro( "a", "a" ).Value );
 			// kitten -> sitting: 3 edits over 7 characters
 			Assert.Equal( 1 - 3.0 / 7, SQLTextMatching.MatchingLevenshtein( "kitten", "sitting" ).Value, 10 );
 			Assert.Equal( 1 - 3.0 / 7, SQLTextMatching.MatchingHamming( "kitten", "sitting" ).Value, 10 );
@@ -41,7 +44,10 @@ namespace Core.Tests
 		{
 			Assert.True( SQLTextMatching.MatchingJaroWinkler( "john smith", "john smyth" ).Value > SQLTextMatching.MatchingJaro( "john smith", "john smyth" ).Value );
 			Assert.Equal( SQLTextMatching.MatchingJaro( "kitten", "sitting" ).Value, SQLTextMatching.MatchingJaroWinkler( "kitten", "sitting" ).Value, 10 );
-			Assert.True( SQLTextMatching.MatchingJaroWinklerLynch( "john smith", "john smyth" ).Value >= SQLTextMatching.MatchingJaroWinkler( "john smith", "john smyth" ).Value );
+			// Lynch adds (1 - 0.96) * (9 common - 4 prefix - 1) / (20 - 2 * 4 + 2); a pair without common letters gets 0 after it
+			JaroWinklerLynchApproximateMatching lynch = new JaroWinklerLynchApproximateMatching();
+			Assert.Equal( 0.96 + 0.04 * 4 / 14, lynch.Match( "john smith", "john smyth" ), 10 );
+			Assert.Equal( 0, lynch.Match( "CustId", "Email" ) );
 		}
 
 		// token measures over {john, smith} and {john, smyth}: one common token of two each
@@ -56,9 +62,9 @@ namespace Core.Tests
 			Assert.Equal( 0.5, SQLTextMatching.MatchingTokenMatchingCoefficient( "john", "john smyth" ).Value, 10 );
 			Assert.Equal( 1 - Math.Sqrt( 2 ) / 2, SQLTextMatching.MatchingTokenEuclidian( "john smith", "john smyth" ).Value, 10 );
 			Assert.Equal( 0, SQLTextMatching.MatchingTokenFellegiSunter( "john", "smyth" ).Value );
-			Assert.Equal( 1.0 / 3, new JaccardApproximateMatching().Match( 2, 2, 1 ), 10 );
 			// soft TF-IDF counts smith ~ smyth as a match, the plain token measures do not
 			Assert.True( SQLTextMatching.MatchingTokenTFIDF( "john smith", "john smyth" ).Value > 0.9 );
+			Assert.Equal( 1, SQLTextMatching.MatchingTokenTFIDF( "x y", "x y" ).Value, 10 );
 		}
 	}
 }

@@ -134,7 +134,6 @@ namespace SolreNia.Text.Encoder
                                     if (((i == 0) && (TextTools.IsStringAt(text, i + 1, new string[] { "HARAC", "HARIS" }) || TextTools.IsStringAt(text, i + 1, new string[] { "HOR", "HYM", "HIA", "HEM" }))) && !TextTools.IsStringAt(text, 0, new string[] { "CHORE" }))
                                     {
                                         add("K");
-                                        i += 2;
                                     }
                                     else if ((TextTools.IsStringAt(text, 0, new string[] { "VAN ", "VON " }) || TextTools.IsStringAt(text, 0, new string[] { "SCH" })) || TextTools.IsStringAt(text, i - 2, new string[] { "ORCHES", "ARCHIT", "ORCHID" }) || TextTools.IsCharAt(text, i + 2, "TS") || ((TextTools.IsCharAt(text, i - 1, "AOUE") || (i == 0)) && TextTools.IsCharAt(text, i + 2, "LRNMBHFVW ")))
                                     {

@@ -60,6 +60,14 @@ namespace SolreNia.Text.Encoder
 
 
 
+		// Der ganze Text geht an DoEncode: es zerlegt ihn selbst und vergibt die Bedeutungen über alle Wörter
+		public override string Encode( string text )
+		{
+			if( text == null || text.Length <= 0 )
+				return text;
+			return DoEncode( text );
+		}
+
 		protected override string DoEncode(string text)
 		{
 			string[] tokenList = null;

@@ -15,6 +15,7 @@ namespace SolreNia.Text.Matching
 		#region implementation
 		protected override double DoMatch( string text1, string text2 ) 
 		{
+			_common = 0;
 			int midlength = halfLengthOfShorter( text1, text2 );
 			string common1 = commonChars( text1, text2, midlength );
 			string common2 = commonChars( text2, text1, midlength );
@@ -37,7 +38,7 @@ namespace SolreNia.Text.Matching
 		#region private helper functions
 		int halfLengthOfShorter( string text1, string text2 ) 
 		{
-			return Math.Min( text1.Length, text2.Length ) / 2;
+			return ( Math.Min( text1.Length, text2.Length ) + 1 ) / 2;
 		}
 
 		string commonChars( string text1, string text2, int halflen ) 

@@ -34,7 +34,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("address");
             _wordList.Add("admire");
             _wordList.Add("adventure");
-            _wordList.Add("afar  afraid");
+            _wordList.Add("afar");
+            _wordList.Add("afraid");
             _wordList.Add("after");
             _wordList.Add("afternoon");
             _wordList.Add("afterward");
@@ -54,7 +55,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("airplane");
             _wordList.Add("airport");
             _wordList.Add("airship");
-            _wordList.Add("airy  alarm");
+            _wordList.Add("airy");
+            _wordList.Add("alarm");
             _wordList.Add("alike");
             _wordList.Add("alive");
             _wordList.Add("all");
@@ -74,7 +76,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("among");
             _wordList.Add("amount");
             _wordList.Add("an");
-            _wordList.Add("and angel");
+            _wordList.Add("and");
+            _wordList.Add("angel");
             _wordList.Add("anger");
             _wordList.Add("angry");
             _wordList.Add("animal");
@@ -94,7 +97,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("apiece");
             _wordList.Add("appear");
             _wordList.Add("apple");
-            _wordList.Add("April apron");
+            _wordList.Add("April");
+            _wordList.Add("apron");
             _wordList.Add("are");
             _wordList.Add("aren't");
             _wordList.Add("arise");
@@ -114,7 +118,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("ash");
             _wordList.Add("ashes");
             _wordList.Add("aside");
-            _wordList.Add("ask asleep");
+            _wordList.Add("ask");
+            _wordList.Add("asleep");
             _wordList.Add("at");
             _wordList.Add("ate");
             _wordList.Add("attack");
@@ -180,7 +185,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("bathe");
             _wordList.Add("bathing");
             _wordList.Add("bathroom");
-            _wordList.Add("bathtub battle");
+            _wordList.Add("bathtub");
+            _wordList.Add("battle");
             _wordList.Add("battleship");
             _wordList.Add("bay");
             _wordList.Add("be");
@@ -223,7 +229,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("begun");
             _wordList.Add("behave");
             _wordList.Add("behind");
-            _wordList.Add("being believe");
+            _wordList.Add("being");
+            _wordList.Add("believe");
             _wordList.Add("bell");
             _wordList.Add("belong");
             _wordList.Add("below");
@@ -266,7 +273,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("blacksmith");
             _wordList.Add("blame");
             _wordList.Add("blank");
-            _wordList.Add("blanket blast");
+            _wordList.Add("blanket");
+            _wordList.Add("blast");
             _wordList.Add("blaze");
             _wordList.Add("bleed");
             _wordList.Add("bless");
@@ -309,7 +317,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("both");
             _wordList.Add("bother");
             _wordList.Add("bottle");
-            _wordList.Add("bottom bought");
+            _wordList.Add("bottom");
+            _wordList.Add("bought");
             _wordList.Add("bounce");
             _wordList.Add("bow");
             _wordList.Add("bowl");
@@ -352,7 +361,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("brush");
             _wordList.Add("bubble");
             _wordList.Add("bucket");
-            _wordList.Add("buckle bud");
+            _wordList.Add("buckle");
+            _wordList.Add("bud");
             _wordList.Add("buffalo");
             _wordList.Add("bug");
             _wordList.Add("buggy");
@@ -438,7 +448,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("carriage");
             _wordList.Add("carrot");
             _wordList.Add("carry");
-            _wordList.Add("cart carve");
+            _wordList.Add("cart");
+            _wordList.Add("carve");
             _wordList.Add("case");
             _wordList.Add("cash");
             _wordList.Add("cashier");
@@ -483,7 +494,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("cheese");
             _wordList.Add("cherry");
             _wordList.Add("chest");
-            _wordList.Add("chew chick");
+            _wordList.Add("chew");
+            _wordList.Add("chick");
             _wordList.Add("chicken");
             _wordList.Add("chief");
             _wordList.Add("child");
@@ -528,7 +540,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("cliff");
             _wordList.Add("climb");
             _wordList.Add("clip");
-            _wordList.Add("cloak clock");
+            _wordList.Add("cloak");
+            _wordList.Add("clock");
             _wordList.Add("close");
             _wordList.Add("closet");
             _wordList.Add("cloth");
@@ -573,7 +586,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("cone");
             _wordList.Add("connect");
             _wordList.Add("coo");
-            _wordList.Add("cook cooked");
+            _wordList.Add("cook");
+            _wordList.Add("cooked");
             _wordList.Add("cooking");
             _wordList.Add("cookie");
             _wordList.Add("cookies");
@@ -618,7 +632,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("cranky");
             _wordList.Add("crash");
             _wordList.Add("crawl");
-            _wordList.Add("crazy cream");
+            _wordList.Add("crazy");
+            _wordList.Add("cream");
             _wordList.Add("creamy");
             _wordList.Add("creek");
             _wordList.Add("creep");
@@ -686,7 +701,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("dart");
             _wordList.Add("dash");
             _wordList.Add("date");
-            _wordList.Add("daughter dawn");
+            _wordList.Add("daughter");
+            _wordList.Add("dawn");
             _wordList.Add("day");
             _wordList.Add("daybreak");
             _wordList.Add("daytime");
@@ -710,7 +726,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("depend");
             _wordList.Add("deposit");
             _wordList.Add("describe");
-            _wordList.Add("desert deserve");
+            _wordList.Add("desert");
+            _wordList.Add("deserve");
             _wordList.Add("desire");
             _wordList.Add("desk");
             _wordList.Add("destroy");
@@ -734,7 +751,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("direct");
             _wordList.Add("direction");
             _wordList.Add("dirt");
-            _wordList.Add("dirty discover");
+            _wordList.Add("dirty");
+            _wordList.Add("discover");
             _wordList.Add("dish");
             _wordList.Add("dislike");
             _wordList.Add("dismiss");
@@ -758,7 +776,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("doorbell");
             _wordList.Add("doorknob");
             _wordList.Add("doorstep");
-            _wordList.Add("dope dot");
+            _wordList.Add("dope");
+            _wordList.Add("dot");
             _wordList.Add("double");
             _wordList.Add("dough");
             _wordList.Add("dove");
@@ -782,7 +801,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("drift");
             _wordList.Add("drill");
             _wordList.Add("drink");
-            _wordList.Add("drip drive");
+            _wordList.Add("drip");
+            _wordList.Add("drive");
             _wordList.Add("driven");
             _wordList.Add("driver");
             _wordList.Add("drop");
@@ -820,7 +840,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("eastern");
             _wordList.Add("easy");
             _wordList.Add("eat");
-            _wordList.Add("eaten edge");
+            _wordList.Add("eaten");
+            _wordList.Add("edge");
             _wordList.Add("egg");
             _wordList.Add("eh");
             _wordList.Add("eight");
@@ -831,7 +852,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("elbow");
             _wordList.Add("elder");
             _wordList.Add("eldest");
-            _wordList.Add("electric electricity");
+            _wordList.Add("electric");
+            _wordList.Add("electricity");
             _wordList.Add("elephant");
             _wordList.Add("eleven");
             _wordList.Add("elf");
@@ -842,7 +864,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("end");
             _wordList.Add("ending");
             _wordList.Add("enemy");
-            _wordList.Add("engine engineer");
+            _wordList.Add("engine");
+            _wordList.Add("engineer");
             _wordList.Add("English");
             _wordList.Add("enjoy");
             _wordList.Add("enough");
@@ -853,7 +876,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("eraser");
             _wordList.Add("errand");
             _wordList.Add("escape");
-            _wordList.Add("eve even");
+            _wordList.Add("eve");
+            _wordList.Add("even");
             _wordList.Add("evening");
             _wordList.Add("ever");
             _wordList.Add("every");
@@ -864,7 +888,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("everywhere");
             _wordList.Add("evil");
             _wordList.Add("exact");
-            _wordList.Add("except exchange");
+            _wordList.Add("except");
+            _wordList.Add("exchange");
             _wordList.Add("excited");
             _wordList.Add("exciting");
             _wordList.Add("excuse");
@@ -904,7 +929,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("fast");
             _wordList.Add("fasten");
             _wordList.Add("fat");
-            _wordList.Add("father fault");
+            _wordList.Add("father");
+            _wordList.Add("fault");
             _wordList.Add("favor");
             _wordList.Add("favorite");
             _wordList.Add("fear");
@@ -932,7 +958,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("fight");
             _wordList.Add("figure");
             _wordList.Add("file");
-            _wordList.Add("fill film");
+            _wordList.Add("fill");
+            _wordList.Add("film");
             _wordList.Add("finally");
             _wordList.Add("find");
             _wordList.Add("fine");
@@ -960,7 +987,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("flashlight");
             _wordList.Add("flat");
             _wordList.Add("flea");
-            _wordList.Add("flesh flew");
+            _wordList.Add("flesh");
+            _wordList.Add("flew");
             _wordList.Add("flies");
             _wordList.Add("flight");
             _wordList.Add("flip");
@@ -988,7 +1016,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("fool");
             _wordList.Add("foolish");
             _wordList.Add("foot");
-            _wordList.Add("football footprint");
+            _wordList.Add("football");
+            _wordList.Add("footprint");
             _wordList.Add("for");
             _wordList.Add("forehead");
             _wordList.Add("forest");
@@ -1016,7 +1045,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("freeze");
             _wordList.Add("freight");
             _wordList.Add("French");
-            _wordList.Add("fresh fret");
+            _wordList.Add("fresh");
+            _wordList.Add("fret");
             _wordList.Add("Friday");
             _wordList.Add("fried");
             _wordList.Add("friend");
@@ -1062,7 +1092,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("general");
             _wordList.Add("gentle");
             _wordList.Add("gentleman");
-            _wordList.Add("gentlemen geography");
+            _wordList.Add("gentlemen");
+            _wordList.Add("geography");
             _wordList.Add("get");
             _wordList.Add("getting");
             _wordList.Add("giant");
@@ -1081,7 +1112,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("glide");
             _wordList.Add("glory");
             _wordList.Add("glove");
-            _wordList.Add("glow glue");
+            _wordList.Add("glow");
+            _wordList.Add("glue");
             _wordList.Add("go");
             _wordList.Add("going");
             _wordList.Add("goes");
@@ -1100,7 +1132,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("goods");
             _wordList.Add("goodbye");
             _wordList.Add("good-by");
-            _wordList.Add("goodbye good-bye");
+            _wordList.Add("goodbye");
+            _wordList.Add("good-bye");
             _wordList.Add("good-looking");
             _wordList.Add("goodness");
             _wordList.Add("goody");
@@ -1123,7 +1156,8 @@ namespace SolreNia.Text.Readability
 
 
 
-            _wordList.Add("grandma grandmother");
+            _wordList.Add("grandma");
+            _wordList.Add("grandmother");
 
             _wordList.Add("grandpa");
             _wordList.Add("grandson");
@@ -1147,7 +1181,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("grease");
             _wordList.Add("great");
             _wordList.Add("green");
-            _wordList.Add("greet grew");
+            _wordList.Add("greet");
+            _wordList.Add("grew");
             _wordList.Add("grind");
             _wordList.Add("groan");
             _wordList.Add("grocery");
@@ -1195,7 +1230,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("hardship");
             _wordList.Add("hardware");
             _wordList.Add("hare");
-            _wordList.Add("hark harm");
+            _wordList.Add("hark");
+            _wordList.Add("harm");
             _wordList.Add("harness");
             _wordList.Add("harp");
             _wordList.Add("harvest");
@@ -1224,7 +1260,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("healthy");
             _wordList.Add("heap");
             _wordList.Add("hear");
-            _wordList.Add("hearing heard");
+            _wordList.Add("hearing");
+            _wordList.Add("heard");
             _wordList.Add("heart");
             _wordList.Add("heat");
             _wordList.Add("heater");
@@ -1253,7 +1290,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("herself");
             _wordList.Add("he's");
             _wordList.Add("hey");
-            _wordList.Add("hickory hid");
+            _wordList.Add("hickory");
+            _wordList.Add("hid");
             _wordList.Add("hidden");
             _wordList.Add("hide");
             _wordList.Add("high");
@@ -1282,7 +1320,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("hole");
             _wordList.Add("holiday");
             _wordList.Add("hollow");
-            _wordList.Add("holy home");
+            _wordList.Add("holy");
+            _wordList.Add("home");
             _wordList.Add("homely");
             _wordList.Add("homesick");
             _wordList.Add("honest");
@@ -1311,7 +1350,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("hound");
             _wordList.Add("hour");
             _wordList.Add("house");
-            _wordList.Add("housetop housewife");
+            _wordList.Add("housetop");
+            _wordList.Add("housewife");
             _wordList.Add("housework");
             _wordList.Add("how");
             _wordList.Add("however");
@@ -1352,28 +1392,32 @@ namespace SolreNia.Text.Readability
             _wordList.Add("improve");
             _wordList.Add("in");
             _wordList.Add("inch");
-            _wordList.Add("inches income");
+            _wordList.Add("inches");
+            _wordList.Add("income");
             _wordList.Add("indeed");
             _wordList.Add("Indian");
             _wordList.Add("indoors");
             _wordList.Add("ink");
             _wordList.Add("inn");
             _wordList.Add("insect");
-            _wordList.Add("inside instant");
+            _wordList.Add("inside");
+            _wordList.Add("instant");
             _wordList.Add("instead");
             _wordList.Add("insult");
             _wordList.Add("intend");
             _wordList.Add("interested");
             _wordList.Add("interesting");
             _wordList.Add("into");
-            _wordList.Add("invite iron");
+            _wordList.Add("invite");
+            _wordList.Add("iron");
             _wordList.Add("is");
             _wordList.Add("island");
             _wordList.Add("isn't");
             _wordList.Add("it");
             _wordList.Add("its");
             _wordList.Add("it's");
-            _wordList.Add("itself I've");
+            _wordList.Add("itself");
+            _wordList.Add("I've");
             _wordList.Add("ivory");
             _wordList.Add("ivy");
 
@@ -1386,27 +1430,32 @@ namespace SolreNia.Text.Readability
             _wordList.Add("jail");
             _wordList.Add("jam");
             _wordList.Add("January");
-            _wordList.Add("jar jaw");
+            _wordList.Add("jar");
+            _wordList.Add("jaw");
             _wordList.Add("jay");
             _wordList.Add("jelly");
             _wordList.Add("jellyfish");
             _wordList.Add("jerk");
-            _wordList.Add("jig job");
+            _wordList.Add("jig");
+            _wordList.Add("job");
             _wordList.Add("jockey");
             _wordList.Add("join");
             _wordList.Add("joke");
             _wordList.Add("joking");
-            _wordList.Add("jolly journey");
+            _wordList.Add("jolly");
+            _wordList.Add("journey");
             _wordList.Add("joy");
             _wordList.Add("joyful");
             _wordList.Add("joyous");
             _wordList.Add("judge");
-            _wordList.Add("jug juice");
+            _wordList.Add("jug");
+            _wordList.Add("juice");
             _wordList.Add("juicy");
             _wordList.Add("July");
             _wordList.Add("jump");
             _wordList.Add("June");
-            _wordList.Add("junior junk");
+            _wordList.Add("junior");
+            _wordList.Add("junk");
             _wordList.Add("just");
 
 
@@ -1414,23 +1463,28 @@ namespace SolreNia.Text.Readability
             _wordList.Add("keep");
             _wordList.Add("kept");
             _wordList.Add("kettle");
-            _wordList.Add("key kick");
+            _wordList.Add("key");
+            _wordList.Add("kick");
             _wordList.Add("kid");
             _wordList.Add("kill");
             _wordList.Add("killed");
-            _wordList.Add("kind kindly");
+            _wordList.Add("kind");
+            _wordList.Add("kindly");
             _wordList.Add("kindness");
             _wordList.Add("king");
             _wordList.Add("kingdom");
-            _wordList.Add("kiss kitchen");
+            _wordList.Add("kiss");
+            _wordList.Add("kitchen");
             _wordList.Add("kite");
             _wordList.Add("kitten");
             _wordList.Add("kitty");
-            _wordList.Add("knee kneel");
+            _wordList.Add("knee");
+            _wordList.Add("kneel");
             _wordList.Add("knew");
             _wordList.Add("knife");
             _wordList.Add("knit");
-            _wordList.Add("knives knob");
+            _wordList.Add("knives");
+            _wordList.Add("knob");
             _wordList.Add("knock");
             _wordList.Add("knot");
             _wordList.Add("know");
@@ -1456,7 +1510,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("large");
             _wordList.Add("lash");
             _wordList.Add("lass");
-            _wordList.Add("last late");
+            _wordList.Add("last");
+            _wordList.Add("late");
             _wordList.Add("laugh");
             _wordList.Add("laundry");
             _wordList.Add("law");
@@ -1475,7 +1530,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("least");
             _wordList.Add("leather");
             _wordList.Add("leave");
-            _wordList.Add("leaving led");
+            _wordList.Add("leaving");
+            _wordList.Add("led");
             _wordList.Add("left");
             _wordList.Add("leg");
             _wordList.Add("lemon");
@@ -1494,7 +1550,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("library");
             _wordList.Add("lice");
             _wordList.Add("lick");
-            _wordList.Add("lid lie");
+            _wordList.Add("lid");
+            _wordList.Add("lie");
             _wordList.Add("life");
             _wordList.Add("lift");
             _wordList.Add("light");
@@ -1513,7 +1570,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("lip");
             _wordList.Add("list");
             _wordList.Add("listen");
-            _wordList.Add("lit little");
+            _wordList.Add("lit");
+            _wordList.Add("little");
             _wordList.Add("live");
             _wordList.Add("lives");
             _wordList.Add("lively");
@@ -1532,7 +1590,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("lonesome");
             _wordList.Add("long");
             _wordList.Add("look");
-            _wordList.Add("lookout loop");
+            _wordList.Add("lookout");
+            _wordList.Add("loop");
             _wordList.Add("loose");
             _wordList.Add("lord");
             _wordList.Add("lose");
@@ -1575,7 +1634,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("mane");
             _wordList.Add("manger");
             _wordList.Add("many");
-            _wordList.Add("map maple");
+            _wordList.Add("map");
+            _wordList.Add("maple");
             _wordList.Add("marble");
             _wordList.Add("march");
             _wordList.Add("March");
@@ -1597,7 +1657,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("maybe");
             _wordList.Add("mayor");
             _wordList.Add("maypole");
-            _wordList.Add("me meadow");
+            _wordList.Add("me");
+            _wordList.Add("meadow");
             _wordList.Add("meal");
             _wordList.Add("mean");
             _wordList.Add("means");
@@ -1619,7 +1680,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("metal");
             _wordList.Add("mew");
             _wordList.Add("mice");
-            _wordList.Add("middle midnight");
+            _wordList.Add("middle");
+            _wordList.Add("midnight");
             _wordList.Add("might");
             _wordList.Add("mighty");
             _wordList.Add("mile");
@@ -1641,7 +1703,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("mistake");
             _wordList.Add("misty");
             _wordList.Add("mitt");
-            _wordList.Add("mitten mix");
+            _wordList.Add("mitten");
+            _wordList.Add("mix");
             _wordList.Add("moment");
             _wordList.Add("Monday");
             _wordList.Add("money");
@@ -1663,7 +1726,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("mount");
             _wordList.Add("mountain");
             _wordList.Add("mouse");
-            _wordList.Add("mouth move");
+            _wordList.Add("mouth");
+            _wordList.Add("move");
             _wordList.Add("movie");
             _wordList.Add("movies");
             _wordList.Add("moving");
@@ -1692,7 +1756,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("naughty");
             _wordList.Add("navy");
             _wordList.Add("near");
-            _wordList.Add("nearby nearly");
+            _wordList.Add("nearby");
+            _wordList.Add("nearly");
             _wordList.Add("neat");
             _wordList.Add("neck");
             _wordList.Add("necktie");
@@ -1701,7 +1766,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("needn't");
             _wordList.Add("Negro");
             _wordList.Add("neighbor");
-            _wordList.Add("neighborhood neither");
+            _wordList.Add("neighborhood");
+            _wordList.Add("neither");
             _wordList.Add("nerve");
             _wordList.Add("nest");
             _wordList.Add("net");
@@ -1710,7 +1776,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("new");
             _wordList.Add("news");
             _wordList.Add("newspaper");
-            _wordList.Add("next nibble");
+            _wordList.Add("next");
+            _wordList.Add("nibble");
             _wordList.Add("nice");
             _wordList.Add("nickel");
             _wordList.Add("night");
@@ -1719,7 +1786,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("nineteen");
             _wordList.Add("ninety");
             _wordList.Add("no");
-            _wordList.Add("nobody nod");
+            _wordList.Add("nobody");
+            _wordList.Add("nod");
             _wordList.Add("noise");
             _wordList.Add("noisy");
             _wordList.Add("none");
@@ -1728,7 +1796,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("north");
             _wordList.Add("northern");
             _wordList.Add("nose");
-            _wordList.Add("not note");
+            _wordList.Add("not");
+            _wordList.Add("note");
             _wordList.Add("nothing");
             _wordList.Add("notice");
             _wordList.Add("November");
@@ -1749,7 +1818,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("October");
             _wordList.Add("odd");
             _wordList.Add("of");
-            _wordList.Add("off offer");
+            _wordList.Add("off");
+            _wordList.Add("offer");
             _wordList.Add("office");
             _wordList.Add("officer");
             _wordList.Add("often");
@@ -1759,7 +1829,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("old-fashioned");
             _wordList.Add("on");
             _wordList.Add("once");
-            _wordList.Add("one onion");
+            _wordList.Add("one");
+            _wordList.Add("onion");
             _wordList.Add("only");
             _wordList.Add("onward");
             _wordList.Add("open");
@@ -1769,7 +1840,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("order");
             _wordList.Add("ore");
             _wordList.Add("organ");
-            _wordList.Add("other otherwise");
+            _wordList.Add("other");
+            _wordList.Add("otherwise");
             _wordList.Add("ouch");
             _wordList.Add("ought");
             _wordList.Add("our");
@@ -1779,7 +1851,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("outdoors");
             _wordList.Add("outfit");
             _wordList.Add("outlaw");
-            _wordList.Add("outline outside");
+            _wordList.Add("outline");
+            _wordList.Add("outside");
             _wordList.Add("outward");
             _wordList.Add("oven");
             _wordList.Add("over");
@@ -1789,7 +1862,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("overhead");
             _wordList.Add("overhear");
             _wordList.Add("overnight");
-            _wordList.Add("overturn owe");
+            _wordList.Add("overturn");
+            _wordList.Add("owe");
             _wordList.Add("owing");
             _wordList.Add("owl");
             _wordList.Add("own");
@@ -1828,7 +1902,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("part");
             _wordList.Add("partly");
             _wordList.Add("partner");
-            _wordList.Add("party pass");
+            _wordList.Add("party");
+            _wordList.Add("pass");
             _wordList.Add("passenger");
             _wordList.Add("past");
             _wordList.Add("paste");
@@ -1859,7 +1934,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("peg");
             _wordList.Add("pen");
             _wordList.Add("pencil");
-            _wordList.Add("penny people");
+            _wordList.Add("penny");
+            _wordList.Add("people");
             _wordList.Add("pepper");
             _wordList.Add("peppermint");
             _wordList.Add("perfume");
@@ -1890,7 +1966,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("pit");
             _wordList.Add("pitch");
             _wordList.Add("pitcher");
-            _wordList.Add("pity place");
+            _wordList.Add("pity");
+            _wordList.Add("place");
             _wordList.Add("plain");
             _wordList.Add("plan");
             _wordList.Add("plane");
@@ -1923,7 +2000,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("police");
             _wordList.Add("policeman");
             _wordList.Add("polish");
-            _wordList.Add("polite pond");
+            _wordList.Add("polite");
+            _wordList.Add("pond");
             _wordList.Add("ponies");
             _wordList.Add("pony");
             _wordList.Add("pool");
@@ -1954,7 +2032,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("price");
             _wordList.Add("prick");
             _wordList.Add("prince");
-            _wordList.Add("princess print");
+            _wordList.Add("princess");
+            _wordList.Add("print");
             _wordList.Add("prison");
             _wordList.Add("prize");
             _wordList.Add("promise");
@@ -1987,11 +2066,16 @@ namespace SolreNia.Text.Readability
 
 
             _wordList.Add("quack");
-            _wordList.Add("quart quarter");
-            _wordList.Add("queen queer");
-            _wordList.Add("question quick");
-            _wordList.Add("quickly quiet");
-            _wordList.Add("quilt quit");
+            _wordList.Add("quart");
+            _wordList.Add("quarter");
+            _wordList.Add("queen");
+            _wordList.Add("queer");
+            _wordList.Add("question");
+            _wordList.Add("quick");
+            _wordList.Add("quickly");
+            _wordList.Add("quiet");
+            _wordList.Add("quilt");
+            _wordList.Add("quit");
             _wordList.Add("quite");
 
 
@@ -2015,7 +2099,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("ranch");
             _wordList.Add("rang");
             _wordList.Add("rap");
-            _wordList.Add("rapidly rat");
+            _wordList.Add("rapidly");
+            _wordList.Add("rat");
             _wordList.Add("rate");
             _wordList.Add("rather");
             _wordList.Add("rattle");
@@ -2035,7 +2120,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("receive");
             _wordList.Add("recess");
             _wordList.Add("record");
-            _wordList.Add("red redbird");
+            _wordList.Add("red");
+            _wordList.Add("redbird");
             _wordList.Add("redbreast");
             _wordList.Add("refuse");
             _wordList.Add("reindeer");
@@ -2055,7 +2141,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("reward");
             _wordList.Add("rib");
             _wordList.Add("ribbon");
-            _wordList.Add("rice rich");
+            _wordList.Add("rice");
+            _wordList.Add("rich");
             _wordList.Add("rid");
             _wordList.Add("riddle");
             _wordList.Add("ride");
@@ -2076,7 +2163,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("roast");
             _wordList.Add("rob");
             _wordList.Add("robber");
-            _wordList.Add("robe robin");
+            _wordList.Add("robe");
+            _wordList.Add("robin");
             _wordList.Add("rock");
             _wordList.Add("rocky");
             _wordList.Add("rocket");
@@ -2096,7 +2184,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("round");
             _wordList.Add("route");
             _wordList.Add("row");
-            _wordList.Add("rowboat royal");
+            _wordList.Add("rowboat");
+            _wordList.Add("royal");
             _wordList.Add("rub");
             _wordList.Add("rubbed");
             _wordList.Add("rubber");
@@ -2182,7 +2271,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("seesaw");
             _wordList.Add("select");
             _wordList.Add("self");
-            _wordList.Add("selfish sell");
+            _wordList.Add("selfish");
+            _wordList.Add("sell");
             _wordList.Add("send");
             _wordList.Add("sense");
             _wordList.Add("sent");
@@ -2249,7 +2339,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("shout");
             _wordList.Add("shovel");
             _wordList.Add("show");
-            _wordList.Add("shower shut");
+            _wordList.Add("shower");
+            _wordList.Add("shut");
             _wordList.Add("shy");
             _wordList.Add("sick");
             _wordList.Add("sickness");
@@ -2316,7 +2407,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("smack");
             _wordList.Add("small");
             _wordList.Add("smart");
-            _wordList.Add("smell smile");
+            _wordList.Add("smell");
+            _wordList.Add("smile");
             _wordList.Add("smoke");
             _wordList.Add("smooth");
             _wordList.Add("snail");
@@ -2383,7 +2475,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("spin");
             _wordList.Add("spinach");
             _wordList.Add("spirit");
-            _wordList.Add("spit splash");
+            _wordList.Add("spit");
+            _wordList.Add("splash");
             _wordList.Add("spoil");
             _wordList.Add("spoke");
             _wordList.Add("spook");
@@ -2450,7 +2543,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("stormy");
             _wordList.Add("story");
             _wordList.Add("stove");
-            _wordList.Add("straight strange");
+            _wordList.Add("straight");
+            _wordList.Add("strange");
             _wordList.Add("stranger");
             _wordList.Add("strap");
             _wordList.Add("straw");
@@ -2545,7 +2639,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("teach");
             _wordList.Add("teacher");
             _wordList.Add("team");
-            _wordList.Add("tear tease");
+            _wordList.Add("tear");
+            _wordList.Add("tease");
             _wordList.Add("teaspoon");
             _wordList.Add("teeth");
             _wordList.Add("telephone");
@@ -2575,7 +2670,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("they");
             _wordList.Add("they'd");
             _wordList.Add("they'll");
-            _wordList.Add("they're they've");
+            _wordList.Add("they're");
+            _wordList.Add("they've");
             _wordList.Add("thick");
             _wordList.Add("thief");
             _wordList.Add("thimble");
@@ -2605,7 +2701,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("Thursday");
             _wordList.Add("thy");
             _wordList.Add("tick");
-            _wordList.Add("ticket tickle");
+            _wordList.Add("ticket");
+            _wordList.Add("tickle");
             _wordList.Add("tie");
             _wordList.Add("tiger");
             _wordList.Add("tight");
@@ -2635,7 +2732,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("tone");
             _wordList.Add("tongue");
             _wordList.Add("tonight");
-            _wordList.Add("too took");
+            _wordList.Add("too");
+            _wordList.Add("took");
             _wordList.Add("tool");
             _wordList.Add("toot");
             _wordList.Add("tooth");
@@ -2665,7 +2763,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("tree");
             _wordList.Add("trick");
             _wordList.Add("tricycle");
-            _wordList.Add("tried trim");
+            _wordList.Add("tried");
+            _wordList.Add("trim");
             _wordList.Add("trip");
             _wordList.Add("trolley");
             _wordList.Add("trouble");
@@ -2699,42 +2798,52 @@ namespace SolreNia.Text.Readability
             _wordList.Add("uncle");
             _wordList.Add("under");
             _wordList.Add("understand");
-            _wordList.Add("underwear undress");
+            _wordList.Add("underwear");
+            _wordList.Add("undress");
             _wordList.Add("unfair");
             _wordList.Add("unfinished");
             _wordList.Add("unfold");
             _wordList.Add("unfriendly");
-            _wordList.Add("unhappy unhurt");
+            _wordList.Add("unhappy");
+            _wordList.Add("unhurt");
             _wordList.Add("uniform");
             _wordList.Add("United");
             _wordList.Add("States");
             _wordList.Add("unkind");
-            _wordList.Add("unknown unless");
+            _wordList.Add("unknown");
+            _wordList.Add("unless");
             _wordList.Add("unpleasant");
             _wordList.Add("until");
             _wordList.Add("unwilling");
             _wordList.Add("up");
-            _wordList.Add("upon upper");
+            _wordList.Add("upon");
+            _wordList.Add("upper");
             _wordList.Add("upset");
             _wordList.Add("upside");
             _wordList.Add("upstairs");
             _wordList.Add("uptown");
-            _wordList.Add("upward us");
+            _wordList.Add("upward");
+            _wordList.Add("us");
             _wordList.Add("use");
             _wordList.Add("used");
             _wordList.Add("useful");
 
             _wordList.Add("valentine");
             _wordList.Add("valley");
-            _wordList.Add("valuable value");
+            _wordList.Add("valuable");
+            _wordList.Add("value");
             _wordList.Add("vase");
-            _wordList.Add("vegetable velvet");
+            _wordList.Add("vegetable");
+            _wordList.Add("velvet");
             _wordList.Add("very");
-            _wordList.Add("vessel victory");
+            _wordList.Add("vessel");
+            _wordList.Add("victory");
             _wordList.Add("view");
-            _wordList.Add("village vine");
+            _wordList.Add("village");
+            _wordList.Add("vine");
             _wordList.Add("violet");
-            _wordList.Add("visit visitor");
+            _wordList.Add("visit");
+            _wordList.Add("visitor");
             _wordList.Add("voice");
             _wordList.Add("vote");
 
@@ -2764,7 +2873,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("watermelon");
             _wordList.Add("waterproof");
             _wordList.Add("wave");
-            _wordList.Add("wax way");
+            _wordList.Add("wax");
+            _wordList.Add("way");
             _wordList.Add("wayside");
             _wordList.Add("we");
             _wordList.Add("weak");
@@ -2789,7 +2899,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("welcome");
             _wordList.Add("well");
             _wordList.Add("went");
-            _wordList.Add("were we're");
+            _wordList.Add("were");
+            _wordList.Add("we're");
             _wordList.Add("west");
             _wordList.Add("western");
             _wordList.Add("wet");
@@ -2814,7 +2925,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("white");
             _wordList.Add("who");
             _wordList.Add("who'd");
-            _wordList.Add("whole who'll");
+            _wordList.Add("whole");
+            _wordList.Add("who'll");
             _wordList.Add("whom");
             _wordList.Add("who's");
             _wordList.Add("whose");
@@ -2839,7 +2951,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("winner");
             _wordList.Add("winter");
             _wordList.Add("wipe");
-            _wordList.Add("wire wise");
+            _wordList.Add("wire");
+            _wordList.Add("wise");
             _wordList.Add("wish");
             _wordList.Add("wit");
             _wordList.Add("witch");
@@ -2864,7 +2977,8 @@ namespace SolreNia.Text.Readability
             _wordList.Add("work");
             _wordList.Add("worker");
             _wordList.Add("workman");
-            _wordList.Add("world worm");
+            _wordList.Add("world");
+            _wordList.Add("worm");
             _wordList.Add("worn");
             _wordList.Add("worry");
             _wordList.Add("worse");
@@ -2890,19 +3004,24 @@ namespace SolreNia.Text.Readability
             _wordList.Add("yard");
             _wordList.Add("yarn");
             _wordList.Add("year");
-            _wordList.Add("yell yellow");
+            _wordList.Add("yell");
+            _wordList.Add("yellow");
             _wordList.Add("yes");
             _wordList.Add("yesterday");
-            _wordList.Add("yet yolk");
+            _wordList.Add("yet");
+            _wordList.Add("yolk");
             _wordList.Add("yonder");
             _wordList.Add("you");
-            _wordList.Add("you'd you'll");
+            _wordList.Add("you'd");
+            _wordList.Add("you'll");
             _wordList.Add("young");
             _wordList.Add("youngster");
-            _wordList.Add("your yours");
+            _wordList.Add("your");
+            _wordList.Add("yours");
             _wordList.Add("you're");
             _wordList.Add("yourself");
-            _wordList.Add("yourselves youth");
+            _wordList.Add("yourselves");
+            _wordList.Add("youth");
         }
     }
 }

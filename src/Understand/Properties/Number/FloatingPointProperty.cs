@@ -5,7 +5,7 @@ namespace SolreNia.Understand.Properties.Number
     [Serializable]
     public class FloatingPointProperty
     {
-        protected int _minDecimalPlaces;
+        protected int _minDecimalPlaces = -1;
         protected int _maxDecimalPlaces;
 
         protected int _integerCount;
@@ -27,18 +27,15 @@ namespace SolreNia.Understand.Properties.Number
             sVal = sVal.TrimEnd(new char[] { '0' }).Trim();
             int dotPos = sVal.IndexOf('.');
             if (dotPos <= 0) { dotPos = sVal.IndexOf(','); }
-            if (dotPos >= 0)
+            int dp = dotPos >= 0 ? sVal.Length - 1 - dotPos : 0;
+            if (_minDecimalPlaces < 0 || _minDecimalPlaces > dp)
             {
-                int dp = sVal.Length - 1 - dotPos;
-                if (_minDecimalPlaces > dp)
-                {
-                    _minDecimalPlaces = dp;
-                }
+                _minDecimalPlaces = dp;
+            }
 
-                if (_maxDecimalPlaces < dp)
-                {
-                    _maxDecimalPlaces = dp;
-                }
+            if (_maxDecimalPlaces < dp)
+            {
+                _maxDecimalPlaces = dp;
             }
 
             if (val == decimal.Truncate(val))
