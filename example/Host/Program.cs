@@ -11,17 +11,18 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using Microsoft.SqlServer.Server;
+using SqlServerStandIn;
 
 namespace Host
 {
 	public static class Program
 	{
 		const string Usage = "usage: Host.exe <Class>.<Method> [arg ...] | <AggregateClass> [value ...] | -sql \"<T-SQL>\" | -f file.sql";
-		public const string ConnectionString = "Data Source=(local);Initial Catalog=q;Integrated Security=True";
 
 		public static int Main( string[] args )
 		{
 			SqlServerStandIn.SqlServerFactory.Register();
+			SqlServerStandIn.SqlPipeStandIn.Register();
 			try
 			{
 				return Run( args );
@@ -48,7 +49,7 @@ namespace Host
 			Type aggregate = FindType( core, name );
 			if( aggregate != null && aggregate.IsDefined( typeof( SqlUserDefinedAggregateAttribute ), false ) )
 			{
-				Console.WriteLine( Format( RunAggregate( aggregate, values ) ) );
+				Console.WriteLine( SqlPipeStandIn.Format( RunAggregate( aggregate, values ) ) );
 				return 0;
 			}
 			Type type = dot > 0 ? FindType( core, name.Substring( 0, dot ) ) : null;
@@ -68,11 +69,11 @@ namespace Host
 					object[] row = new object[fill.GetParameters().Length];
 					row[0] = item;
 					Invoke( fill, null, row );
-					Console.WriteLine( string.Join( "\t", row.Skip( 1 ).Select( Format ) ) );
+					Console.WriteLine( string.Join( "\t", row.Skip( 1 ).Select( SqlPipeStandIn.Format ) ) );
 				}
 			}
 			else if( method.ReturnType != typeof( void ) )
-				Console.WriteLine( Format( result ) );
+				Console.WriteLine( SqlPipeStandIn.Format( result ) );
 			return 0;
 		}
 
@@ -81,13 +82,12 @@ namespace Host
 		{
 			using( DbConnection connection = DbProviderFactories.GetFactory( "System.Data.SqlClient" ).CreateConnection() )
 			{
-				connection.ConnectionString = ConnectionString;
+				connection.ConnectionString = SqlPipeStandIn.ConnectionString;
 				connection.Open();
 				DbCommand command = connection.CreateCommand();
 				command.CommandText = sql;
 				using( IDataReader reader = command.ExecuteReader() )
-					while( reader.Read() )
-						Console.WriteLine( string.Join( "\t", Enumerable.Range( 0, reader.FieldCount ).Select( i => Format( reader.GetValue( i ) ) ) ) );
+					SqlPipeStandIn.WriteRows( reader );
 			}
 		}
 
@@ -157,13 +157,6 @@ namespace Host
 				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture( x.InnerException ).Throw();
 				throw;
 			}
-		}
-
-		static string Format( object value )
-		{
-			if( value == null || value is DBNull || ( value is INullable && ( (INullable)value ).IsNull ) )
-				return "NULL";
-			return Convert.ToString( value, CultureInfo.InvariantCulture );
 		}
 
 		static int Fail( string message )

@@ -32,9 +32,9 @@ namespace SolreNia.Rules
         private DateTime _date;
         private int _invalid;
         private int _valid;
-        private double _indicator;
+        private double? _indicator;
 
-        public RuleTrend( string code, DateTime date, int invalid, int valid, float indicator )
+        public RuleTrend( string code, DateTime date, int invalid, int valid, float? indicator )
         {
             _code = code;
             _date = date;
@@ -63,7 +63,7 @@ namespace SolreNia.Rules
             get { return _valid; }
         }
 
-        public double Indicator
+        public double? Indicator
         {
             get { return _indicator; }
         }

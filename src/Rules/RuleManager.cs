@@ -48,7 +48,7 @@ namespace SolreNia.Rules
                         DateTime date = (DateTime)row[1];
                         int invalid = (int)row[2];
                         int valid = (int)row[3];
-                        float indicator = (float)row[4];
+                        float? indicator = row[4] as float?;
 
                         trendList.Add(new RuleTrend(code, date, invalid, valid, indicator));
                     }

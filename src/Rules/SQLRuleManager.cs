@@ -42,6 +42,9 @@ namespace SolreNia.Rules
 				if( ruleEvent != firedEvent )
 					continue; // Parameters not valid
 
+				if( rule.Status.ToLower().Trim() != status.ToLower().Trim() )
+					continue; // Parameters not valid
+
 				if( callRule( rule, firedEvent ) )
 				{
 					if( SqlContext.IsAvailable )
@@ -690,7 +693,7 @@ namespace SolreNia.Rules
 			date = (SqlDateTime)rule.Date;
 			invalid = (SqlInt32)rule.Invalid;
 			valid = (SqlInt32)rule.Valid;
-			indicator = (SqlDouble)rule.Indicator;
+			indicator = rule.Indicator.HasValue == false ? SqlDouble.Null : (SqlDouble)rule.Indicator.Value;
 		}
 
 		private static void fillRowAggregate( Object o, out SqlDouble indicator, out SqlDateTime date )
@@ -745,7 +748,7 @@ namespace SolreNia.Rules
 				else
 					sql += " WHERE ";
 
-                sqlScript = sql + where;
+                sqlScript = sql + "( " + where + " )";
 			}
 			else
 			{

@@ -14,6 +14,7 @@ namespace Core.Tests
 			string folder = Path.Combine( Path.GetTempPath(), "q-tests-" + Guid.NewGuid().ToString( "N" ) );
 			Environment.SetEnvironmentVariable( "SQLSERVER_STANDIN_DATA", folder );
 			SqlServerStandIn.SqlServerFactory.Register();
+			SqlServerStandIn.SqlPipeStandIn.Register();
 			string root = AppDomain.CurrentDomain.BaseDirectory;
 			while( !File.Exists( Path.Combine( root, "sql", "q.sql" ) ) )
 				root = Path.GetDirectoryName( root.TrimEnd( Path.DirectorySeparatorChar ) );
@@ -25,7 +26,7 @@ namespace Core.Tests
 		{
 			using( DbConnection connection = DbProviderFactories.GetFactory( "System.Data.SqlClient" ).CreateConnection() )
 			{
-				connection.ConnectionString = "Data Source=(local);Initial Catalog=q;Integrated Security=True";
+				connection.ConnectionString = SqlServerStandIn.SqlPipeStandIn.ConnectionString;
 				connection.Open();
 				DbCommand command = connection.CreateCommand();
 				command.CommandText = sql;
@@ -34,6 +35,27 @@ namespace Core.Tests
 					table.Load( reader );
 				return table;
 			}
+		}
+
+		/// <summary>What an action sends to SqlContext.Pipe (standard output), then the message of its exception</summary>
+		public static string Output( Action action )
+		{
+			TextWriter console = Console.Out;
+			StringWriter output = new StringWriter();
+			Console.SetOut( output );
+			try
+			{
+				action();
+			}
+			catch( Exception x )
+			{
+				output.WriteLine( x.Message );
+			}
+			finally
+			{
+				Console.SetOut( console );
+			}
+			return output.ToString();
 		}
 	}
 

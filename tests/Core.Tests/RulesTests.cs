@@ -48,10 +48,9 @@ namespace Core.Tests
 			Assert.ThrowsAny<Exception>( () => SQLRuleManager.CheckSyntax( "KeepOrders", null, "UPDATE KeepOrders SET" ) );
 			Assert.ThrowsAny<Exception>( () => SQLRuleManager.CheckSyntax( "KeepOrders", "BOOL{(SELECT COUNT(* FROM KeepOrders)} > 3", null ) );
 
-			// both send their result to SqlContext.Pipe, which is null outside SQL Server: the change is made before
-			Assert.Throws<NullReferenceException>( () => SQLRuleManager.UpdateRule( "KeepCheck", "KeepCheck", "OnApplication", "Status = 'new'", null, "Process", "inactive", 5, "KeepOrders" ) );
+			Assert.Equal( "(1 record(s) affected)\n", Database.Output( () => SQLRuleManager.UpdateRule( "KeepCheck", "KeepCheck", "OnApplication", "Status = 'new'", null, "Process", "inactive", 5, "KeepOrders" ) ) );
 			Assert.Equal( "inactive", Database.Sql( "SELECT Status FROM q.Repository.Rules WHERE Code = 'KeepCheck'" ).Rows[0][0] );
-			Assert.Throws<NullReferenceException>( () => SQLRuleManager.DeleteRule( "KeepCheck" ) );
+			Assert.Equal( "(1 record(s) affected)\n", Database.Output( () => SQLRuleManager.DeleteRule( "KeepCheck" ) ) );
 			Assert.Equal( 0, Database.Sql( "SELECT * FROM q.Repository.Rules WHERE Code = 'KeepCheck'" ).Rows.Count );
 		}
 
@@ -70,39 +69,54 @@ namespace Core.Tests
 			Database.Sql( "DELETE FROM RunOrders WHERE Id = 4" );
 			Exception violated = Assert.ThrowsAny<Exception>( () => SQLRuleManager.ExecRule( "RunVolume" ) );
 			Assert.Contains( "Rule 'RunVolume' is violated!", violated.Message );
-			// condition rule with a violating row: the code sends the rows to SqlContext.Pipe before it throws
-			Assert.Throws<NullReferenceException>( () => SQLRuleManager.ExecRule( "RunAmount" ) );
-			Assert.Throws<NullReferenceException>( () => SQLRuleManager.ExecRules( "RunOrders", "OnApplication", "active" ) );
+			Assert.Equal( "Info: SELECT * FROM RunOrders WHERE Amount >= 0\n1\t10\tchecked\n3\t20\tchecked\n", Database.Output( () => SQLRuleManager.Valid( "RunAmount", null ) ) );
+			Assert.Equal( "Info: SELECT * FROM RunOrders WHERE  NOT ( Amount >= 0 )\n2\t-5\tchecked\n", Database.Output( () => SQLRuleManager.Invalid( "RunAmount", null ) ) );
+			// condition rule with a breaking row: its rows are listed, then the rule is violated
+			Assert.Matches( "^Info: .*\n2\t-5\tchecked\n[\\s\\S]*Rule 'RunAmount' is violated!", Database.Output( () => SQLRuleManager.ExecRule( "RunAmount" ) ) );
+			Assert.Contains( "Rule 'RunAmount' is violated!", Database.Output( () => SQLRuleManager.ExecRules( "RunOrders", "OnApplication", "active" ) ) );
 			Assert.ThrowsAny<Exception>( () => SQLRuleManager.ExecRule( "RunNone" ) );
 
-			// an OnInsert rule: its INSTEAD OF trigger is not rebuilt, so the test does the trigger's part
+			// an OnInsert rule: its INSTEAD OF trigger is not rebuilt, so the test does the trigger's part; an inactive rule is not run
 			Assert.Throws<NotSupportedException>( () => SQLRuleManager.InsertRule( "RunInsert", "OnInsert", "Amount >= 0", null, "Finance", "active", 1, "q.dbo.RunOrders" ) );
+			SQLRuleManager.InsertRule( "RunOff", "OnInsert", "Amount > 5", null, "Finance", "inactive", 1, "q.dbo.RunOrders" );
 			RuleManager.RefreshRules();
 			Database.Sql( "SELECT * INTO q.temp.inserted FROM RunOrders WHERE 1 = 0; SELECT * INTO q.temp.deleted FROM RunOrders WHERE 1 = 0;" +
 				"INSERT INTO q.temp.inserted VALUES (7, 1.5, 'new')" );
 			SQLRuleManager.ExecRules( "q.dbo.RunOrders", "OnInsert", "active" );
 			Assert.Equal( 1.5, Database.Sql( "SELECT Amount FROM RunOrders WHERE Id = 7" ).Rows[0][0] );
 			Database.Sql( "DELETE FROM q.temp.inserted; INSERT INTO q.temp.inserted VALUES (8, -1, 'new')" );
-			Assert.Throws<NullReferenceException>( () => SQLRuleManager.ExecRules( "q.dbo.RunOrders", "OnInsert", "active" ) );
+			Assert.Contains( "Rule 'RunInsert' is violated!", Database.Output( () => SQLRuleManager.ExecRules( "q.dbo.RunOrders", "OnInsert", "active" ) ) );
 			Database.Sql( "DROP TABLE q.temp.inserted; DROP TABLE q.temp.deleted" );
 			Assert.Equal( 0, Database.Sql( "SELECT COUNT(*) FROM RunOrders WHERE Id = 8" ).Rows[0][0] );
+			// OnUpdate finds the row by all values of q.temp.deleted, a FLOAT among them
+			Database.Sql( "INSERT INTO RunOrders VALUES (9, 12.345678901, 'new'); SELECT * INTO q.temp.deleted FROM RunOrders WHERE Id = 9;" +
+				"SELECT * INTO q.temp.inserted FROM RunOrders WHERE Id = 9; UPDATE q.temp.inserted SET Amount = 2" );
+			SQLRuleManager.ExecRules( "q.dbo.RunOrders", "OnUpdate", "active" );
+			Database.Sql( "DROP TABLE q.temp.inserted; DROP TABLE q.temp.deleted" );
+			Assert.Equal( 2.0, Database.Sql( "SELECT Amount FROM RunOrders WHERE Id = 9" ).Rows[0][0] );
 
 			SQLRuleManager.Log( "RunAmount", true );
 			Assert.Equal( true, Database.Sql( "SELECT Invalid FROM q.Repository.RulesLog WHERE Code = 'RunAmount'" ).Rows[0][0] );
 			Assert.Throws<ArgumentException>( () => SQLRuleManager.Log( "RunNone", true ) );
 		}
 
-		// J12: correcting data by rule reads the records through SqlContext.Pipe, which is null outside SQL Server
+		// J12: correcting data by rule
 		[Fact]
-		public void CorrectByRuleStopsAtPipe()
+		public void CorrectByRule()
 		{
 			Orders( "FixOrders" );
+			SQLRuleManager.InsertRule( "FixRange", "OnApplication", "Amount > 15 OR Amount < 0", null, "Finance", "active", 1, "FixOrders" );
 			Rules( "Fix", "FixOrders" );
-			Assert.Throws<NullReferenceException>( () => SQLImproveRules.UpdateInvalid( "FixAmount", "Amount = 0" ) );
-			Assert.Throws<NullReferenceException>( () => SQLImproveRules.DeleteInvalid( "FixAmount" ) );
-			Assert.Throws<NullReferenceException>( () => SQLImproveRules.UpdateValid( "FixAmount", "Status = 'ok'" ) );
-			Assert.Throws<NullReferenceException>( () => SQLImproveRules.DeleteValid( "FixAmount" ) );
-			Assert.Equal( 4, Database.Sql( "SELECT COUNT(*) FROM FixOrders WHERE Status = 'new'" ).Rows[0][0] );
+			Func<string, object[]> ids = where => Database.Sql( "SELECT Id FROM FixOrders WHERE " + where + " ORDER BY Id" ).Rows.Cast<DataRow>().Select( r => r[0] ).ToArray();
+			// the caller's WHERE and the rule's condition, which holds an OR
+			SQLImproveRules.UpdateValid( "FixRange", "Status = 'odd' WHERE Id > 2" );
+			Assert.Equal( new object[] { 3 }, ids( "Status = 'odd'" ) );
+			SQLImproveRules.DeleteInvalid( "FixAmount" );
+			Assert.Equal( new object[] { 1, 3, 4 }, ids( "1 = 1" ) );
+			SQLImproveRules.UpdateInvalid( "FixRange", "Amount = 0" );
+			Assert.Equal( new object[] { 1 }, ids( "Amount = 0" ) );
+			SQLImproveRules.DeleteValid( "FixRange" );
+			Assert.Equal( new object[] { 1, 4 }, ids( "1 = 1" ) );
 		}
 
 		// J13: quality figures and trend; checked by hand: Amount 2 valid, 1 invalid; Status 4 valid; Volume holds
@@ -110,6 +124,9 @@ namespace Core.Tests
 		public void QualityFigures()
 		{
 			Orders( "KpiOrders" );
+			// a rule on a table without rows: no indicator
+			Database.Sql( "CREATE TABLE KpiReturns (Amount FLOAT)" );
+			SQLRuleManager.InsertRule( "EmptyReturns", "OnApplication", "Amount >= 0", null, "Finance", "active", 1, "KpiReturns" );
 			Rules( "Kpi", "KpiOrders" );
 			Database.Sql( "UPDATE KpiOrders SET Status = 'checked' WHERE Id < 3" );
 			SQLRuleManager.UpdateStatistics();
@@ -118,6 +135,7 @@ namespace Core.Tests
 			Assert.Equal( new object[] { "KpiCheck", 2, 2, 50f }, rules.Rows[1].ItemArray );
 			Assert.Equal( new object[] { "KpiVolume", 0, 1, 100f }, rules.Rows[2].ItemArray );
 			Assert.Equal( 3, SQLRuleManager.RulesTrend().Cast<RuleTrend>().Count( t => t.Code.StartsWith( "Kpi" ) ) );
+			Assert.Null( SQLRuleManager.RulesTrend().Cast<RuleTrend>().Single( t => t.Code == "EmptyReturns" ).Indicator );
 
 			// importance-weighted: (2 * 66.67 + 1 * 50 + 1 * 100) / 4
 			double expected = ( 2 * 200.0 / 3 + 50 + 100 ) / 4;
