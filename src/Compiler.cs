@@ -108,7 +108,7 @@ namespace SolreNia
 	
 			_compilerResults = p.CompileAssemblyFromSource(cp, new[] { _sourceCode });
 	
-			if (_compilerResults.Errors.Count > 0)
+			if (_compilerResults.Errors.HasErrors)
 			{
 				foreach (CompilerError er in _compilerResults.Errors)
 					_errors.Add(er.ToString());

@@ -139,7 +139,7 @@ namespace SolreNia
 				
 				sql += "INSERT INTO " + frequencyTable + 
 						"\tSELECT Token AS Value, FrequencyRelative AS Ratio" +
-						"\tFROM q.Text.TokenizerGenericFrequency( '" + table + "', '" + fields + "', " + (string.IsNullOrEmpty(where) ? "null" : "'" + where + "'") + ", " + (distinct ? "1" : "0") + ", " + (useTokenizer ? "1" : "0") + ");";
+						"\tFROM q.Text.TokenizerGenericFrequency( '" + TextTools.SqlBuildValue(table) + "', '" + TextTools.SqlBuildValue(fields) + "', " + (string.IsNullOrEmpty(where) ? "null" : "'" + TextTools.SqlBuildValue(where) + "'") + ", " + (distinct ? "1" : "0") + ", " + (useTokenizer ? "1" : "0") + ");";
 				
 				if (SqlContext.IsAvailable)
 					SqlContext.Pipe.ExecuteAndSend(new SqlCommand(sql));
@@ -185,7 +185,7 @@ namespace SolreNia
 			{
 				Row row = reader.Read(0);
 				
-				if (row == null || x++ > 100)
+				if (row == null || x++ >= 100)
 				{
 					if (x > 100)
 						body += ".....more than 100 records";

@@ -29,7 +29,10 @@ namespace Host
 			}
 			catch( Exception x )
 			{
-				return Fail( x.GetType().Name + ": " + x.Message );
+				string message = x.GetType().Name + ": " + x.Message;
+				for( Exception inner = x.InnerException; inner != null; inner = inner.InnerException )
+					message += " ---> " + inner.GetType().Name + ": " + inner.Message;
+				return Fail( message );
 			}
 		}
 
@@ -58,7 +61,7 @@ namespace Host
 				&& ( m.IsDefined( typeof( SqlFunctionAttribute ), false ) || m.IsDefined( typeof( SqlProcedureAttribute ), false ) ) );
 			if( method == null )
 				return Fail( Usage );
-			object[] arguments = method.GetParameters().Select( ( p, i ) => ToType( values[i], p.ParameterType ) ).ToArray();
+			object[] arguments = method.GetParameters().Select( ( p, i ) => ToType( values[i], p.ParameterType, new[] { values[i] } ) ).ToArray();
 			object result = Invoke( method, null, arguments );
 			SqlFunctionAttribute function = (SqlFunctionAttribute)method.GetCustomAttributes( typeof( SqlFunctionAttribute ), false ).FirstOrDefault();
 			if( function != null && !string.IsNullOrEmpty( function.FillRowMethodName ) )
@@ -99,12 +102,16 @@ namespace Host
 			MethodInfo accumulate = type.GetMethod( "Accumulate" );
 			Type valueType = accumulate.GetParameters()[0].ParameterType;
 			foreach( string value in values )
-				Invoke( accumulate, aggregate, new object[] { ToType( value, valueType ) } );
+				Invoke( accumulate, aggregate, new object[] { ToType( value, valueType, values ) } );
 			return Invoke( type.GetMethod( "Terminate" ), aggregate, new object[0] );
 		}
 
-		/// <summary>Converts an argument text to a parameter's type; NULL gives the type's null</summary>
-		public static object ToType( string text, Type type )
+		/// <summary>
+		/// Converts an argument text to a parameter's type; NULL gives the type's null. The values of an object
+		/// parameter are one column of one type: int when all read as int, else double when all read as numbers,
+		/// else text (a number that would not print back to the same text stays text).
+		/// </summary>
+		public static object ToType( string text, Type type, string[] column )
 		{
 			if( type.IsByRef )
 				type = type.GetElementType();
@@ -117,28 +124,29 @@ namespace Host
 					return DBNull.Value;
 				return type.IsValueType ? Activator.CreateInstance( type ) : null;
 			}
+			if( type == typeof( object ) )
+				type = new[] { typeof( int ), typeof( double ) }.FirstOrDefault( t => column.All( v => v == "NULL" || Reads( v, t ) ) ) ?? typeof( string );
 			if( type == typeof( string ) )
 				return text;
-			if( type == typeof( object ) )
-			{
-				int i;
-				double d;
-				if( int.TryParse( text, NumberStyles.Integer, CultureInfo.InvariantCulture, out i ) )
-					return i;
-				if( double.TryParse( text, NumberStyles.Float, CultureInfo.InvariantCulture, out d ) )
-					return d;
-				return text;
-			}
-			if( type == typeof( SqlString ) )
-				return new SqlString( text );
-			if( type == typeof( SqlChars ) )
-				return new SqlChars( text );
 			if( type == typeof( SqlDateTime ) )
 				return new SqlDateTime( DateTime.Parse( text, CultureInfo.InvariantCulture ) );
-			MethodInfo parse = type.GetMethod( "Parse", new Type[] { typeof( string ) } );
-			if( typeof( INullable ).IsAssignableFrom( type ) && parse != null )
-				return parse.Invoke( null, new object[] { text } );
 			return Convert.ChangeType( text, type, CultureInfo.InvariantCulture );
+		}
+
+		static bool Reads( string text, Type type )
+		{
+			try
+			{
+				return Convert.ToString( Convert.ChangeType( text, type, CultureInfo.InvariantCulture ), CultureInfo.InvariantCulture ) == text;
+			}
+			catch( FormatException )
+			{
+				return false;
+			}
+			catch( OverflowException )
+			{
+				return false;
+			}
 		}
 
 		static Type FindType( Assembly core, string name )

@@ -422,7 +422,18 @@ namespace SqlServerStandIn
 			string[] columns = function.TableDefinition.Split( ',' ).Select( c => Name( Lex( c )[0] ) ).ToArray();
 			string table = "clr_" + Guid.NewGuid().ToString( "N" );
 			Execute( context.Connection, "CREATE TEMP TABLE " + Quote( table ) + " (" + string.Join( ", ", columns.Select( Quote ) ) + ")" );
-			foreach( object item in (System.Collections.IEnumerable)method.Invoke( null, values ) )
+			System.Collections.IEnumerable items;
+			try
+			{
+				items = (System.Collections.IEnumerable)method.Invoke( null, values );
+			}
+			catch( TargetInvocationException x )
+			{
+				// SQL Server reports the function's own error
+				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture( x.InnerException ).Throw();
+				throw;
+			}
+			foreach( object item in items )
 			{
 				object[] row = new object[columns.Length + 1];
 				row[0] = item;
@@ -457,7 +468,8 @@ namespace SqlServerStandIn
 
 		static string Literal( Tok t )
 		{
-			return t.Text.TrimStart( 'N', 'n' ).Trim( '\'' ).Replace( "''", "'" );
+			string text = t.Text.Substring( t.Text.IndexOf( '\'' ) + 1 );
+			return text.Substring( 0, text.Length - 1 ).Replace( "''", "'" );
 		}
 
 		static List<string> SplitName( string name )

@@ -27,6 +27,9 @@ namespace Core.Tests
 			Assert.Equal( 2.0 / 6, words["Berlin"], 10 );
 			Assert.Equal( 1.0 / 6, words["Eva Meier"], 10 );
 			Assert.Equal( 0, words["Meier"] );
+			// a condition with a text in it
+			SQLTools.BuildFrequencyTable( "Berlin", "FrqCustomer", "Name", "City = 'Berlin'", false, false );
+			Assert.Equal( 0.5, new FrequencyDistributionRepository( "Berlin" )["Hans Meier"], 10 );
 		}
 	}
 }

@@ -1,8 +1,10 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using SolreNia;
 using SolreNia.Rules;
@@ -67,6 +69,11 @@ namespace Core.Tests
 			mail = ReceiveMail( () => SQLTools.SendMailInvalid( "localhost", "q@localhost", "steward@localhost", "Invalid", "Rows:", "MailAmount" ) );
 			Assert.Contains( "2|-5|", mail );
 			Assert.DoesNotContain( "1|10|", mail );
+			// the first 100 of 101 invalid records
+			Database.Sql( "INSERT INTO MailOrders VALUES " + string.Join( ", ", Enumerable.Repeat( "(3, -1)", 100 ) ) );
+			mail = ReceiveMail( () => SQLTools.SendMailInvalid( "localhost", "q@localhost", "steward@localhost", "Invalid", "Rows:", "MailAmount" ) );
+			Assert.Equal( 100, Regex.Matches( mail, @"^(2\|-5|3\|-1)\|", RegexOptions.Multiline ).Count );
+			Assert.Contains( ".....more than 100 records", mail );
 
 			string file = Path.Combine( Path.GetTempPath(), Guid.NewGuid() + ".csv" );
 			SQLTools.Log( "file://" + file, "Check", "first" );

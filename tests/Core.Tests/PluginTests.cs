@@ -15,18 +15,28 @@ namespace Core.Tests
 		{
 			string name = "Plugin" + Guid.NewGuid().ToString( "N" );
 			string dll = Path.Combine( Path.GetTempPath(), name + ".dll" );
-			Exception x = Assert.ThrowsAny<Exception>( () => SQLTextEncoder.AddPluginPhoneticScript( "return text.ToUpper().Replace( \"E\", \"\" );", name ) );
+			// a warning (an unused variable) does not stop the compile
+			Exception x = Assert.ThrowsAny<Exception>( () => SQLTextEncoder.AddPluginPhoneticScript( "int unused = 1; return text.ToUpper().Replace( \"E\", \"\" );", name ) );
 			Assert.StartsWith( dll, x.Message );
-			File.Copy( dll, Path.Combine( AppDomain.CurrentDomain.BaseDirectory, name + ".dll" ) );
-			Assert.Equal( "ROBRT", SQLTextEncoder.Encode( "Robert", "Quality.Text.Encoder.Encoder", name, "" ).Value );
+			string copy = Path.Combine( AppDomain.CurrentDomain.BaseDirectory, name + ".dll" );
+			File.Copy( dll, copy );
+			try
+			{
+				Assert.Equal( "ROBRT", SQLTextEncoder.Encode( "Robert", "Quality.Text.Encoder.Encoder", name, "" ).Value );
+			}
+			finally
+			{
+				File.Delete( copy );
+			}
 		}
 
-		// a script with an error: the code sends the compiler's errors to SqlContext.Pipe only, and no assembly is made
+		// a script with an error: the code returns before CREATE ASSEMBLY (which would fail here) and makes no assembly;
+		// it sends the compiler's errors to SqlContext.Pipe only inside SQL Server
 		[Fact]
 		public void ScriptWithError()
 		{
 			string name = "Plugin" + Guid.NewGuid().ToString( "N" );
-			SQLTextEncoder.AddPluginPhoneticScript( "return text.Upper(;", name );
+			Assert.Null( Record.Exception( () => SQLTextEncoder.AddPluginPhoneticScript( "return text.Upper(;", name ) ) );
 			Assert.False( File.Exists( Path.Combine( Path.GetTempPath(), name + ".dll" ) ) );
 		}
 	}

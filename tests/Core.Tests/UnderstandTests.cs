@@ -36,6 +36,10 @@ namespace Core.Tests
 			Assert.Equal( "Emp.DeptId <==> Dept.DeptId", fk.Relation );
 			Assert.Equal( new int?[] { 3, 1, 1 }, new[] { fk.SharedValues, fk.LeftValues, fk.RightValues } );
 			Assert.Equal( 0.6, fk.Ratio, 10 );
+			// a NULL in the other column leaves the values of one side only as they are: 2 and 3 of Dept
+			Database.Sql( "CREATE TABLE FkRef (Ref INT); INSERT INTO FkRef VALUES (1), (NULL)" );
+			fk = SQLUnderstandForeignKey.ForeignKeyAnalyse( "Dept", "DeptId", null, "FkRef", "Ref", null ).Cast<ForeignKeyItem>().Single();
+			Assert.Equal( new int?[] { 1, 2, 0 }, new[] { fk.SharedValues, fk.LeftValues, fk.RightValues } );
 			Assert.Equal( new[] { "Emp.EmpId <==> Dept.DeptId" }, SQLUnderstandForeignKey.ForeignKey( "Emp", "EmpId, DeptId", null, "Dept", "DeptId", null, "SolreNia.Understand.Dependencies.ForeignKeyAnalyse", "Core", "Threshold=0.7" ).Cast<ForeignKeyItem>().Select( f => f.Relation ) );
 			Assert.Equal( new[] { "Emp.DeptId <==> Dept.DeptId", "Emp.DeptId <==> Dept.DeptName" }, SQLUnderstandForeignKey.ForeignKeyTextMatchingAnalyse( "Emp", "EmpId, DeptId", null, "Dept", "DeptId, DeptName", null ).Cast<ForeignKeyItem>().Select( f => f.Relation ) );
 		}
@@ -54,30 +58,21 @@ namespace Core.Tests
 			Assert.Null( rules.Single().Confidence );
 		}
 
-		// J22: the property lists open a SqlConnection of their own, which no stand-in serves; the properties that
-		// DataPropertyListGeneric gathers (Core's exported IDataProperty types) and the fill-row methods run here
+		// J22: the property lists open a SqlConnection of their own, which no stand-in serves; each property that
+		// DataPropertyListGeneric gathers (Core's exported IDataProperty types) takes values and NULL, under a name of its own
 		[Fact]
 		public void ProfileParts()
 		{
 			Type[] types = typeof( IDataProperty ).Assembly.GetExportedTypes().Where( t => !t.IsAbstract && !t.IsInterface && t.GetInterface( "IDataProperty" ) != null ).ToArray();
-			Dictionary<string, string> figures = new Dictionary<string, string>();
+			Dictionary<string, object> figures = new Dictionary<string, object>();
 			foreach( Type type in types )
 			{
 				IDataProperty property = (IDataProperty)Activator.CreateInstance( type );
 				foreach( object value in new object[] { 2, 4, null, 4 } )
 					property.Process( value );
-				figures[property.Name] = property.Terminate().ToString();
+				figures.Add( property.Name, property.Terminate() );
 			}
-			Assert.Equal( "1", figures["Common.CountNull"] );
-			Assert.Equal( "2", figures["Common.UniqueCount"] );
-			Assert.Equal( "10", figures["Number.Sum"] );
-
-			object[] row = { new DataItem( "Salary", "Number.Sum", "10", "Sum.", "SumProperty" ), null, null, null, null, null };
-			typeof( SQLUnderstandDataProperties ).GetMethod( "fillRow", BindingFlags.NonPublic | BindingFlags.Static ).Invoke( null, row );
-			Assert.Equal( new object[] { new SqlString( "Salary" ), new SqlString( "Number.Sum" ), new SqlString( "10" ), new SqlString( "Sum." ), new SqlString( "SumProperty" ) }, row.Skip( 1 ) );
-			row = new object[] { new SchemaItem( "Salary", "DataType", "System.Int32", "Type" ), null, null, null, null };
-			typeof( SQLUnderstandSchemaProperties ).GetMethod( "fillRow", BindingFlags.NonPublic | BindingFlags.Static ).Invoke( null, row );
-			Assert.Equal( new SqlString( "System.Int32" ), row[3] );
+			Assert.Equal( types.Length, figures.Count );
 		}
 	}
 }

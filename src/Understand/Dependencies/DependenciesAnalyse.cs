@@ -214,10 +214,10 @@ namespace SolreNia.Understand.Dependencies
 			if (!String.IsNullOrEmpty(where1))
 				sql += (where1 + " AND ");
 
-			sql += (field1 + " NOT IN ( SELECT " + field2 + " FROM " + table2);
+			sql += (field1 + " NOT IN ( SELECT " + field2 + " FROM " + table2 + " WHERE " + field2 + " IS NOT NULL");
 
 			if (!String.IsNullOrEmpty(where2))
-				sql += (" WHERE " + where2);
+				sql += (" AND ( " + where2 + " )");
 
 			sql += " ) )";
 			sql += ("\nSELECT COUNT(*) AS [Count] FROM [$Count$]");

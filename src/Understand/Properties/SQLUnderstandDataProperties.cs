@@ -24,7 +24,7 @@ namespace SolreNia.Understand.Properties
 
         [Microsoft.SqlServer.Server.SqlFunction(
             DataAccess = DataAccessKind.Read,
-            TableDefinition = "Column NVARCHAR(512), Name NVARCHAR(512), Value NVARCHAR(4000), Description NVARCHAR(4000)",
+            TableDefinition = "Column NVARCHAR(512), Name NVARCHAR(512), Value NVARCHAR(4000), Description NVARCHAR(4000), TypeName NVARCHAR(512)",
             FillRowMethodName = "fillRow"
         )]
         public static IEnumerable PropertyListDataGeneric(String table, String columns, String where,

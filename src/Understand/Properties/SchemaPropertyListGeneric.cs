@@ -47,7 +47,7 @@ namespace SolreNia.Understand.Properties
             translate.Add("IsReadOnly", new string[] { "IsReadOnly", "true, wenn die Spalte nicht geändert werden kann, andernfalls false." });
             translate.Add("ProviderSpecificDataType", new string[2]);//hide
             translate.Add("DataTypeName", new string[] { "DataTypeName", "Gibt eine Zeichenfolge zurück, die den Datentyp der angegebenen Spalte darstellt." });
-            translate.Add("XmlSchemaCollectionDataBase", new string[2]);//hide
+            translate.Add("XmlSchemaCollectionDatabase", new string[2]);//hide
             translate.Add("XmlSchemaCollectionOwningSchema", new string[2]);//hide
             translate.Add("XmlSchemaCollectionName", new string[2]);//hide
         }
