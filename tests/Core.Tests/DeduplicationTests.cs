@@ -75,6 +75,10 @@ namespace Core.Tests
 			SQLImproveDeduplicationPartitioner.DeduplicationBuildPartitioner( "RunPersons", "SUBSTRING(a.Name, 1, 3) = SUBSTRING(b.Name, 1, 3)", "Name, City", null, "RunRulebased", Ns + "RulebasedPartitioner", "Core", "" );
 			SQLImproveDeduplication.Deduplicate( "RunRulebased", "RunMatchKeyDetector", null );
 			AssertKnownDuplicates( Groups( "RunPersons" ), "RulebasedPartitioner" );
+			// a window of two over the cities: the Hans pair comes first, the Eva pair last
+			SQLImproveDeduplicationPartitioner.DeduplicationBuildPartitioner( "RunPersons", "City", "Name, City", null, "RunWindow2", Ns + "WindowingPartitioner", "Core", "WindowSize=2" );
+			SQLImproveDeduplication.Deduplicate( "RunWindow2", "RunSimpleDetector", null );
+			AssertKnownDuplicates( Groups( "RunPersons" ), "WindowSize=2" );
 		}
 
 		[Fact]
@@ -86,13 +90,14 @@ namespace Core.Tests
 			SQLImproveDeduplication.Deduplicate( "ThresholdBlocking", "Threshold99", null );
 			Assert.All( Groups( "ThresholdPersons" ), Assert.Null );
 
-			// A ~ B by the first field, B ~ C by the second, A and C not alike: one group of three, through comparators named by type
-			Database.Sql( "CREATE TABLE Transitive (Name NVARCHAR(10), Code NVARCHAR(10)); INSERT INTO Transitive VALUES ('x', '1'), ('x', '2'), ('y', '2'), ('z', '3')" );
+			// a chain of three links, A ~ D by the first field, D ~ B by the second, B ~ C by the first: one group of four,
+			// through comparators named by type
+			Database.Sql( "CREATE TABLE Transitive (Name NVARCHAR(10), Code NVARCHAR(10)); INSERT INTO Transitive VALUES ('x', '1'), ('y', '2'), ('y', '3'), ('x', '2'), ('z', '4')" );
 			SQLImproveDeduplicationPartitioner.DeduplicationBuildPartitioner( "Transitive", "'all'", "Name, Code", null, "TransitiveBlocking", Ns + "BlockingPartitioner", "Core", "" );
 			SQLImproveDeduplicationDetector.DeduplicationBuildDetector( "Half", Ns + "SimpleDetector", "Core", "Threshold=0.5" );
 			SQLImproveDeduplication.Deduplicate( "TransitiveBlocking", "Half", "SolreNia.Text.Matching.ExactTextMatching|SolreNia.Text.Matching.ExactTextMatching" );
 			string[] g = Groups( "Transitive" );
-			Assert.True( g[0] != null && g[0] == g[1] && g[1] == g[2] && g[3] == null, string.Join( ",", g ) );
+			Assert.True( g[0] != null && g.Take( 4 ).All( x => x == g[0] ) && g[4] == null, string.Join( ",", g ) );
 			Assert.Throws<ArgumentException>( () => SQLImproveDeduplication.Deduplicate( "TransitiveBlocking", "Half", "SolreNia.Text.Matching.ExactTextMatching" ) );
 		}
 
@@ -109,6 +114,33 @@ namespace Core.Tests
 			SQLImproveDeduplication.DeduplicateIncremental( "NewPersons", "IncrementalBlocking", "IncrementalSimple", null );
 			Assert.Equal( new[] { old[2], null }, Groups( "NewPersons" ) );
 			Assert.Equal( old, Groups( "OldPersons" ) );
+		}
+
+		// incremental runs: a new record that links an old group and an old single takes the group; the rule-based
+		// partitioner pairs old and new records whatever their ids
+		[Fact]
+		public void IncrementalLinks()
+		{
+			string exact = "SolreNia.Text.Matching.ExactTextMatching|SolreNia.Text.Matching.ExactTextMatching";
+			Database.Sql( "CREATE TABLE OldLinks (Name NVARCHAR(20), City NVARCHAR(20)); INSERT INTO OldLinks VALUES ('Meier', 'Berlin'), ('Meier', 'Berlin'), ('Meyer', 'Potsdam');" +
+				"CREATE TABLE NewLinks (Name NVARCHAR(20), City NVARCHAR(20)); INSERT INTO NewLinks VALUES ('Meyer', 'Berlin')" );
+			SQLImproveDeduplicationPartitioner.DeduplicationBuildPartitioner( "OldLinks", "'all'", "Name, City", null, "LinksBlocking", Ns + "BlockingPartitioner", "Core", "" );
+			SQLImproveDeduplicationDetector.DeduplicationBuildDetector( "LinksHalf", Ns + "SimpleDetector", "Core", "Threshold=0.5" );
+			SQLImproveDeduplication.Deduplicate( "LinksBlocking", "LinksHalf", exact );
+			SQLImproveDeduplication.DeduplicateIncremental( "NewLinks", "LinksBlocking", "LinksHalf", exact );
+			Assert.Equal( Groups( "OldLinks" )[0], Groups( "NewLinks" ).Single() );
+
+			Database.Sql( "CREATE TABLE OldIds (Name NVARCHAR(20), City NVARCHAR(20)); INSERT INTO OldIds VALUES ('Clara Wieck', 'Leipzig'), ('Friedrich Schiller', 'Jena'), ('Friedrich Schiller', 'Weimar');" +
+				"CREATE TABLE NewIds (Name NVARCHAR(20), City NVARCHAR(20)); INSERT INTO NewIds VALUES ('Friedrich Schiller', 'Marbach')" );
+			SQLImproveDeduplicationDetector.DeduplicationBuildDetector( "LinksMatchKey", Ns + "MatchKeyDetector", "Core", "" );
+			foreach( string[] partitioner in new[] { new[] { "a.Name = b.Name", "RulebasedPartitioner" }, new[] { "Name", "TokenizerPartitioner" } } )
+			{
+				SQLImproveDeduplicationPartitioner.DeduplicationBuildPartitioner( "OldIds", partitioner[0], "Name, City", null, "Links" + partitioner[1], Ns + partitioner[1], "Core", "" );
+				SQLImproveDeduplication.Deduplicate( "Links" + partitioner[1], "LinksMatchKey", null );
+				Database.Sql( "UPDATE OldIds SET [q.Id] = REPLACE([q.Id], SUBSTRING([q.Id], 1, 8), '00000000'); UPDATE q.Deduplication.[OldIds] SET [q.Id] = REPLACE([q.Id], SUBSTRING([q.Id], 1, 8), '00000000')" );
+				SQLImproveDeduplication.DeduplicateIncremental( "NewIds", "Links" + partitioner[1], "LinksMatchKey", null );
+				Assert.Equal( Groups( "OldIds" )[1], Groups( "NewIds" ).Single() );
+			}
 		}
 	}
 }

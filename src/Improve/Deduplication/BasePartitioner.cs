@@ -288,7 +288,7 @@ namespace SolreNia.Improve.Deduplication
 				// Check if there is any Id registered in any group
 				if (incremental)
 				{
-					query = "SELECT DISTINCT [q.Group] FROM " + table + " WHERE [q.Id] IN ( " + list + " )"; 
+					query = "SELECT DISTINCT [q.Group] FROM " + table + " WHERE [q.Id] IN ( " + list + " ) AND [q.Group] IS NOT NULL"; 
 					using ( IReader reader = drv.GetTableReader(query) )
 					{
 						Row row = reader.Read(0);
@@ -412,7 +412,8 @@ namespace SolreNia.Improve.Deduplication
 				query = "SELECT a.[q.Id], b.[q.Id], COUNT(DISTINCT b.[q.MatchKey])\n" +
 					"FROM " + table1 + " a, " + table2 + " b\n" + 
 					"WHERE a.[q.MatchKey] = b.[q.MatchKey]\n" +
-					"AND a.[q.Id] > b.[q.Id]\n" +
+					// old and new records: every pair
+					( incremental ? "" : "AND a.[q.Id] > b.[q.Id]\n" ) +
 					"GROUP BY a.[q.Id], b.[q.Id]";
 				if (incremental) 
 				{
@@ -527,27 +528,33 @@ namespace SolreNia.Improve.Deduplication
 				}
 				group.AddRange(gr1);
 				duplicates[i] = "";
-				for (int j = i + 1; j < duplicates.Count; j++)
+				// Repeat until the group stops growing: a pair may link to a record that joined later
+				int size;
+				do
 				{
-					string[] gr2 = duplicates[j].Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
-					if (gr2.Length == 0)
+					size = group.Count;
+					for (int j = i + 1; j < duplicates.Count; j++)
 					{
-						continue;
+						string[] gr2 = duplicates[j].Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
+						if (gr2.Length == 0)
+						{
+							continue;
+						}
+						// If the list has any of the Ids then
+						if (group.Contains(gr2[0]) && !group.Contains(gr2[1]))
+						{
+							group.Add(gr2[1]);
+						}
+						if (group.Contains(gr2[1]) && !group.Contains(gr2[0]))
+						{
+							group.Add(gr2[0]);
+						}
+						if (group.Contains(gr2[0]) && group.Contains(gr2[1]))
+						{
+							duplicates[j] = "";
+						}
 					}
-					// If the list has any of the Ids then
-					if (group.Contains(gr2[0]) && !group.Contains(gr2[1]))
-					{
-						group.Add(gr2[1]);
-					}
-					if (group.Contains(gr2[1]) && !group.Contains(gr2[0]))
-					{
-						group.Add(gr2[0]);
-					}
-					if (group.Contains(gr2[0]) && group.Contains(gr2[1]))
-					{
-						duplicates[j] = "";
-					}
-				}
+				} while (group.Count > size);
 				result++;
 				Write(partitioner, group, result, isMatchKey );
 			}

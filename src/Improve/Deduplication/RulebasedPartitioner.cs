@@ -54,7 +54,8 @@ namespace SolreNia.Improve.Deduplication
             query =
                 "SELECT  a.[q.ID], b.[q.ID]\n" +
                 "FROM " + t + " a, " + t_incre + " b\n" +
-                "WHERE a.[q.ID] > b.[q.ID] AND -- doppelte invertierte ausfiltern\n" +
+                // alte und neue Datensaetze: jedes Paar
+                "WHERE " + (incremental ? "" : "a.[q.ID] > b.[q.ID] AND -- doppelte invertierte ausfiltern") + "\n" +
                 MatchKey;
 
             if (incremental)

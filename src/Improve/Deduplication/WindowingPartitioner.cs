@@ -160,12 +160,12 @@ namespace SolreNia.Improve.Deduplication
                         window.Add(row);
                         row = null;
                     }
-                    // Reduce window at the end
-                    if (window.Count < _windowSize && loading)
+                    // The last window: all its pairs if it was never full, else the pairs with its newest record
+                    if (window.Count > 1)
                     {
                         for (int i = 0; i < window.Count; i++)
                         {
-                            for (int j = i + 1; j < window.Count; j++)
+                            for (int j = Math.Max(i + 1, loading ? 0 : window.Count - 1); j < window.Count; j++)
                             {
                                yield return new Row[] { window[i], window[j] };
                             }
