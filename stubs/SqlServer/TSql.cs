@@ -1,6 +1,6 @@
 // Part of the SQL Server stand-in: runs a T-SQL batch on SQLite. It splits the batch into statements,
 // runs IF/ELSE and BEGIN..END itself and rewrites the T-SQL forms that Core sends (three-part and
-// bracketed names, sys.* catalog views, OBJECT_ID, TOP, GETDATE, NEWID, NVARCHAR(MAX), COLLATE,
+// bracketed names, sys.* catalog views, OBJECT_ID, GETDATE, NEWID, NVARCHAR(MAX), COLLATE,
 // ALTER TABLE ADD with a NEWID() default, DROP INDEX .. ON, OPENROWSET(BULK ..), SET PARSEONLY, DECLARE/SET of
 // variables, SELECT .. INTO, DEFAULT in VALUES) and serves the assembly's own table-valued functions.
 // A schema s of catalog q becomes the table name prefix "s.": q.Repository.Rules is "Repository.Rules".
@@ -46,8 +46,8 @@ namespace SqlServerStandIn
 
 		static readonly Regex Lexer = new Regex( @"\s+|--[^\n]*|/\*[\s\S]*?\*/|(?<s>N?'(?:[^']|'')*')|(?<q>\[(?:[^\]]|\]\])*\]|""(?:[^""]|"""")*"")|(?<v>@@?\w+)|(?<n>\d+(?:\.\d+)?(?:[eE][-+]?\d+)?)|(?<w>[#\w$]+)|(?<p><>|!=|<=|>=|\|\||.)" );
 		static readonly string[] Kinds = { "s", "q", "v", "n", "w", "p" };
-		static readonly HashSet<string> Starts = new HashSet<string> { "SELECT", "INSERT", "UPDATE", "DELETE", "CREATE", "ALTER", "DROP", "IF", "ELSE", "BEGIN", "END", "USE", "DECLARE", "SET", "EXEC", "EXECUTE", "PRINT", "DISABLE", "ENABLE", "TRUNCATE" };
-		static readonly HashSet<string> Keywords = new HashSet<string> { "WHERE", "GROUP", "ORDER", "HAVING", "UNION", "ON", "SET", "EXCEPT", "INTERSECT", "JOIN", "INNER", "LEFT", "RIGHT", "OUTER", "CROSS", "FULL", "AS", "SELECT", "VALUES", "LIMIT", "FROM", "WITH" };
+		static readonly HashSet<string> Starts = new HashSet<string> { "SELECT", "INSERT", "UPDATE", "DELETE", "CREATE", "ALTER", "DROP", "IF", "ELSE", "BEGIN", "END", "USE", "DECLARE", "SET", "EXEC", "EXECUTE", "DISABLE", "ENABLE" };
+		static readonly HashSet<string> Keywords = new HashSet<string> { "WHERE", "GROUP", "ORDER", "HAVING", "UNION", "ON", "SET", "EXCEPT", "INTERSECT", "JOIN", "INNER", "LEFT", "RIGHT", "OUTER", "CROSS", "FULL", "AS", "SELECT", "VALUES", "FROM", "WITH" };
 		static readonly Dictionary<string, string> TextTypes = new Dictionary<string, string> { { "NVARCHAR", "TEXT" }, { "VARCHAR", "TEXT" }, { "NTEXT", "TEXT" }, { "SYSNAME", "TEXT" }, { "UNIQUEIDENTIFIER", "TEXT" }, { "SQL_VARIANT", "" }, { "VARBINARY", "BLOB" }, { "IMAGE", "BLOB" } };
 
 		/// <summary>T-SQL's NEWID() as SQLite function: a new uniqueidentifier in its text form</summary>
@@ -197,7 +197,7 @@ namespace SqlServerStandIn
 		static void Simple( Context context, List<Tok> s )
 		{
 			string head = s[0].Up;
-			if( head == "USE" || head == "PRINT" || head == "CREATE" && s[1].Is( "SCHEMA" ) || head == "ALTER" && s.Any( t => t.Is( "CONSTRAINT" ) ) && s.Any( t => t.Is( "DROP" ) ) )
+			if( head == "USE" || head == "CREATE" && s[1].Is( "SCHEMA" ) || head == "ALTER" && s.Any( t => t.Is( "CONSTRAINT" ) ) && s.Any( t => t.Is( "DROP" ) ) )
 				return;
 			if( head == "DECLARE" )
 			{
@@ -290,7 +290,6 @@ namespace SqlServerStandIn
 			bool index = ( head == "CREATE" || head == "DROP" ) && s.Any( t => t.Is( "INDEX" ) );
 			Dictionary<int, bool> from = new Dictionary<int, bool>();
 			int depth = 0;
-			string limit = null;
 			// a schema's table is named by its last part too, unless a table of that name stands beside it
 			HashSet<string> single = new HashSet<string>( s.Where( ( t, k ) => k > 0 && ( s[k - 1].Is( "FROM" ) || s[k - 1].Is( "JOIN" ) || s[k - 1].Is( "," ) ) && ( k + 1 == s.Count || !s[k + 1].Is( "." ) ) && ( k < 2 || !s[k - 1].Is( "." ) ) ).Select( Name ), StringComparer.OrdinalIgnoreCase );
 			Tok prev = null;
@@ -352,12 +351,6 @@ namespace SqlServerStandIn
 					sql.Append( "(SELECT name FROM sqlite_master WHERE name = '" + Table( SplitName( Literal( s[k + 2] ) ) ).Replace( "'", "''" ) + "' COLLATE CI) " );
 					k = close;
 				}
-				else if( up == "TOP" )
-				{
-					bool paren = next.Is( "(" );
-					limit = s[k + ( paren ? 2 : 1 )].Text;
-					k += paren ? 3 : 1;
-				}
 				else if( up == "COLLATE" )
 				{
 					sql.Append( "COLLATE CI " );
@@ -369,8 +362,6 @@ namespace SqlServerStandIn
 					if( next != null && next.Is( "(" ) )
 						k += 3;
 				}
-				else if( up == "LEN" || up == "ISNULL" )
-					sql.Append( up == "LEN" ? "length " : "ifnull " );
 				else if( t.Kind == "s" )
 					sql.Append( DateLiteral( t.Text.TrimStart( 'N', 'n' ) ) + " " );
 				else if( t.Kind == "q" )
@@ -381,8 +372,6 @@ namespace SqlServerStandIn
 					sql.Append( t.Text + " " );
 				prev = s[k];
 			}
-			if( limit != null )
-				sql.Append( "LIMIT " + limit );
 			return sql.ToString().Trim();
 		}
 

@@ -37,7 +37,7 @@ namespace SolreNia.Number.Encoder
 
 			int	check	=	0;
 
-			// Ziffern von rechts, die Prüfziffer hat Position 0
+			// digits from the right, the check digit has position 0
 			for( int loop = 0; loop < number.Length; loop++ )
 			{
 				check	=	_multiplication[check, _permutation[( loop + 1 ) % 8, number[number.Length - loop - 1] - '0']];

@@ -13,10 +13,6 @@ namespace SolreNia.Text.Matching
 		double _matchProbability = 0.95;
 		double _unmatchProbability = 0.01;
 		#endregion
-		#region properties
-		public double MatchProbability { get { return _matchProbability; } set { _matchProbability = value; } }
-		public double UnmatchProbability { get { return _unmatchProbability; } set { _unmatchProbability = value; } }
-		#endregion
 		#region implementation
 		public override double Match( int count1, int count2, int countIntersection ) 
 		{

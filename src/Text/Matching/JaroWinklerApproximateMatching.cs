@@ -14,7 +14,6 @@ namespace SolreNia.Text.Matching
 		#endregion
 		#region properties
 		public int CommonPrefixLength { get { return _commonPrefixLength; } set { _commonPrefixLength = value; } }
-		public double PrefixScale { get { return _prefixScale; } set { _prefixScale = value; } }
 		#endregion
 		#region implementation
 		protected override double DoMatch( string text1, string text2 ) 

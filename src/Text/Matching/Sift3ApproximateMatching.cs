@@ -11,9 +11,6 @@ namespace SolreNia.Text.Matching
 		#region properties
 		int _maxOffset = 5;
 		#endregion
-		#region properties
-		public int MaxOffset { get { return _maxOffset; } set { _maxOffset = value; } }
-		#endregion
 		#region implementation
 		protected override double DoMatch( string text1, string text2 ) 
 		{

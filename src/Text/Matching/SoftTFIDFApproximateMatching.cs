@@ -6,7 +6,7 @@ namespace SolreNia.Text.Matching
 	/// <summary>
 	/// Soft TF-IDF of two texts, as SoftTFIDFDetector computes it per record: every token weighs
 	/// 1 / |tokens| ^ (1/2); a token of the first text adds its weight times the weight of the most similar
-	/// token of the second text times their similarity, if that reaches ScoreMatch.
+	/// token of the second text times their similarity, if that reaches 0.8.
 	/// </summary>
 	[Serializable()]
 	public class SoftTFIDFApproximateMatching : BaseTextMatching
@@ -15,10 +15,6 @@ namespace SolreNia.Text.Matching
 		ITokenizer _tokens = new GenericTokenizer();
 		ITextMatching _comparator = new JaroWinklerApproximateMatching();
 		double _scoreMatch = 0.8;
-		#endregion
-		#region properties
-		public ITextMatching Comparator { get { return _comparator; } set { _comparator = value; } }
-		public double ScoreMatch { get { return _scoreMatch; } set { _scoreMatch = value; } }
 		#endregion
 		#region implementation
 		protected override double DoMatch( string text1, string text2 ) 
