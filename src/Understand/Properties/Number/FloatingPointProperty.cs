@@ -5,10 +5,11 @@ namespace SolreNia.Understand.Properties.Number
     [Serializable]
     public class FloatingPointProperty
     {
-        protected int _minDecimalPlaces = -1;
+        protected int _minDecimalPlaces;
         protected int _maxDecimalPlaces;
 
         protected int _integerCount;
+        private int _count;
 
         public virtual object Process(object value)
         {
@@ -28,7 +29,7 @@ namespace SolreNia.Understand.Properties.Number
             int dotPos = sVal.IndexOf('.');
             if (dotPos <= 0) { dotPos = sVal.IndexOf(','); }
             int dp = dotPos >= 0 ? sVal.Length - 1 - dotPos : 0;
-            if (_minDecimalPlaces < 0 || _minDecimalPlaces > dp)
+            if (_count++ == 0 || _minDecimalPlaces > dp)
             {
                 _minDecimalPlaces = dp;
             }
