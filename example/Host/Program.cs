@@ -3,8 +3,6 @@
 // (-sql "<T-SQL>" or -f file.sql) on the database stand-in stubs/SqlServer.
 using System;
 using System.Collections;
-using System.Data;
-using System.Data.Common;
 using System.IO;
 using System.Data.SqlTypes;
 using System.Globalization;
@@ -43,7 +41,7 @@ namespace Host
 				return Fail( Usage );
 			if( ( args[0] == "-sql" || args[0] == "-f" ) && args.Length == 2 )
 			{
-				RunSql( args[0] == "-f" ? File.ReadAllText( args[1] ) : args[1] );
+				SqlPipeStandIn.Run( args[0] == "-f" ? File.ReadAllText( args[1] ) : args[1] );
 				return 0;
 			}
 			string name = args[0];
@@ -78,20 +76,6 @@ namespace Host
 			else if( method.ReturnType != typeof( void ) )
 				Console.WriteLine( SqlPipeStandIn.Format( result ) );
 			return 0;
-		}
-
-		/// <summary>Runs T-SQL with the connection string that the code uses and prints the result rows</summary>
-		static void RunSql( string sql )
-		{
-			using( DbConnection connection = DbProviderFactories.GetFactory( "System.Data.SqlClient" ).CreateConnection() )
-			{
-				connection.ConnectionString = SqlPipeStandIn.ConnectionString;
-				connection.Open();
-				DbCommand command = connection.CreateCommand();
-				command.CommandText = sql;
-				using( IDataReader reader = command.ExecuteReader() )
-					SqlPipeStandIn.WriteRows( reader );
-			}
 		}
 
 		/// <summary>Init, Accumulate for each value, Terminate, as SQL Server runs an aggregate</summary>

@@ -44,22 +44,22 @@ namespace SqlServerStandIn
 
 		static bool ExecuteAndSend( SqlCommand command )
 		{
-			using( DbConnection connection = new SqlServerConnection { ConnectionString = ConnectionString } )
-			{
-				connection.Open();
-				DbCommand run = connection.CreateCommand();
-				run.CommandText = command.CommandText;
-				using( IDataReader reader = run.ExecuteReader() )
-					WriteRows( reader );
-			}
+			Run( command.CommandText );
 			return false;
 		}
 
-		/// <summary>Writes the result rows to standard output, one line each, the values tab-separated</summary>
-		public static void WriteRows( IDataReader reader )
+		/// <summary>Runs T-SQL on the database stand-in and writes the result rows, one line each, the values tab-separated</summary>
+		public static void Run( string sql )
 		{
-			while( reader.Read() )
-				Console.WriteLine( string.Join( "\t", Enumerable.Range( 0, reader.FieldCount ).Select( i => Format( reader.GetValue( i ) ) ) ) );
+			using( DbConnection connection = new SqlServerConnection { ConnectionString = ConnectionString } )
+			{
+				connection.Open();
+				DbCommand command = connection.CreateCommand();
+				command.CommandText = sql;
+				using( IDataReader reader = command.ExecuteReader() )
+					while( reader.Read() )
+						Console.WriteLine( string.Join( "\t", Enumerable.Range( 0, reader.FieldCount ).Select( i => Format( reader.GetValue( i ) ) ) ) );
+			}
 		}
 
 		public static string Format( object value )

@@ -116,8 +116,8 @@ namespace Core.Tests
 			Assert.Equal( old, Groups( "OldPersons" ) );
 		}
 
-		// incremental runs: a new record that links an old group and an old single takes the group; the rule-based
-		// partitioner pairs old and new records whatever their ids
+		// incremental runs: a new record that links an old group and an old single takes the group; the rule-based and
+		// the tokenizer partitioner pair old and new records whatever their ids
 		[Fact]
 		public void IncrementalLinks()
 		{
