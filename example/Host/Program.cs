@@ -21,6 +21,7 @@ namespace Host
 		{
 			SqlServerStandIn.SqlServerFactory.Register();
 			SqlServerStandIn.SqlPipeStandIn.Register();
+			SqlServerStandIn.SqlClientStandIn.Register();
 			try
 			{
 				return Run( args );

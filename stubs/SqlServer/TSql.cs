@@ -240,6 +240,8 @@ namespace SqlServerStandIn
 				s = LeaveOutDefaults( s );
 			if( head == "CREATE" && s.Count > 1 && s[1].Is( "TRIGGER" ) || head == "DISABLE" || head == "ENABLE" )
 				throw new NotSupportedException( "Triggers are not rebuilt by the SQL Server stand-in." );
+			if( head == "CREATE" && s.Count > 1 && s[1].Is( "ASSEMBLY" ) )
+				throw new NotSupportedException( "CREATE ASSEMBLY is not rebuilt by the SQL Server stand-in." );
 			int add = s.FindIndex( t => t.Is( "ADD" ) );
 			if( head == "ALTER" && add > 0 )
 			{

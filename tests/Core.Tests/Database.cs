@@ -15,6 +15,7 @@ namespace Core.Tests
 			Environment.SetEnvironmentVariable( "SQLSERVER_STANDIN_DATA", folder );
 			SqlServerStandIn.SqlServerFactory.Register();
 			SqlServerStandIn.SqlPipeStandIn.Register();
+			SqlServerStandIn.SqlClientStandIn.Register();
 			string root = AppDomain.CurrentDomain.BaseDirectory;
 			while( !File.Exists( Path.Combine( root, "sql", "q.sql" ) ) )
 				root = Path.GetDirectoryName( root.TrimEnd( Path.DirectorySeparatorChar ) );

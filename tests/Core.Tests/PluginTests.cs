@@ -5,11 +5,12 @@ using Xunit;
 
 namespace Core.Tests
 {
+	[Collection( "Database" )]
 	public class PluginTests
 	{
 		// J9: the script is wrapped, compiled through CodeDom into <temp>/<name>.dll; CREATE ASSEMBLY then goes to
-		// SQL Server over a SqlConnection of its own and fails here. Placed where the code loads assemblies from,
-		// the plug-in serves as a named type.
+		// SQL Server over a SqlConnection of its own, and the database stand-in refuses it. Placed where the code
+		// loads assemblies from, the plug-in serves as a named type.
 		[Fact]
 		public void CompileAndUsePlugin()
 		{
@@ -18,6 +19,7 @@ namespace Core.Tests
 			// a warning (an unused variable) does not stop the compile
 			Exception x = Assert.ThrowsAny<Exception>( () => SQLTextEncoder.AddPluginPhoneticScript( "int unused = 1; return text.ToUpper().Replace( \"E\", \"\" );", name ) );
 			Assert.StartsWith( dll, x.Message );
+			Assert.Contains( "CREATE ASSEMBLY is not rebuilt", x.Message );
 			string copy = Path.Combine( AppDomain.CurrentDomain.BaseDirectory, name + ".dll" );
 			File.Copy( dll, copy );
 			try
@@ -30,7 +32,7 @@ namespace Core.Tests
 			}
 		}
 
-		// a script with an error: the code returns before CREATE ASSEMBLY (which would fail here) and makes no assembly;
+		// a script with an error: the code returns before CREATE ASSEMBLY and makes no assembly;
 		// it sends the compiler's errors to SqlContext.Pipe only inside SQL Server
 		[Fact]
 		public void ScriptWithError()

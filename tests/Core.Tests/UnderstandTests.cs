@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlTypes;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using SolreNia.Understand.Dependencies;
@@ -58,21 +59,26 @@ namespace Core.Tests
 			Assert.Null( rules.Single().Confidence );
 		}
 
-		// J22: the property lists open a SqlConnection of their own, which no stand-in serves; each property that
-		// DataPropertyListGeneric gathers (Core's exported IDataProperty types) takes values and NULL, under a name of its own
+		// J22: the property lists read the table over a SqlConnection of their own, outside SQL Server in the catalog
+		// AdventureWorks; each of Core's IDataProperty types gives one figure a column, under a name of its own
 		[Fact]
-		public void ProfileParts()
+		public void Profile()
 		{
-			Type[] types = typeof( IDataProperty ).Assembly.GetExportedTypes().Where( t => !t.IsAbstract && !t.IsInterface && t.GetInterface( "IDataProperty" ) != null ).ToArray();
-			Dictionary<string, object> figures = new Dictionary<string, object>();
-			foreach( Type type in types )
-			{
-				IDataProperty property = (IDataProperty)Activator.CreateInstance( type );
-				foreach( object value in new object[] { 2, 4, null, 4 } )
-					property.Process( value );
-				figures.Add( property.Name, property.Terminate() );
-			}
-			Assert.Equal( types.Length, figures.Count );
+			Database.Sql( "CREATE TABLE Goods (Id INT, Name NVARCHAR(40), Price FLOAT, Stock INT);" +
+				"INSERT INTO Goods VALUES (1, 'Saw', 12.5, 3), (2, 'Nail', -1, 500), (3, 'Hammer', 0, 7), (4, 'Saw', 30, NULL)" );
+			string folder = SqlServerStandIn.SqlServerConnection.DataFolder;
+			File.Copy( Path.Combine( folder, "q.db" ), Path.Combine( folder, "AdventureWorks.db" ), true );
+			List<DataItem> items = SQLUnderstandDataProperties.PropertyListDataGeneric( "Goods", "Id, Name, Price, Stock", null, null ).Cast<DataItem>().ToList();
+			int types = typeof( IDataProperty ).Assembly.GetExportedTypes().Count( t => !t.IsAbstract && !t.IsInterface && t.GetInterface( "IDataProperty" ) != null );
+			Assert.Equal( types * 4, items.Count );
+			Assert.Equal( types, items.Select( i => i.Name ).Distinct().Count() );
+			Assert.Equal( new[] { "4", "4", "4", "3" }, items.Where( i => i.Name == "Common.CountNotNull" ).Select( i => i.Value ) );
+			Assert.Equal( "-1 | 0 | 12.5 | 30", items.Single( i => i.Column == "Price" && i.Name == "Common.Min" ).Value );
+			// the condition's rows only
+			Assert.Equal( "2", SQLUnderstandDataProperties.PropertyListData( "Goods", "Stock", "Stock > 3", "SolreNia.Understand.Properties.DataPropertyListGeneric", "Core", "" )
+				.Cast<DataItem>().Single( i => i.Name == "Common.CountNotNull" ).Value );
+			List<SchemaItem> schema = SQLUnderstandSchemaProperties.PropertyListSchemaGeneric( "Goods", "Id, Price" ).Cast<SchemaItem>().ToList();
+			Assert.Equal( new[] { "System.Int32", "System.Double" }, schema.Where( s => s.Name == "DataType" ).Select( s => s.Value ) );
 		}
 	}
 }
