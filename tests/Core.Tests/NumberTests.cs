@@ -28,6 +28,9 @@ namespace Core.Tests
 			Assert.StartsWith( "Number 2364 is not correct, wrong check digit. Maybe the check digit is 3", SQLNumberEncoder.CheckDigitsVerhoeffDecode( "2364" ).Value );
 			Assert.StartsWith( "Number 12345 is not correct", SQLNumberEncoder.CheckDigitsDecode( "12345" ).Value );
 			Assert.Equal( "Input for CheckDigits must be numeric", SQLNumberEncoder.CheckDigitsVerhoeffEncode( "23a" ).Value );
+			CheckDigitsEncoder fourDigits = new CheckDigitsEncoder { Weights = "1|1|1|1" };
+			Assert.Equal( "Number 123 for CheckDigits too long, max. 4", fourDigits.Decode( "123" ) );
+			Assert.Equal( "Number 123400 for CheckDigits too long, max. 4", fourDigits.Decode( "123400" ) );
 		}
 
 		// J7: similarity of numbers and dates
@@ -35,6 +38,8 @@ namespace Core.Tests
 		public void NumberAndDateSimilarity()
 		{
 			Assert.Equal( 1 - 2.0 / 12, SQLNumberMatching.MatchingEuclidian( 10, 12 ).Value, 10 );
+			Assert.Equal( 1 - 2.0 / 12, SQLNumberMatching.MatchingEuclidian( -10, -12 ).Value, 10 );
+			Assert.Equal( 1, SQLNumberMatching.MatchingEuclidian( 0, 0 ).Value );
 			Assert.Equal( 0.98, SQLNumberMatching.MatchingSimple( 10, 12 ).Value, 10 );
 			Assert.Equal( 0, SQLNumberMatching.MatchingSimple( 10, 200 ).Value );
 			Assert.Equal( 1 - 3.0 / 7, SQLDateMatching.MatchingSimple( "2020-01-01", "2020-01-04", "7.00:00:00" ), 10 );

@@ -19,5 +19,19 @@ namespace Core.Tests
 			Assert.Equal( "KMST", SQLTextEncoder.PhoneticDoubleMetaphone( "Chemistry" ).Value );
 			Assert.True( SQLTextEncoder.PhoneticSoundex( null ).IsNull );
 		}
+
+		// letters after X and after an initial C are coded, sequences with H and vowels are read before they are dropped
+		[Fact]
+		public void LettersInSequences()
+		{
+			Assert.Equal( "4837", SQLTextEncoder.PhoneticCologne( "Xaver" ).Value );
+			Assert.Equal( "452", SQLTextEncoder.PhoneticCologne( "Claudia" ).Value );
+			Assert.Equal( "06311000000000", SQLTextEncoder.PhoneticIBMAlphaSearch( "Schmidt" ).Value );
+			DoubleMetaphonePhoneticEncoder metaphone = new DoubleMetaphonePhoneticEncoder();
+			Assert.Equal( "KPRL", metaphone.Encode( "Cabrillo" ) );
+			Assert.Equal( "KPR", metaphone.AlternateCode );
+			Assert.Equal( "", SQLTextEncoder.PhoneticNysiis( "SS" ).Value );
+			Assert.Equal( "", SQLTextEncoder.PhoneticPhonex( "H" ).Value );
+		}
 	}
 }

@@ -25,8 +25,13 @@ namespace Core.Tests
 			// common words only, "and", "ask", "father" and "home" among them: no unfamiliar word
 			Assert.Equal( 0.0496 * 9, daleChall.Readability( "The father and the boy ask to go home." ), 4 );
 			Assert.Equal( 180 - ( 5 + 2.4 * 58.5 ), new AmstadTextReadability().Readability( Text ), 4 );
-			// 4 of 10 words have one syllable, 69 letters
-			Assert.Equal( 1.599 * 40 - 1.015 * 6.9 - 35.517, new FleschNewTextReadability().Readability( Text ), 4 );
+			// 4 of 10 words have one syllable, 5 words a sentence
+			Assert.Equal( 1.599 * 40 - 1.015 * 5 - 31.517, new FleschNewTextReadability().Readability( Text ), 4 );
+			// a blank between two separators is no word
+			flesch.TokenizerWords = new SolreNia.Text.Tokenizer.GenericTokenizer { Separators = "," };
+			flesch.Readability( "a, ,b" );
+			Assert.Equal( 2, flesch.CountOfSyllables );
+			Assert.Equal( 2, flesch.CountOfSingleSyllableWords );
 			Assert.Equal( -1, flesch.Readability( "" ) );
 		}
 	}

@@ -36,6 +36,10 @@ namespace Core.Tests
 			// kitten -> sitting: 3 edits over 7 characters
 			Assert.Equal( 1 - 3.0 / 7, SQLTextMatching.MatchingLevenshtein( "kitten", "sitting" ).Value, 10 );
 			Assert.Equal( 1 - 3.0 / 7, SQLTextMatching.MatchingHamming( "kitten", "sitting" ).Value, 10 );
+			// the characters beyond the shorter text count as far apart
+			Assert.Equal( 0.5, SQLTextMatching.MatchingTypewriter( "abcd", "abcdefgh" ).Value, 10 );
+			Assert.Equal( 1, SQLTextMatching.Match( "abc", "abc", "SolreNia.Text.Matching.ExactTextMatching", "Core", "Length=5" ).Value );
+			Assert.Equal( 0, SQLTextMatching.Match( "abc", "abd", "SolreNia.Text.Matching.ExactTextMatching", "Core", "Length=5" ).Value );
 		}
 
 		// a common prefix raises Jaro-Winkler over Jaro; without one both agree

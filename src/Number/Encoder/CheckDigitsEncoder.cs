@@ -201,15 +201,15 @@ namespace SolreNia.Number.Encoder
 				Weights		=	_codeList;
 			}
 
+			if( number.Length != _codeLength + 1 )
+				return	"Number " + number + " for CheckDigits too long, max. " + _codeLength.ToString();
+
 			string	source	=	DoEncode( number.Substring( 0, _codeLength ) );
 
 			if( source != number )
 				return "Number " + number + " is not correct, wrong check digit. Maybe the check digit is " + getDiff( source, number );
 
 			number		=	number.Substring( 0, _codeLength );
-
-			if( number.Length != _codeLength )
-				return	"Number " + number + " for CheckDigits too long, max. " + _codeLength.ToString();
 
 			return number;
 		}

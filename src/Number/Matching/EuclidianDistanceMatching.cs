@@ -12,7 +12,7 @@ namespace SolreNia.Number.Matching
                 decimal v1 = Convert.ToDecimal(text1);
                 decimal v2 = Convert.ToDecimal(text2);
 
-                decimal diff = Math.Abs(v1-v2) / Math.Max(v1, v2);
+                decimal diff = v1 == v2 ? 0 : Math.Abs(v1-v2) / Math.Max(Math.Abs(v1), Math.Abs(v2));
 
                 return 1 - (double)diff;
             }

@@ -91,12 +91,10 @@ namespace SolreNia.Text.Encoder
                     case 'X':
                         switch ( prev )
                         {
-                            case (char)0:
                             case 'C':
                             case 'K':
                             case 'Q':
                                 code.Add( '8' );
-                                i++;
                                 break;
 
                             default:
@@ -141,16 +139,12 @@ namespace SolreNia.Text.Encoder
                             case 'U':
                             case 'X':
                                 code.Add( '4' );
-                                i++;
                                 break;
 
                             default:
                                 // CLR
                                 if ( prev == (char)0 && ( next == 'L' || next == 'R' ) )
-                                {
                                     code.Add( '4' );
-                                    i++;
-                                }
                                 else
                                     code.Add( '8' );
                                 break;

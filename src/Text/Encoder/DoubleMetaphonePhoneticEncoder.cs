@@ -480,7 +480,7 @@ namespace SolreNia.Text.Encoder
                                 // only; continue skips the common add below.
                                 if (((i == text.Length - 3) && TextTools.IsStringAt(text, i - 1, new string[] { "ILLO", "ILLA", "ALLE" })) || (TextTools.IsStringAt(text, text.Length - 2, new string[] { "AS", "OS" }) || TextTools.IsCharAt(text, text.Length - 1, "AO")) && TextTools.IsStringAt(text, i - 1, new string[] { "ALLE" }))
                                 {
-                                    add("L");
+                                    add("L", "");
                                     i += 2;
                                     continue;
                                 }

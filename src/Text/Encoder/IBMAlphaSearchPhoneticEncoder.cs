@@ -94,15 +94,8 @@ namespace SolreNia.Text.Encoder
 
 			text = text.Remove( 0 , count );
 
-			/* Rule B: Discard subsequent vowels */
-			text = text.Replace( "A" , "" );
-			text = text.Replace( "E" , "" );
-			text = text.Replace( "I" , "" );
-			text = text.Replace( "O" , "" );
-			text = text.Replace( "U" , "" );
-			text = text.Replace( "H" , "" );
-			text = text.Replace( "W" , "" );
-			text = text.Replace( "Y" , "" );
+			/* Rule B: Discard subsequent vowels, H, W and Y: Rule C has no replacement for them
+			** and drops them after its sequences (SCH, CH, CI, PH, ...) have been read */
 
 			/* Rule C: Source string replacements */
 			while( text.Length > 0 )

@@ -13,6 +13,8 @@ namespace SolreNia.Text.Encoder
 
             text = text.Replace( " ", "" );
             text = text.TrimEnd( 'S', 'Z' );
+            if ( text == "" )
+                return text;
 
             if ( text.StartsWith( "MAC" ) )
                 text = "MC" + text.Substring( 3 );

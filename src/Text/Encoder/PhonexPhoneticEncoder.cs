@@ -24,6 +24,9 @@ namespace SolreNia.Text.Encoder
             if (text[0] == 'H')
                 text = text.Remove(0, 1);
 
+            if (text == "")
+                return text;
+
             if ("EIOUY".IndexOf(text[0]) >= 0)
                 text = "A" + text.Remove(0, 1);
 

@@ -21,8 +21,8 @@ namespace SolreNia.Text.Matching
 		{
 			if( _length > 0 ) 
 			{
-				text1 = text1.Substring( _startIndex, _length );
-				text2 = text2.Substring( _startIndex, _length );
+				text1 = text1.PadRight( _startIndex + _length ).Substring( _startIndex, _length );
+				text2 = text2.PadRight( _startIndex + _length ).Substring( _startIndex, _length );
 			}
 			if( !text1.Equals( text2 ) ) 
 			{

@@ -66,7 +66,8 @@ namespace SolreNia.Text.Matching
 					}
 				}
 			}
-			return 1 - dist / (double)( _maxDistance * thresLen );
+			// each character beyond the shorter text counts as the maximum distance
+			return 1 - ( dist + _maxDistance * ( len - thresLen ) ) / (double)( _maxDistance * len );
 		}
 		#endregion
 		#region private helper functions

@@ -279,6 +279,10 @@ namespace SolreNia.Text.Readability
 						{
 							this._countOfWords++;
 						}
+						else
+						{
+							continue;
+						}
 
 						this._countOfCharacters += wrd.Length;
 

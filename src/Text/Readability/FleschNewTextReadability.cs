@@ -4,7 +4,7 @@ using System.Linq;
 namespace SolreNia.Text.Readability
 {
 	/// <summary>
-	/// Toni Amstad implementation of Flesch test for text readability in german.
+	/// New reading ease of Farr, Jenkins and Paterson (1951), a Flesch test on one-syllable words.
 	/// </summary>
 	public class FleschNewTextReadability : BaseTextReadability
 	{
@@ -12,9 +12,8 @@ namespace SolreNia.Text.Readability
 		{
 			// Percentage of one-syllable words, from 0 to 100. Zero words yields NaN.
 			double singleSyllablePercentage = ((double)CountOfSingleSyllableWords) / ((double)CountOfWords) * 100;
-			// Uses the average word length in characters, not syllables. The result is capped at
-			// 100.
-			return Math.Min(1.599 * singleSyllablePercentage - 1.015 * AverageWordLength - 35.517, 100);
+			// The result is capped at 100.
+			return Math.Min(1.599 * singleSyllablePercentage - 1.015 * AverageSentenceLength - 31.517, 100);
 		}
 	}
 }
