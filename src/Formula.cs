@@ -449,6 +449,17 @@ namespace SolreNia
 					return;
 				}
 				
+				if (Token == '(')
+				{
+					this.Next();
+					
+					this.ParseExpression(out v, 0);
+					
+					this.ExpectToken(')');
+					
+					return;
+				}
+				
 				throw new Exception("Unexpected token: '" + TokenToString(Token) + "'");
 			}
 			
@@ -466,7 +477,10 @@ namespace SolreNia
 		{
 			Double v;
 				
-			new Parser(s).ParseExpression(out v, 0);
+			Int32 rest = new Parser(s).ParseExpression(out v, 0);
+			
+			if (rest != Tokener.TK_NONE)
+				throw new Exception("Unexpected token: '" + Tokener.TokenToString(rest) + "'");
 				
 			return v;
 		}

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.CodeDom.Compiler;
 using System.IO;
 using System.Data;
@@ -107,16 +108,31 @@ namespace SolreNia
 		{
 			using (SqlServerProvider provider = new SqlServerProvider())
 			{
-				string sql = "SELECT COUNT( " + field + " ) AS [Count] "
-						+ "FROM "  + table + " "
-						+ "WHERE " + field + " IN ( " + values + " )";
+				// each value of the list ('a', N'b', 1) as a parameter
+				string list = "";
+				List<IDbDataParameter> parameters = new List<IDbDataParameter>();
+				for (int pos = TextTools.FindNonSpace(values, 0); pos >= 0; pos = TextTools.FindNonSpace(values, pos + 1))
+				{
+					if (values[pos] == 'N' && values.IndexOf('\'', pos) == pos + 1)
+						pos++;
+					int end = values.IndexOf(',', pos);
+					string value = values[pos] == '\'' ? TextTools.ParseQuotedText(values, ref pos) : values.Substring(pos, (end < 0 ? values.Length : end) - pos).Trim();
+					list += (list.Length > 0 ? ", " : "") + "@value" + parameters.Count;
+					parameters.Add(new SqlParameter("@value" + parameters.Count, value));
+					if ((pos = values.IndexOf(',', pos)) < 0)
+						break;
+				}
+				
+				string sql = "SELECT COUNT( " + TextTools.SqlBuildName(field) + " ) AS [Count] "
+						+ "FROM "  + TextTools.SqlBuildName(table) + " "
+						+ "WHERE " + TextTools.SqlBuildName(field) + " IN ( " + list + " )";
 						
-				int count = (int) provider.GetTableReader(sql).Read(0)[0];
+				int count = (int) provider.GetTableReader(sql, parameters.ToArray()).Read(0)[0];
 								
 				provider.Dispose();
 				
-				sql = "SELECT COUNT( " + field + " ) AS [Count] "
-						 + "FROM "  + table;
+				sql = "SELECT COUNT( " + TextTools.SqlBuildName(field) + " ) AS [Count] "
+						 + "FROM "  + TextTools.SqlBuildName(table);
 						
 				int count0 = (int) provider.GetTableReader(sql).Read(0)[0];
 				
@@ -129,9 +145,9 @@ namespace SolreNia
 		{
 			using (SqlServerProvider provider = new SqlServerProvider())
 			{
-				frequencyTable = Repositories.RepositorySchema + ".frq" + frequencyTable;
+				frequencyTable = Repositories.RepositorySchema + ".[frq" + frequencyTable.Replace("]", "]]") + "]";
 				
-				string sql = "IF  EXISTS (SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(N'" + frequencyTable + "') AND type in (N'U'))\n" + 
+				string sql = "IF  EXISTS (SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(N'" + TextTools.SqlBuildValue(frequencyTable) + "') AND type in (N'U'))\n" + 
 						 	 "\tDROP TABLE " + frequencyTable + ";\n";
 				
 						     
@@ -262,9 +278,9 @@ namespace SolreNia
 			
 			if (method.ToLower().StartsWith("database://"))
 			{
-				string location = method.Remove(0, "database://".Length);
+				string location = TextTools.SqlBuildName(method.Remove(0, "database://".Length));
 				
-				string sql = "IF NOT EXISTS (SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(N'" + location + " ') AND type in (N'U'))\n" +
+				string sql = "IF NOT EXISTS (SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(N'" + TextTools.SqlBuildValue(location) + " ') AND type in (N'U'))\n" +
 					"\tCREATE TABLE " + location + "\n" +
 					"\t(\n" +
 					"\t\tDate\t\tDATETIME NOT NULL DEFAULT (getdate()),\n" +

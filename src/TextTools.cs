@@ -208,5 +208,16 @@ namespace SolreNia
                 return text;
             return text.Replace("'", "''");
         }
+
+        /// <summary>
+        /// Each part of a name (database.schema.table) in brackets, so that no name can end the statement
+        /// </summary>
+        public static string SqlBuildName(string name)
+        {
+            string[] parts = name.Split('.');
+            for (int i = 0; i < parts.Length; i++)
+                parts[i] = "[" + parts[i].Trim().TrimStart('[').TrimEnd(']').Replace("]", "]]") + "]";
+            return String.Join(".", parts);
+        }
     }
 }

@@ -63,7 +63,7 @@ namespace SolreNia.Data
 		public Column( DataRow schema ) : this( (string)getInfo( schema, null, "ColumnName" ), (Type)getInfo( schema, null, "DataType" ) ) 
 		{
 			_size = (int)getInfo( schema, 0, "ColumnSize" );
-			_columnOrdinal = (int)getInfo( schema, false, "ColumnOrdinal" );
+			_columnOrdinal = (int)getInfo( schema, 0, "ColumnOrdinal" );
 			_allowNull = (bool)getInfo( schema, false, "AllowDBNull" );
 			_isKey = (bool)getInfo( schema, false, "IsKey", "IsKeyColumn" );
 			_isUnique = (bool)getInfo( schema, false, "IsUnique" );

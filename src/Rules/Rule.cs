@@ -314,6 +314,9 @@ namespace SolreNia.Rules
 
         private string convert(string ruleCondition, bool negatived)
         {
+            // without a condition every record is valid
+            if (string.IsNullOrEmpty(ruleCondition))
+                return negatived ? "1 = 0" : "1 = 1";
             if (negatived)
             {
                 if (ruleCondition.IndexOf(" THEN ") >= 0)

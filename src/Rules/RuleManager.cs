@@ -222,13 +222,13 @@ namespace SolreNia.Rules
                 Row row = null;
                 while ((row = reader.Read()) != null)
                 {
-                    string group = ((string)row[0]).Split(new char[] { '#' }, StringSplitOptions.RemoveEmptyEntries)[0];
+                    // a group without a date (NULL or empty) gives no date
+                    string group = (row[0] as string ?? "").Split(new char[] { '#' })[0];
                     double? indicator = null;
                     if (!(row[1] is DBNull))
                         indicator = (double)row[1];
                     DateTime dt;
-                    DateTime.TryParse(group, out dt);
-                    list.Add(new AggregateIndicator(indicator, dt));
+                    list.Add(new AggregateIndicator(indicator, DateTime.TryParse(group, out dt) ? dt : (DateTime?)null));
                 }
             }
 

@@ -420,9 +420,17 @@ namespace SolreNia.Rules
 							foreach( Row row in insertedRecords )
 							{
 								string values = "";
+								List<IDbDataParameter> parameters = new List<IDbDataParameter>();
 
-                                foreach (object value in row.Values)                            
+                                for (int index = 0; index < row.Values.Length; index++)
 								{
+										object value = row.Values[index];
+
+										// an identity column takes no value
+										if( reader.Columns[index].IsAutoIncrement )
+										{
+											continue;
+										}
 										if( value is DBNull )
 										{
 											values += "NULL,";
@@ -435,6 +443,11 @@ namespace SolreNia.Rules
 										{
 											values += ( value ).ToString().Replace( ',', '.' ) + ",";
 										}
+										else if( value is DateTime )
+										{
+											values += "@value" + index + ",";
+											parameters.Add( new SqlParameter( "@value" + index, value ) );
+										}
 										else
 										{
 											values += "'" + TextTools.SqlBuildValue( (value).ToString() ) + "',";
@@ -444,7 +457,7 @@ namespace SolreNia.Rules
 								values = values.Remove( values.Length - 1, 1 );
 
 								sql = string.Format( "INSERT INTO {0} VALUES( {1} )", ruleTable, values );
-								provider.ExecuteNonQuery( sql );
+								provider.ExecuteNonQuery( sql, parameters.ToArray() );
 							}
 						}
 						// Delete records in table
@@ -453,6 +466,7 @@ namespace SolreNia.Rules
 							foreach( Row row in deletedRecords )
 							{
 								string criteria = "";
+								List<IDbDataParameter> parameters = new List<IDbDataParameter>();
 
                                 for (int index = 0; index < row.Values.Length; index++)
                                 {
@@ -472,6 +486,11 @@ namespace SolreNia.Rules
 										{
 											criteria += " = " + (value).ToString().Replace( ',', '.' ) + " AND ";
 										}
+										else if( value is DateTime )
+										{
+											criteria += " = @criteria" + index + " AND ";
+											parameters.Add( new SqlParameter( "@criteria" + index, value ) );
+										}
 										else
 										{
 											criteria += " = '" + TextTools.SqlBuildValue( (value).ToString().Trim() ) + "' AND ";
@@ -481,7 +500,7 @@ namespace SolreNia.Rules
 								criteria = criteria.Remove( criteria.Length - 5, 5 );
 
 								sql = string.Format( "DELETE FROM {0} WHERE {1}", ruleTable, criteria );
-								provider.ExecuteNonQuery( sql );
+								provider.ExecuteNonQuery( sql, parameters.ToArray() );
 							}
 						}
 						// Update records in table
@@ -493,6 +512,7 @@ namespace SolreNia.Rules
 								Row deletedRecord = deletedRecords[i];
 								string values = "";
 								string criteria = "";
+								List<IDbDataParameter> parameters = new List<IDbDataParameter>();
 
                                 for (int index = 0; index < deletedRecord.Values.Length; index++)
                                 {
@@ -512,6 +532,11 @@ namespace SolreNia.Rules
                                     {
                                         criteria += " = " + (value).ToString().Replace(',', '.') + " AND ";
                                     }
+                                    else if (value is DateTime)
+                                    {
+                                        criteria += " = @criteria" + index + " AND ";
+                                        parameters.Add(new SqlParameter("@criteria" + index, value));
+                                    }
                                     else
                                     {
                                         criteria += " = '" + TextTools.SqlBuildValue((value).ToString().Trim()) + "' AND ";
@@ -525,6 +550,11 @@ namespace SolreNia.Rules
                                 {
                                     object value = insertedRecord.Values[index];
 
+                                    // an identity column keeps its value
+                                    if (reader.Columns[index].IsAutoIncrement)
+                                    {
+                                        continue;
+                                    }
                                     values += "[" + reader.Columns[index].Name + "]";
 
                                     if (value is DBNull)
@@ -539,6 +569,11 @@ namespace SolreNia.Rules
                                     {
                                         values += " = " + (value).ToString().Replace(',', '.') + ",";
                                     }
+                                    else if (value is DateTime)
+                                    {
+                                        values += " = @value" + index + ",";
+                                        parameters.Add(new SqlParameter("@value" + index, value));
+                                    }
                                     else
                                     {
                                         values += " = '" + TextTools.SqlBuildValue((value).ToString().Trim()) + "',";
@@ -546,7 +581,7 @@ namespace SolreNia.Rules
                                 }
                                 values = values.Remove(values.Length - 1, 1);
 								sql = string.Format( "UPDATE {0} SET {1} WHERE {2}", ruleTable, values, criteria );
-								provider.ExecuteNonQuery( sql );
+								provider.ExecuteNonQuery( sql, parameters.ToArray() );
 							}
 						}
 					}
@@ -587,6 +622,15 @@ namespace SolreNia.Rules
 				provider.ExecuteNonQuery( sql );
 
 				string status = rule.Status.ToLower().Trim();
+
+				// The triggers serve all rules of the table: they stay while another of its rules is active on an event
+				foreach( Rule other in RuleManager.Rules )
+				{
+					string otherEvent = other.RuleEvent.ToLower().Trim();
+					if( other.Code.ToLower() != rule.Code.ToLower() && other.Table.ToLower() == rule.Table.ToLower() && other.Status.ToLower().Trim() == "active"
+						&& ( otherEvent == "oninsert" || otherEvent == "onupdate" || otherEvent == "ondelete" || otherEvent == "onchange" ) )
+						status = "active";
+				}
 
 				if( status == "inactive" || string.IsNullOrEmpty( rule.RuleEvent ) )
 					return;

@@ -14,6 +14,12 @@ namespace Core.Tests
 			Database.Sql( "CREATE TABLE FrqCustomer (Name NVARCHAR(100), City NVARCHAR(100));" +
 				"INSERT INTO FrqCustomer VALUES ('Hans Meier', 'Berlin'), ('Hans Müller', 'Berlin'), ('Eva Meier', 'Potsdam'), ('Eva Meier', NULL)" );
 			Assert.Equal( 2.0 / 3, SQLTools.RelativeFrequency( "FrqCustomer", "City", "'Berlin'" ), 10 );
+			// the values go as parameters, the names as names, also with a blank in them
+			Database.Sql( "CREATE TABLE [Frq Order] ([Order Status] NVARCHAR(20), Amount INT); INSERT INTO [Frq Order] VALUES ('new', 1), ('it''s new', 2), ('old', 3)" );
+			Assert.Equal( 2.0 / 3, SQLTools.RelativeFrequency( "Frq Order", "Order Status", "'new', N'it''s new'" ), 10 );
+			Assert.Equal( 2.0 / 3, SQLTools.RelativeFrequency( "Frq Order", "Amount", "1, 3" ), 10 );
+			SQLTools.BuildFrequencyTable( "Order Status", "[Frq Order]", "[Order Status]", null, false, false );
+			Assert.Equal( 3, Database.Sql( "SELECT COUNT(*) FROM q.Repository.[frqOrder Status]" ).Rows[0][0] );
 
 			SQLTools.BuildFrequencyTable( "Words", "FrqCustomer", "Name", null, false, true );
 			FrequencyDistributionRepository words = new FrequencyDistributionRepository( "Words" );

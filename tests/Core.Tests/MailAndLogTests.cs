@@ -88,6 +88,8 @@ namespace Core.Tests
 			Assert.Equal( "it's two", Database.Sql( "SELECT Info FROM MailLog WHERE Category = 'Check' ORDER BY Info" ).Rows[0][0] );
 			Assert.Equal( 2, Database.Sql( "SELECT COUNT(*) FROM MailLog WHERE UserName IS NOT NULL AND Date IS NOT NULL" ).Rows[0][0] );
 			Assert.Throws<ArgumentException>( () => SQLTools.LogInvalid( "database://MailLog", "Check", "x", "MailNone" ) );
+			SQLTools.Log( "database://q.dbo.Mail Log", "Check", "row three" );
+			Assert.Equal( "row three", Database.Sql( "SELECT Info FROM [Mail Log]" ).Rows[0][0] );
 
 			string events = Path.Combine( Path.GetTempPath(), Guid.NewGuid().ToString() );
 			Environment.SetEnvironmentVariable( "MONO_EVENTLOG_TYPE", "local:" + events );

@@ -94,6 +94,14 @@ namespace Core.Tests
 			SQLRuleManager.ExecRules( "q.dbo.RunOrders", "OnUpdate", "active" );
 			Database.Sql( "DROP TABLE q.temp.inserted; DROP TABLE q.temp.deleted" );
 			Assert.Equal( 2.0, Database.Sql( "SELECT Amount FROM RunOrders WHERE Id = 9" ).Rows[0][0] );
+			// OnDelete finds the row by a date with milliseconds
+			Database.Sql( "CREATE TABLE RunDates (Id INT, Booked DATETIME); INSERT INTO RunDates VALUES (1, '2020-01-02 10:00:00.123');" +
+				"SELECT * INTO q.temp.deleted FROM RunDates; SELECT * INTO q.temp.inserted FROM RunDates WHERE 1 = 0" );
+			SQLRuleManager.ExecRules( "q.dbo.RunDates", "OnDelete", "active" );
+			Database.Sql( "DROP TABLE q.temp.inserted; DROP TABLE q.temp.deleted" );
+			Assert.Equal( 0, Database.Sql( "SELECT COUNT(*) FROM RunDates" ).Rows[0][0] );
+			// the table's triggers stay for its active OnInsert rule when another rule turns inactive (the stand-in refuses them)
+			Assert.Throws<NotSupportedException>( () => SQLRuleManager.UpdateRule( "RunOff", "RunOff", "OnInsert", "Amount > 5", null, "Finance", "inactive", 1, "q.dbo.RunOrders" ) );
 
 			SQLRuleManager.Log( "RunAmount", true );
 			Assert.Equal( true, Database.Sql( "SELECT Invalid FROM q.Repository.RulesLog WHERE Code = 'RunAmount'" ).Rows[0][0] );
@@ -145,6 +153,12 @@ namespace Core.Tests
 			Assert.Equal( expected, now.Indicator.Value, 4 );
 			Assert.Equal( DateTime.Today, now.Date );
 			Assert.Empty( SQLRuleManager.AggregateIndicator( "Rules.Code LIKE 'Kpi%'", new SqlDateTime( 2020, 1, 1 ), new SqlDateTime( 2020, 2, 1 ) ).Cast<AggregateIndicator>() );
+			// a trend row without a group has no date
+			Database.Sql( "INSERT INTO q.Repository.RulesTrend (Code, Date, Invalid, Valid, Indicator, [Group]) VALUES ('KpiAmount', GETDATE(), 0, 1, 100, NULL)" );
+			Assert.Contains( SQLRuleManager.AggregateIndicator( "Rules.Code LIKE 'Kpi%'", new SqlDateTime( 2020, 1, 1 ), SqlDateTime.Null ).Cast<AggregateIndicator>(), a => a.Date == null );
+			// a rule without a condition: every record is valid
+			Rule link = new Rule( "OnApplication", "", "UPDATE KpiOrders SET Status = 'new'", "KpiLink", "Process", "active", 1, "KpiOrders" );
+			Assert.Equal( new[] { 4, 0 }, new[] { link.ValidActual, link.InvalidActual } );
 		}
 	}
 }

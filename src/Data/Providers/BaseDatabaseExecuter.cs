@@ -13,6 +13,7 @@ namespace SolreNia.Data.Providers
 		#region properties
 		IDbConnection _connection;
 		string _command;
+		IDbDataParameter[] _parameter;
 		IDataReader _reader;
 		Columns _columns;
 		int _pos;
@@ -34,6 +35,7 @@ namespace SolreNia.Data.Providers
 			}
 			_connection = connection;
 			_command = command;
+			_parameter = parameter;
 			try 
 			{
 				if( nonQuery ) 
@@ -132,6 +134,13 @@ namespace SolreNia.Data.Providers
 			}
 			IDbCommand comm = _connection.CreateCommand();
 			comm.CommandText = _command;
+			if( _parameter != null ) 
+			{
+				foreach( IDbDataParameter p in _parameter )
+				{
+					comm.Parameters.Add( ( (ICloneable)p ).Clone() );
+				}
+			}
 			_reader = comm.ExecuteReader();
 			_pos = 0;
 		}
