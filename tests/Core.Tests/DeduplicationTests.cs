@@ -81,6 +81,19 @@ namespace Core.Tests
 			AssertKnownDuplicates( Groups( "RunPersons" ), "WindowSize=2" );
 		}
 
+		// TF-IDF weights from a frequency table (a: 1/4, b: 3/4, c unknown: the least 1/4), w = idf / max(tf) of the record
+		// before its weights are set: a 4 and b 4/3, c 4; similarity a~a: 4 * 4 / sqrt( (16 + 16/9) * (16 + 16) )
+		[Fact]
+		public void FrequencyWeights()
+		{
+			Database.Sql( "CREATE TABLE WeightTokens (Token NVARCHAR(10)); INSERT INTO WeightTokens VALUES ('a'), ('b'), ('b'), ('b')" );
+			SolreNia.SQLTools.BuildFrequencyTable( "WeightTokens", "WeightTokens", "Token", null, false, false );
+			TFIDFDetector detector = new TFIDFDetector { FrequencyTable = "WeightTokens", WeightFormula = "idf / max(tf)", Threshold = 0 };
+			string similarity = detector.DuplicateCheck( new object[] { "a", "b" }, new object[] { "a", "c" }, new SolreNia.IMatching[2] );
+			Assert.Equal( 16 / Math.Sqrt( ( 16 + 16.0 / 9 ) * 32 ), double.Parse( similarity.Split( '=' )[1], System.Globalization.CultureInfo.InvariantCulture ), 10 );
+			Assert.Equal( 9, SolreNia.Formula.Evaluate( "(1 + 2) * 3" ) );
+		}
+
 		[Fact]
 		public void ThresholdAndTransitiveGroups()
 		{
@@ -141,6 +154,11 @@ namespace Core.Tests
 				SQLImproveDeduplication.DeduplicateIncremental( "NewIds", "Links" + partitioner[1], "LinksMatchKey", null );
 				Assert.Equal( Groups( "OldIds" )[1], Groups( "NewIds" ).Single() );
 			}
+			// the rule-based partitioner's filter holds for old and new records alike: the new record is not paired
+			SQLImproveDeduplicationPartitioner.DeduplicationBuildPartitioner( "OldIds", "a.Name = b.Name", "Name, City", "b.City <> 'Marbach'", "LinksFiltered", Ns + "RulebasedPartitioner", "Core", "" );
+			SQLImproveDeduplication.Deduplicate( "LinksFiltered", "LinksMatchKey", null );
+			SQLImproveDeduplication.DeduplicateIncremental( "NewIds", "LinksFiltered", "LinksMatchKey", null );
+			Assert.Null( Groups( "NewIds" ).Single() );
 		}
 	}
 }

@@ -50,6 +50,12 @@ namespace Core.Tests
 			Assert.Equal( "b", Sql.Aggregate<SQLDeduplicationMaxFrequency>( "b", "aaa", "b", null ) );
 			Assert.Equal( "b", Sql.Aggregate<SQLDeduplicationDiscard>( "b", null, "b" ) );
 			Assert.Equal( "", Sql.Aggregate<SQLDeduplicationDiscard>( "b", "aaa" ) );
+			// partials merged in parallel plans, one of them without rows
+			Assert.Equal( "b | aaa", Sql.Merged<SQLDeduplicationConcat>( new object[] { "b" }, new object[] { "aaa", "b" } ) );
+			Assert.Equal( "b", Sql.Merged<SQLDeduplicationMax>( new object[0], new object[] { "b", "aaa" } ) );
+			Assert.Equal( "b", Sql.Merged<SQLDeduplicationMaxFrequency>( new object[] { "aaa", "b" }, new object[] { "b" } ) );
+			Assert.Equal( "", Sql.Merged<SQLDeduplicationDiscard>( new object[] { "b" }, new object[] { "aaa" } ) );
+			Assert.Equal( "aaa", Sql.Merged<SQLDeduplicationLongestText>( new object[] { "b" }, new object[] { "aaa" } ) );
 		}
 
 		[Fact]
@@ -59,6 +65,9 @@ namespace Core.Tests
 			Assert.Equal( "9", Sql.Aggregate<SQLDeduplicationFuse>( prefix + "5", prefix + "{NULL}", prefix + "9" ) );
 			Assert.Throws<ArgumentException>( () => Sql.Aggregate<SQLDeduplicationFuse>( "5" ) );
 			Assert.Throws<ArgumentException>( () => Sql.Aggregate<SQLDeduplicationFuse>( prefix + "5", null ) );
+			Assert.Null( Sql.Aggregate<SQLDeduplicationFuse>() );
+			Assert.Equal( "9", Sql.Merged<SQLDeduplicationFuse>( new object[0], new object[] { prefix + "9" } ) );
+			Assert.Equal( "9", Sql.Merged<SQLDeduplicationFuse>( new object[] { prefix + "5" }, new object[] { prefix + "9" } ) );
 		}
 
 		// J21: column profiles of 2 4 NULL 4 4 5 5 7 9 (mean 5, variance 4, standard deviation 2)
@@ -86,6 +95,36 @@ namespace Core.Tests
 			Assert.Equal( "1", Sql.Aggregate<SQLUnderstandBlankCountProperty>( "a b", "abc", null, "", "xy" ) );
 			string prefix = "{SolreNia.Understand.Properties.MaxProperty|Core|MaxCount=2}";
 			Assert.Equal( "9 | 7", Sql.Aggregate<SQLUnderstandDataProperty>( prefix + "3", prefix + "{NULL}", prefix + "9", prefix + "7" ) );
+			Assert.Null( Sql.Aggregate<SQLUnderstandDataProperty>() );
+			Assert.Equal( "9 | 7", Sql.Merged<SQLUnderstandDataProperty>( new object[0], new object[] { prefix + "9", prefix + "7" } ) );
+		}
+
+		// numbers as text are read with a decimal point and compared as numbers; an overflow is reported; trimming
+		// takes the extremes that were kept
+		[Fact]
+		public void NumberProfiles()
+		{
+			Assert.Equal( "4", Sql.Aggregate<SQLUnderstandSumProperty>( "1.5", "2.5" ) );
+			Assert.Equal( "1", Sql.Aggregate<SQLUnderstandRangeProperty>( "9", "10" ) );
+			Assert.Equal( "Overflow", Sql.Aggregate<SQLUnderstandProductProperty>( 1e200, 1e200 ) );
+			string prefix = "{SolreNia.Understand.Properties.Number.MeanProperty|Core|TrimmedCount=2}";
+			Assert.Equal( "3", Sql.Aggregate<SQLUnderstandDataProperty>( prefix + "3", prefix + "3", prefix + "3" ) );
+		}
+
+		// J21 in parallel plans: each partial's figures merged
+		[Fact]
+		public void MergedProfiles()
+		{
+			object[] first = { 2, 4, null }, second = { 4, 6, 8 };
+			Assert.Equal( "2", Sql.Merged<SQLUnderstandCountNullProperty>( first, new object[] { null } ) );
+			Assert.Equal( "4", Sql.Merged<SQLUnderstandUniqueCountProperty>( first, second ) );
+			Assert.Equal( "0.8", Sql.Merged<SQLUnderstandUniquenessProperty>( first, second ) );
+			Assert.Equal( "8 | 6 | 4 | 2", Sql.Merged<SQLUnderstandMaxProperty>( first, second ) );
+			Assert.Equal( "4.8", Sql.Merged<SQLUnderstandMeanProperty>( first, second ) );
+			Assert.Equal( "6", Sql.Merged<SQLUnderstandRangeProperty>( first, second ) );
+			Assert.Equal( "1", Sql.Merged<SQLUnderstandMinDecimalPlacesProperty>( new object[0], new object[] { 1.25, 2.5 } ) );
+			Assert.Equal( "3", Sql.Merged<SQLUnderstandMaxTextLengthProperty>( new object[] { "a" }, new object[] { "abc" } ) );
+			Assert.Equal( Sql.Aggregate<SQLUnderstandDataTypeRecognisedProperty>( 2, "x" ), Sql.Merged<SQLUnderstandDataTypeRecognisedProperty>( new object[] { 2 }, new object[] { "x" } ) );
 		}
 	}
 }

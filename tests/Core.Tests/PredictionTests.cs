@@ -25,6 +25,12 @@ namespace Core.Tests
 			SQLImprovePrediction.PredictorBuild( "PredictCustomers", "Zip", "City", "Street = 'Main'", "PredictNamed", "SolreNia.Improve.Prediction.LookupPredictor", "Core", "ResolveMultipleValues=First" );
 			Assert.Equal( "Berlin", SQLImprovePrediction.PredictorPredict( "PredictNamed", "10115" ) );
 			Assert.Contains( "SQL: SELECT City FROM PredictCustomers WHERE Zip = @par1 AND Street = 'Main'", SQLImprovePrediction.PredictorInfo( "PredictNamed" ) );
+			// a predictor built anew under its name predicts anew
+			SQLImprovePrediction.PredictorBuild( "PredictCustomers", "Zip", "Street", "Street = 'Main'", "PredictNamed", "SolreNia.Improve.Prediction.LookupPredictor", "Core", "ResolveMultipleValues=First" );
+			Assert.Equal( "Main", SQLImprovePrediction.PredictorPredict( "PredictNamed", "10115" ) );
+			// fields without blanks after the commas
+			SQLImprovePrediction.PredictorBuildLookup( "PredictCustomers", "Zip,Street", "City", null, "PredictLookup" );
+			Assert.Equal( "Potsdam", SQLImprovePrediction.PredictorPredictLookup( "PredictLookup", "14467|Main" ) );
 			SQLImprovePrediction.PredictorDelete( "PredictNamed" );
 			Assert.Throws<ArgumentException>( () => SQLImprovePrediction.PredictorInfo( "PredictNamed" ) );
 		}

@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
 using System.Data.SqlTypes;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using SolreNia.Data;
+using SolreNia.Data.Providers;
 using SolreNia.Understand.Dependencies;
 using SolreNia.Understand.Properties;
 using SolreNia.Understand.Rules;
@@ -32,11 +36,11 @@ namespace Core.Tests
 			PrimaryKeyItem dept = SQLUnderstandPrimaryKey.PrimaryKey( "Emp", "DeptId", null, "SolreNia.Understand.Dependencies.PrimaryKeyAnalyse", "Core", "Threshold=0.5" ).Cast<PrimaryKeyItem>().Single();
 			Assert.Equal( 3.0 / 4, dept.Ratio );
 
-			// Emp.DeptId (1, 1, 2, 9) -> Dept.DeptId (1, 2, 3): 3 shared rows, 9 and 3 on one side only: 3 / 5
+			// Emp.DeptId (1, 1, 2, 9) -> Dept.DeptId (1, 2, 3): 2 shared values, 9 and 3 on one side only: 2 / 4
 			ForeignKeyItem fk = SQLUnderstandForeignKey.ForeignKeyAnalyse( "Emp", "DeptId", null, "Dept", "DeptId", null ).Cast<ForeignKeyItem>().Single();
 			Assert.Equal( "Emp.DeptId <==> Dept.DeptId", fk.Relation );
-			Assert.Equal( new int?[] { 3, 1, 1 }, new[] { fk.SharedValues, fk.LeftValues, fk.RightValues } );
-			Assert.Equal( 0.6, fk.Ratio, 10 );
+			Assert.Equal( new int?[] { 2, 1, 1 }, new[] { fk.SharedValues, fk.LeftValues, fk.RightValues } );
+			Assert.Equal( 0.5, fk.Ratio, 10 );
 			// a NULL in the other column leaves the values of one side only as they are: 2 and 3 of Dept
 			Database.Sql( "CREATE TABLE FkRef (Ref INT); INSERT INTO FkRef VALUES (1), (NULL)" );
 			fk = SQLUnderstandForeignKey.ForeignKeyAnalyse( "Dept", "DeptId", null, "FkRef", "Ref", null ).Cast<ForeignKeyItem>().Single();
@@ -57,6 +61,15 @@ namespace Core.Tests
 			Assert.Equal( "[Salary] > [Bonus]", rules.Single().Rule );
 			Assert.Equal( 0.75, rules.Single().Support );
 			Assert.Null( rules.Single().Confidence );
+			// expected confidence: share of the result among all records; lift: confidence over it
+			LearnedRule learned = new LearnedRule( "[Salary] > [Bonus]", 2, 4, 5, 10 );
+			Assert.Equal( 0.5, learned.ExpectedConfidence );
+			Assert.Equal( 1, learned.Lift );
+			// the induction reads a table again after Reset, a reader with parameters among them
+			IReader reader = new SqlServerProvider().GetTableReader( "SELECT EmpName FROM Emp WHERE EmpId = @id", new IDbDataParameter[] { new SqlParameter( "@id", 2 ) } );
+			reader.Read();
+			reader.Reset();
+			Assert.Equal( "Bob", reader.Read()[0] );
 		}
 
 		// J22: the property lists read the table over a SqlConnection of their own, outside SQL Server in the catalog
@@ -65,7 +78,8 @@ namespace Core.Tests
 		public void Profile()
 		{
 			Database.Sql( "CREATE TABLE Goods (Id INT, Name NVARCHAR(40), Price FLOAT, Stock INT);" +
-				"INSERT INTO Goods VALUES (1, 'Saw', 12.5, 3), (2, 'Nail', -1, 500), (3, 'Hammer', 0, 7), (4, 'Saw', 30, NULL)" );
+				"INSERT INTO Goods VALUES (1, 'Saw', 12.5, 3), (2, 'Nail', -1, 500), (3, 'Hammer', 0, 7), (4, 'Saw', 30, NULL);" +
+				"CREATE TABLE [Goods Sold] ([Sold On] DATETIME)" );
 			string folder = SqlServerStandIn.SqlServerConnection.DataFolder;
 			File.Copy( Path.Combine( folder, "q.db" ), Path.Combine( folder, "AdventureWorks.db" ), true );
 			List<DataItem> items = SQLUnderstandDataProperties.PropertyListDataGeneric( "Goods", "Id, Name, Price, Stock", null, null ).Cast<DataItem>().ToList();
@@ -79,6 +93,8 @@ namespace Core.Tests
 				.Cast<DataItem>().Single( i => i.Name == "Common.CountNotNull" ).Value );
 			List<SchemaItem> schema = SQLUnderstandSchemaProperties.PropertyListSchemaGeneric( "Goods", "Id, Price" ).Cast<SchemaItem>().ToList();
 			Assert.Equal( new[] { "System.Int32", "System.Double" }, schema.Where( s => s.Name == "DataType" ).Select( s => s.Value ) );
+			// names are read as names, also with a blank in them
+			Assert.Equal( "System.DateTime", SQLUnderstandSchemaProperties.PropertyListSchemaGeneric( "Goods Sold", "Sold On" ).Cast<SchemaItem>().Single( s => s.Name == "DataType" ).Value );
 		}
 	}
 }

@@ -81,7 +81,7 @@ namespace SolreNia.Improve.Deduplication
 
                     if (string.IsNullOrEmpty(tag))
                         query = "SELECT " + fields + " FROM " + t +
-                                              " WHERE [q.MatchKey] = '' OR [q.MatchKey] IS NULL";
+                                              " WHERE ( [q.MatchKey] = '' OR [q.MatchKey] IS NULL )";
                     else
                         query = "SELECT " + fields + " FROM " + t +
                                               " WHERE [q.MatchKey] = '" + TextTools.SqlBuildValue(tag) + "'";
@@ -95,7 +95,7 @@ namespace SolreNia.Improve.Deduplication
 
                         if (string.IsNullOrEmpty(tag))
                             query += "SELECT " + fields + " FROM " + t_incre +
-                                                  " WHERE [q.MatchKey] = '' OR [q.MatchKey] IS NULL";
+                                                  " WHERE ( [q.MatchKey] = '' OR [q.MatchKey] IS NULL )";
                         else
                             query += "SELECT " + fields + " FROM " + t_incre +
                                                   " WHERE [q.MatchKey] = '" + TextTools.SqlBuildValue(tag) + "'";

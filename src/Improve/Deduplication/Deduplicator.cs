@@ -53,6 +53,7 @@ namespace SolreNia.Improve.Deduplication
           Microsoft.SqlServer.Server.SqlContext.Pipe.Send(report);
         else
           Console.WriteLine(report);
+        partitioner.TableIncremental = null;
         return;
       }
       else

@@ -58,6 +58,10 @@ namespace SolreNia.Improve.Deduplication
                 "WHERE " + (incremental ? "" : "a.[q.ID] > b.[q.ID] AND -- doppelte invertierte ausfiltern") + "\n" +
                 MatchKey;
 
+            // the filter binds to each SELECT of the union
+            if (incremental && !string.IsNullOrEmpty(base.Where))
+                query += " AND " + base.Where;
+
             if (incremental)
             {
                 //the new tokens have to be compared with themselves and the deduplication table

@@ -286,6 +286,8 @@ namespace SolreNia.Improve.Deduplication
 		/// <param name="tokens">TokenList with tokens</param>
 		private void calcWeights(TokenList tokens)
 		{
+			// Max frequency in this record, before any weight is overwritten
+			string max_tf = getMaxWeight(tokens).ToString(CultureInfo.InvariantCulture);
 			foreach (string token in tokens.Keys)
 			{
 				if ( _repository != null )
@@ -298,8 +300,6 @@ namespace SolreNia.Improve.Deduplication
 
 					string tf = tokens.GetWeight(token).ToString(CultureInfo.InvariantCulture);
 					string idf = ( (double) ( 1 / freq ) ).ToString(CultureInfo.InvariantCulture);
-					// Max frequency in this record
-					string max_tf = getMaxWeight(tokens).ToString(CultureInfo.InvariantCulture);
 					
 					// Calculate the weight
 					double weight = calcWeight(tf, idf, max_tf);
@@ -341,7 +341,7 @@ namespace SolreNia.Improve.Deduplication
 		private double getMaxWeight( TokenList tokens)
 		{
 			double value = Double.MinValue;
-			foreach (int weight in tokens.Values)
+			foreach (double weight in tokens.Values)
 			{
 				double tmp = weight;
 				if (value < tmp)

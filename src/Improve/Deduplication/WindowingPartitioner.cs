@@ -58,12 +58,12 @@ namespace SolreNia.Improve.Deduplication
 
                 // Without partitioning every record is compared once with every other record. For
                 // 100 records that is 100 * 99 / 2 = 4950 comparisons.
-                int max = count * (count - 1) / 2;
+                long max = (long)count * (count - 1) / 2;
 
                 int ws = WindowSize;
                 // Estimated comparisons for sliding windows. For 100 records and a window of 10
                 // this is (100 - 10 + 1) * 10 * 9 / 2 = 4095, which is still below 4950.
-                int g = (count - ws + 1) * ws * (ws - 1) / 2;
+                long g = (long)(count - ws + 1) * ws * (ws - 1) / 2;
                 if (max < g)
                 {
                     // Searches downwards from WindowSize - 1 for the largest window whose estimate
@@ -71,7 +71,7 @@ namespace SolreNia.Improve.Deduplication
                     int ncws = WindowSize - 1;
                     for (; ncws > 0; ncws--)
                     {
-                        int x = (count - ncws + 1) * ncws * (ncws - 1) / 2;
+                        long x = (long)(count - ncws + 1) * ncws * (ncws - 1) / 2;
                         if (x < max)
                             break;
                     }

@@ -64,12 +64,12 @@ namespace SolreNia.Improve.Prediction
           Column c = rd.Columns[n];
           _parameterNames[n] = String.Format("@par{0}", n + 1);
           _parameterTypes[n] = c.Type;
-          clause += String.Format("{0} = @par{1} AND",parametersFromDB[n], n + 1);
+          clause += String.Format("{0} = @par{1} AND ",parametersFromDB[n].Trim(), n + 1);
         }
         if(String.IsNullOrEmpty(where))
-          clause = clause.Remove(clause.Length - 4, 4);
+          clause = clause.Remove(clause.Length - 5, 5);
         else
-          clause += " " + where;
+          clause += where;
       }
       _sql = String.Format("SELECT {0} FROM {1} WHERE {2}", fieldClass, table, clause);
       _fieldClass = fieldClass;
@@ -113,7 +113,7 @@ namespace SolreNia.Improve.Prediction
               string sValues = "";
               foreach (object v in inputRow.Values)
               {
-                sValues += String.Format("'{0}' ", v.ToString());
+                sValues += String.Format("'{0}' ", v);
               }
               throw new ArgumentException(String.Format("The lookup table returns more than one value for '{0}' with values {1}", _sql, sValues));
             }

@@ -11,6 +11,7 @@ namespace SolreNia.Improve.Prediction
     // Prediction
     static IPredictor _predictorCache = null;
     static string _predictionName = "";
+    static readonly object _cacheLock = new object();
 
     [SqlProcedure]
     public static void PredictorBuild(string table, string fields, string fieldClass, string where, string predictionName, 
@@ -22,6 +23,8 @@ namespace SolreNia.Improve.Prediction
       pred.Build(table, fields, fieldClass, where);
       if(!String.IsNullOrEmpty(predictionName))
         SolreNia.Repository.PredictorRepository.Update(predictionName, pred);
+      lock (_cacheLock)
+        _predictorCache = null;
       if (SqlContext.IsAvailable)
         send(pred.ToString());            
     }
@@ -34,12 +37,16 @@ namespace SolreNia.Improve.Prediction
       if (String.IsNullOrEmpty(predictionName))
         throw new ArgumentException("Prediction name is null or empty");
       IPredictor pred;
-      if (_predictorCache != null && _predictionName == predictionName)
-        pred = _predictorCache;
-      else
+      // name and predictor change together, and a rebuilt or deleted predictor is read anew
+      lock (_cacheLock)
       {
-        _predictorCache = pred = SolreNia.Repository.PredictorRepository.Read(predictionName);
-        _predictionName = predictionName;
+        if (_predictorCache != null && _predictionName == predictionName)
+          pred = _predictorCache;
+        else
+        {
+          _predictorCache = pred = SolreNia.Repository.PredictorRepository.Read(predictionName);
+          _predictionName = predictionName;
+        }
       }
       if (pred == null)
         throw new ArgumentException("Predictor with prediction name '" + predictionName + "' not found");
@@ -65,6 +72,8 @@ namespace SolreNia.Improve.Prediction
       if (String.IsNullOrEmpty(predictionName))
         throw new ArgumentException("Prediction name is null or empty");
       int affected = SolreNia.Repository.PredictorRepository.Delete(predictionName);
+      lock (_cacheLock)
+        _predictorCache = null;
       if (SqlContext.IsAvailable)
         SqlContext.Pipe.Send(String.Format("({0} record(s) affected)", affected));
     }
@@ -88,6 +97,8 @@ namespace SolreNia.Improve.Prediction
       pred.Build( table, fields, fieldClass, where );
       if ( !String.IsNullOrEmpty( predictionName ) )
         SolreNia.Repository.PredictorRepository.Update( predictionName, pred );
+      lock ( _cacheLock )
+        _predictorCache = null;
       if ( SqlContext.IsAvailable )
         SqlContext.Pipe.Send( pred.ToString() );
     }
@@ -106,6 +117,8 @@ namespace SolreNia.Improve.Prediction
       pred.Build( table, fields, fieldClass, where );
       if ( !String.IsNullOrEmpty( predictionName ) )
         SolreNia.Repository.PredictorRepository.Update( predictionName, pred );
+      lock ( _cacheLock )
+        _predictorCache = null;
       if ( SqlContext.IsAvailable )
         SqlContext.Pipe.Send( pred.ToString() );
     }

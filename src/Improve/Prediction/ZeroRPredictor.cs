@@ -63,7 +63,7 @@ namespace SolreNia.Improve.Prediction
       _modal = null;
       if (isString && result != DBNull.Value)
         _modal = result.ToString();
-      else
+      else if (result != DBNull.Value)
         _mean = (decimal)Convert.ChangeType(result, typeof(decimal));
     }
 

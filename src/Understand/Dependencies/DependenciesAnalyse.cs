@@ -184,7 +184,7 @@ namespace SolreNia.Understand.Dependencies
 			string sql;
 			int count = 0;
 
-			sql = "WITH [$Count$]( " + field1 + " ) AS ( SELECT " + field1 + " FROM " + table1 + " WHERE ";
+			sql = "WITH [$Count$]( " + field1 + " ) AS ( SELECT DISTINCT " + field1 + " FROM " + table1 + " WHERE ";
 
 			if (!String.IsNullOrEmpty(where1))
 				sql += (where1 + " AND ");
@@ -209,7 +209,7 @@ namespace SolreNia.Understand.Dependencies
 			string sql;
 			int count = 0;
 
-			sql = "WITH [$Count$]( " + field1 + " ) AS ( SELECT " + field1 + " FROM " + table1 + " WHERE ";
+			sql = "WITH [$Count$]( " + field1 + " ) AS ( SELECT DISTINCT " + field1 + " FROM " + table1 + " WHERE ";
 
 			if (!String.IsNullOrEmpty(where1))
 				sql += (where1 + " AND ");

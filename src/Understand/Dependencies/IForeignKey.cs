@@ -9,6 +9,6 @@ namespace SolreNia.Understand.Dependencies
     /// </summary>
 	public	interface IForeignKey
 	{
-		List<ForeignKeyItem>	Analyse( string tableLeft, string tableRight, string columnsLeft, string columnsRight, string whereLeft, string whereRight );
+		List<ForeignKeyItem>	Analyse( string tableLeft, string columnsLeft, string whereLeft, string tableRight, string columnsRight, string whereRight );
 	}
 }

@@ -37,11 +37,12 @@ namespace SolreNia.Understand.Properties
 
 
         /// <summary>
-        /// Takes the current value of the other data property.
+        /// Merges the other partial's data property into the wrapped one.
         /// </summary>
         protected void merge(IDataProperty property)
         {
-            object value = property.GetValue();
+            _dataProperty.Merge(property);
+            object value = _dataProperty.GetValue();
             _value = value != null ? value.ToString() : null;
         }
 
@@ -72,8 +73,9 @@ namespace SolreNia.Understand.Properties
         {
             System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter =
                 new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-            _value = (string)formatter.Deserialize(r.BaseStream);
-            _dataProperty = (IDataProperty)formatter.Deserialize(r.BaseStream);
+            object[] state = (object[])formatter.Deserialize(r.BaseStream);
+            _value = (string)state[0];
+            _dataProperty = (IDataProperty)state[1];
         }
 
 
@@ -84,8 +86,8 @@ namespace SolreNia.Understand.Properties
         {
             System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter =
                 new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-            formatter.Serialize(w.BaseStream, _value);
-            formatter.Serialize(w.BaseStream, _dataProperty);
+            // one array, which may hold a null value
+            formatter.Serialize(w.BaseStream, new object[] { _value, _dataProperty });
         }
 
 

@@ -33,5 +33,10 @@ namespace SolreNia.Understand.Properties
         {
             return _count;
         }
+
+        public void Merge(IDataProperty property)
+        {
+            _count += ((CountNullProperty)property)._count;
+        }
     }
 }

@@ -51,6 +51,16 @@ namespace SolreNia.Understand.Properties
         {
             return _actualDataType;
         }
+
+        public void Merge(IDataProperty property)
+        {
+            // TextTools.GetDataType widens the type in this order; the wider of both types holds all values
+            Type[] order = { typeof(bool), typeof(ushort), typeof(uint), typeof(ulong), typeof(short), typeof(int), typeof(long), typeof(float),
+                typeof(double), typeof(decimal), typeof(DateTime), typeof(SqlDateTime), typeof(SqlMoney), typeof(string) };
+            Type other = ((DataTypeRecognisedProperty)property)._actualDataType;
+            if (other != null && (_actualDataType == null || Array.IndexOf(order, other) > Array.IndexOf(order, _actualDataType)))
+                _actualDataType = other;
+        }
         #endregion
     }
 }

@@ -5,6 +5,7 @@ namespace SolreNia.Understand.Properties
 		object		Process(	object	value	);
 		object		Terminate();
 		object		GetValue();
+		void		Merge(	IDataProperty	property	);
 		string		Name			{ get; }
 		string		Description		{ get; }
 	}

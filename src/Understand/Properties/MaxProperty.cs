@@ -140,6 +140,18 @@ namespace SolreNia.Understand.Properties
 
 
         /// <summary>
+        /// <see cref="IDataProperty.Merge" />
+        /// </summary>
+        public void Merge(IDataProperty property)
+        {
+            foreach (object value in ((MaxProperty)property).MaxValues)
+            {
+                Process(value);
+            }
+        }
+
+
+        /// <summary>
         /// transform the list of maximum values into one single string
         /// </summary>
         private string getMaxValues(bool reverse)

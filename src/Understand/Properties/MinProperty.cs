@@ -140,6 +140,18 @@ namespace SolreNia.Understand.Properties
 
 
         /// <summary>
+        /// <see cref="IDataProperty.Merge" />
+        /// </summary>
+        public void Merge(IDataProperty property)
+        {
+            foreach (object value in ((MinProperty)property).MinValues)
+            {
+                Process(value);
+            }
+        }
+
+
+        /// <summary>
         /// transform the list of minimum values into one single string
         /// </summary>
         private string getMinValues(bool reverse)

@@ -87,7 +87,17 @@ namespace SolreNia.Understand.Properties
         /// </summary>
         public void Merge(SQLUnderstandDataProperty property)
         {
-            _value = property._dataProperty.GetValue();
+            // a partial without rows has no property
+            if (property._dataProperty == null)
+                return;
+            if (_dataProperty == null)
+            {
+                _property = property._property;
+                _dataProperty = property._dataProperty;
+            }
+            else
+                _dataProperty.Merge(property._dataProperty);
+            _value = _dataProperty.GetValue();
         }
 
 
@@ -96,6 +106,9 @@ namespace SolreNia.Understand.Properties
         /// </summary>
         public Object Terminate()
         {
+            // without rows there is no property and no value
+            if (_dataProperty == null)
+                return null;
             object value = _dataProperty.Terminate();
             if (value != null)
             {
@@ -118,9 +131,10 @@ namespace SolreNia.Understand.Properties
         {
             System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter =
                 new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-            _value = formatter.Deserialize(r.BaseStream);
-            _property = (string)formatter.Deserialize(r.BaseStream);
-            _dataProperty = (IDataProperty)formatter.Deserialize(r.BaseStream);
+            object[] state = (object[])formatter.Deserialize(r.BaseStream);
+            _value = state[0];
+            _property = (string)state[1];
+            _dataProperty = (IDataProperty)state[2];
         }
 
 
@@ -132,9 +146,8 @@ namespace SolreNia.Understand.Properties
         {
             System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter =
                 new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-            formatter.Serialize(w.BaseStream, _value);
-            formatter.Serialize(w.BaseStream, _property);
-            formatter.Serialize(w.BaseStream, _dataProperty);
+            // one array, which may hold nulls before the first row
+            formatter.Serialize(w.BaseStream, new object[] { _value, _property, _dataProperty });
         }
 
     }

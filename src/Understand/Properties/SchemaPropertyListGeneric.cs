@@ -60,7 +60,7 @@ namespace SolreNia.Understand.Properties
             {
                 connection.Open();
 
-                SqlCommand select = new SqlCommand("SELECT " + column + " FROM " + table);
+                SqlCommand select = new SqlCommand("SELECT " + String.Join(", ", Array.ConvertAll(column.Split(','), TextTools.SqlBuildName)) + " FROM " + TextTools.SqlBuildName(table));
                 select.Connection = connection;
 
                 using (SqlDataReader reader = select.ExecuteReader(CommandBehavior.SchemaOnly))

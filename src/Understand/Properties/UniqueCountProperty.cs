@@ -48,7 +48,7 @@ namespace SolreNia.Understand.Properties
             {
                 if (_frequency.ContainsKey(value.ToString()))
                 {
-                    _frequency[value.ToString()] = _frequency[value.ToString()]++;
+                    _frequency[value.ToString()]++;
                 }
                 else
                 {
@@ -76,6 +76,20 @@ namespace SolreNia.Understand.Properties
         public object GetValue()
         {
             return _frequency.Count;
+        }
+
+
+        /// <summary>
+        /// <see cref="IDataProperty.Merge" />
+        /// </summary>
+        public void Merge(IDataProperty property)
+        {
+            foreach (KeyValuePair<string, int> pair in ((UniqueCountProperty)property)._frequency)
+            {
+                int count;
+                _frequency.TryGetValue(pair.Key, out count);
+                _frequency[pair.Key] = count + pair.Value;
+            }
         }
 
 

@@ -61,7 +61,7 @@ namespace SolreNia.Understand.Properties
         /// <returns>ratio of the unique values count and the rest of values</returns>
         public virtual object Terminate()
         {
-            return (double)_uniqueCount / _notNullCount;
+            return (_uniqueCount == 0 || _notNullCount == 0 ? 0 : (double)_uniqueCount / _notNullCount);
         }
 
 
@@ -71,7 +71,20 @@ namespace SolreNia.Understand.Properties
         /// <returns>aggregated value</returns>
         public virtual object GetValue()
         {
-             return (double)_uniqueCount / _notNullCount;
+             return (_uniqueCount == 0 || _notNullCount == 0 ? 0 : (double)_uniqueCount / _notNullCount);
+        }
+
+
+        /// <summary>
+        /// <see cref="IDataProperty.Merge" />
+        /// </summary>
+        public void Merge(IDataProperty property)
+        {
+            UniquenessProperty other = (UniquenessProperty)property;
+            _unique.Merge(other._unique);
+            _notNull.Merge(other._notNull);
+            _uniqueCount = (int)_unique.GetValue();
+            _notNullCount = (int)_notNull.GetValue();
         }
 
 

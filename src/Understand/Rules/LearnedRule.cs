@@ -63,7 +63,7 @@ namespace SolreNia.Understand.Rules
                 if (!_frequencyResult.HasValue || !_frequencyCondition.HasValue)
                     return null;
 
-                return (double)_frequencyResult.Value / (double)_frequencyCondition.Value;
+                return (double)_frequencyResult.Value / _countRecords;
             }
         }
 

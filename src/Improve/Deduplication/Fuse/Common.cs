@@ -45,9 +45,10 @@ namespace SolreNia.Improve.Deduplication.Fuse
         /// </summary>
         protected void merge(IFuse property)
         {
-            // The merged state becomes the other partial's value, and this partial's own fuse
-            // state is kept. The other partial's fuse is not combined into it.
-            _value = (string)property.GetValue();
+            // The other partial's fuse is combined into this one
+            _fuse.Merge(property);
+            object v = _fuse.GetValue();
+            _value = v != null ? v.ToString() : null;
         }
 
         /// <summary>
@@ -71,11 +72,12 @@ namespace SolreNia.Improve.Deduplication.Fuse
         /// </summary>
         protected void read(BinaryReader r)
         {
-            // The value and the fuse are serialized in this order. Read must deserialize them in
-            // the same order. Together they must fit within the 8000 byte MaxByteSize.
+            // The value and the fuse are serialized together in one array, which may hold nulls.
+            // Together they must fit within the 8000 byte MaxByteSize.
             BinaryFormatter b = new BinaryFormatter();
-            _value = (string)b.Deserialize(r.BaseStream);
-            _fuse = (IFuse)b.Deserialize(r.BaseStream);
+            object[] state = (object[])b.Deserialize(r.BaseStream);
+            _value = (string)state[0];
+            _fuse = (IFuse)state[1];
         }
 
         /// <summary>
@@ -84,8 +86,7 @@ namespace SolreNia.Improve.Deduplication.Fuse
         protected void write(BinaryWriter w)
         {
             BinaryFormatter b = new BinaryFormatter();
-            b.Serialize(w.BaseStream, _value);
-            b.Serialize(w.BaseStream, _fuse);
+            b.Serialize(w.BaseStream, new object[] { _value, _fuse });
         }
 
         /// <summary>
@@ -279,12 +280,24 @@ namespace SolreNia.Improve.Deduplication.Fuse
         
         public void Merge(SQLDeduplicationFuse property)
         {
-            // Merge keeps this partial's own fuse value and ignores the other partial.
+            // The other partial's fuse is combined into this one; a partial without rows has none.
+            if (property._fuse == null)
+                return;
+            if (_fuse == null)
+            {
+                _property = property._property;
+                _fuse = property._fuse;
+            }
+            else
+                _fuse.Merge(property._fuse);
             _value = _fuse.GetValue();
         }
        
         public object Terminate()
         {
+            // Without rows there is no fuse and no value
+            if (_fuse == null)
+                return null;
             object v = _fuse.Terminate();
 
             if (v != null)
@@ -296,20 +309,18 @@ namespace SolreNia.Improve.Deduplication.Fuse
 
         public void Read(BinaryReader r)
         {
-            // The fields must be read in the same order as Write serializes them: value, property,
-            // fuse.
+            // The fields are read from the one array that Write serializes: value, property, fuse.
             BinaryFormatter b = new BinaryFormatter();
-            _value = b.Deserialize(r.BaseStream);
-            _property = (string)b.Deserialize(r.BaseStream);
-            _fuse = (IFuse)b.Deserialize(r.BaseStream);
+            object[] state = (object[])b.Deserialize(r.BaseStream);
+            _value = state[0];
+            _property = (string)state[1];
+            _fuse = (IFuse)state[2];
         }
 
         public void Write(BinaryWriter w)
         {
             BinaryFormatter b = new BinaryFormatter();
-            b.Serialize(w.BaseStream, _value);
-            b.Serialize(w.BaseStream, _property);
-            b.Serialize(w.BaseStream, _fuse);
+            b.Serialize(w.BaseStream, new object[] { _value, _property, _fuse });
         }
 
         

@@ -40,6 +40,13 @@ namespace SolreNia.Improve.Deduplication.Fuse
             return getConcatenated();
         }
 
+        public void Merge(IFuse fuse)
+        {
+            foreach (object value in ((Concat)fuse)._list)
+                if (!_list.Contains(value))
+                    _list.Add(value);
+        }
+
         /// <summary>
         /// Joins the non-empty strings with " | ". For "a" and "b" the joined text is "a | b | ",
         /// and the final three characters are cut off.

@@ -60,5 +60,18 @@ namespace SolreNia.Improve.Deduplication.Fuse
         {
             return _discardValue;
         }
+
+        public void Merge(IFuse fuse)
+        {
+            // A conflict in the other partial is a conflict here too
+            Discard other = (Discard)fuse;
+            if (!other._equal)
+            {
+                _discardValue = DBNull.Value;
+                _equal = false;
+            }
+            else if (other._discardValue != DBNull.Value)
+                Process(other._discardValue);
+        }
     }
 }

@@ -38,5 +38,11 @@ namespace SolreNia.Improve.Deduplication.Fuse
         {
             return _firstNotNull;
         }
+
+        public void Merge(IFuse fuse)
+        {
+            if (_firstNotNull == DBNull.Value)
+                _firstNotNull = fuse.GetValue();
+        }
     }
 }

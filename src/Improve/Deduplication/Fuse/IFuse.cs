@@ -8,6 +8,7 @@ namespace SolreNia.Improve.Deduplication.Fuse
 		object		Process(	object	value	);
 		object		Terminate();
 		object		GetValue();
+		void		Merge(		IFuse	fuse	);
 		string		Name			{ get; }
 		string		Description		{ get; }
 	}

@@ -39,5 +39,11 @@ namespace SolreNia.Improve.Deduplication.Fuse
         {
             return _lastNotNull;
         }
+
+        public void Merge(IFuse fuse)
+        {
+            if (fuse.GetValue() != DBNull.Value)
+                _lastNotNull = fuse.GetValue();
+        }
     }
 }

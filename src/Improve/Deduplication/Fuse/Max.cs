@@ -53,5 +53,10 @@ namespace SolreNia.Improve.Deduplication.Fuse
         {
             return _maxValue;
         }
+
+        public void Merge(IFuse fuse)
+        {
+            Process(fuse.GetValue());
+        }
     }
 }

@@ -47,6 +47,16 @@ namespace SolreNia.Improve.Deduplication.Fuse
             return getMaxFrequency();
         }
 
+        public void Merge(IFuse fuse)
+        {
+            foreach (KeyValuePair<string, int> pair in ((MaxFrequency)fuse)._dictionary)
+            {
+                int count;
+                _dictionary.TryGetValue(pair.Key, out count);
+                _dictionary[pair.Key] = count + pair.Value;
+            }
+        }
+
         private string getMaxFrequency()
         {
             string maxFrequency = null;

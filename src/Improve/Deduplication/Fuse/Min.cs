@@ -52,5 +52,10 @@ namespace SolreNia.Improve.Deduplication.Fuse
         {
             return _minValue;
         }
+
+        public void Merge(IFuse fuse)
+        {
+            Process(fuse.GetValue());
+        }
     }
 }

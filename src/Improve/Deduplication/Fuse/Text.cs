@@ -46,5 +46,14 @@ namespace SolreNia.Improve.Deduplication.Fuse
         {
             return null;
         }
+
+        public void Merge(IFuse fuse)
+        {
+            Text other = (Text)fuse;
+            if (!other._shortestText.IsNull)
+                Process(other._shortestText.Value);
+            if (!other._longestText.IsNull)
+                Process(other._longestText.Value);
+        }
     }
 }

@@ -47,6 +47,22 @@ namespace SolreNia.Understand.Properties.Number
             return value;
         }
 
+        public void Merge(IDataProperty property)
+        {
+            FloatingPointProperty other = (FloatingPointProperty)property;
+            if (other._count > 0 && (_count == 0 || _minDecimalPlaces > other._minDecimalPlaces))
+            {
+                _minDecimalPlaces = other._minDecimalPlaces;
+            }
+
+            if (_maxDecimalPlaces < other._maxDecimalPlaces)
+            {
+                _maxDecimalPlaces = other._maxDecimalPlaces;
+            }
+            _integerCount += other._integerCount;
+            _count += other._count;
+        }
+
         public virtual object Terminate()
         {
             return null;

@@ -75,7 +75,7 @@ namespace SolreNia.Understand.Properties.Number
             string sValue;
             if (value is string && !string.IsNullOrEmpty((sValue = (string)value)) && sValue.IndexOf('.') == sValue.LastIndexOf('.'))
             {
-                value = sValue.Replace('.', ',');
+                value = sValue.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator);
             }
 
             double number;
@@ -93,6 +93,7 @@ namespace SolreNia.Understand.Properties.Number
                 try
                 {
                     _sum += number;
+                    if (double.IsInfinity(_sum)) throw new OverflowException();
                 }
                 catch (OverflowException)
                 {
@@ -105,6 +106,7 @@ namespace SolreNia.Understand.Properties.Number
                 try
                 {
                     _squareSum += (number * number);
+                    if (double.IsInfinity(_squareSum)) throw new OverflowException();
                 }
                 catch (OverflowException)
                 {
@@ -119,6 +121,7 @@ namespace SolreNia.Understand.Properties.Number
                     if (number != 0)
                     {
                         _sumDivide += (1 / number);
+                        if (double.IsInfinity(_sumDivide)) throw new OverflowException();
                     }
                 } catch (OverflowException)
                 {
@@ -133,6 +136,7 @@ namespace SolreNia.Understand.Properties.Number
                     if (number > 0)
                     {
                         _product = (_product == 0 ? number : _product * number);
+                        if (double.IsInfinity(_product)) throw new OverflowException();
                     }
                 }
                 catch (OverflowException)
@@ -153,26 +157,58 @@ namespace SolreNia.Understand.Properties.Number
                 }
             }
 
-            IComparable iValue = value as IComparable;
+            // compared as numbers, also where the values are strings
+            IComparable iValue = number;
             if (iValue != null)
             {
                 if (_maxValue == null)
                 {
-                    _maxValue = value;
+                    _maxValue = number;
                 } else if (iValue.CompareTo(_maxValue) > 0)
                 {
-                    _maxValue = value;
+                    _maxValue = number;
                 }
 
                 if (_minValue == null)
                 {
-                    _minValue = value;
+                    _minValue = number;
                 } else if (iValue.CompareTo(_minValue) < 0)
                 {
-                    _minValue = value;
+                    _minValue = number;
                 }
             }
             return value;
+        }
+
+        public void Merge(IDataProperty property)
+        {
+            NumberProperty other = (NumberProperty)property;
+            _notNull.Merge(other._notNull);
+            _maxProperty.Merge(other._maxProperty);
+            _minProperty.Merge(other._minProperty);
+
+            _sum += other._sum;
+            _sumOverflow = _sumOverflow || other._sumOverflow || double.IsInfinity(_sum);
+            _squareSum += other._squareSum;
+            _squareSumOverflow = _squareSumOverflow || other._squareSumOverflow || double.IsInfinity(_squareSum);
+            _sumDivide += other._sumDivide;
+            _sumDivideOverflow = _sumDivideOverflow || other._sumDivideOverflow || double.IsInfinity(_sumDivide);
+            _product = (_product == 0 ? other._product : other._product == 0 ? _product : _product * other._product);
+            _productOverflow = _productOverflow || other._productOverflow || double.IsInfinity(_product);
+
+            for (int i = 0; i <= _benford.GetUpperBound(0); i++)
+            {
+                _benford[i] += other._benford[i];
+            }
+
+            if (other._maxValue != null && (_maxValue == null || ((IComparable)other._maxValue).CompareTo(_maxValue) > 0))
+            {
+                _maxValue = other._maxValue;
+            }
+            if (other._minValue != null && (_minValue == null || ((IComparable)other._minValue).CompareTo(_minValue) < 0))
+            {
+                _minValue = other._minValue;
+            }
         }
 
         public virtual Object Terminate()
@@ -180,7 +216,8 @@ namespace SolreNia.Understand.Properties.Number
             int count = (int)_notNull.Terminate();
             if (count > 0)
             {
-                if (TrimmedCount > 0)
+                // the trimmed figures need values beyond those trimmed
+                if (TrimmedCount > 0 && count > _minProperty.MinValues.Count + _maxProperty.MaxValues.Count)
                 {
                     double numberSum = 0;
                     double squareSum = 0;
@@ -210,7 +247,7 @@ namespace SolreNia.Understand.Properties.Number
                     _squareSum -= squareSum;
                     _sumDivide -= divideSum;
 
-                    count = count - _minProperty.MinCount - _maxProperty.MaxCount;
+                    count = count - _minProperty.MinValues.Count - _maxProperty.MaxValues.Count;
                 }
 
                 if (!_sumOverflow)

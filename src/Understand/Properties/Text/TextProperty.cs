@@ -44,6 +44,30 @@ namespace SolreNia.Understand.Properties.Text
             return value;
         }
 
+        public void Merge(IDataProperty property)
+        {
+            TextProperty other = (TextProperty)property;
+            if (_minTextLength > other._minTextLength)
+            {
+                _minTextLength = other._minTextLength;
+                _minTextCount = other._minTextCount;
+            } else if (_minTextLength == other._minTextLength)
+            {
+                _minTextCount += other._minTextCount;
+            }
+
+            if (_maxTextLength < other._maxTextLength)
+            {
+                _maxTextLength = other._maxTextLength;
+                _maxTextCount = other._maxTextCount;
+            }
+            else if (_maxTextLength == other._maxTextLength)
+            {
+                _maxTextCount += other._maxTextCount;
+            }
+            _blankCount += other._blankCount;
+        }
+
         public virtual object Terminate()
         {
             if (_minTextLength == int.MaxValue)
