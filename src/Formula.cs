@@ -477,10 +477,7 @@ namespace SolreNia
 		{
 			Double v;
 				
-			Int32 rest = new Parser(s).ParseExpression(out v, 0);
-			
-			if (rest != Tokener.TK_NONE)
-				throw new Exception("Unexpected token: '" + Tokener.TokenToString(rest) + "'");
+			new Parser(s).ParseExpression(out v, 0);
 				
 			return v;
 		}

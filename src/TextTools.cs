@@ -210,13 +210,13 @@ namespace SolreNia
         }
 
         /// <summary>
-        /// Each part of a name (database.schema.table) in brackets, so that no name can end the statement
+        /// Each part of a name (database.schema.table) in brackets, so that no name can end the statement; * stays
         /// </summary>
         public static string SqlBuildName(string name)
         {
             string[] parts = name.Split('.');
             for (int i = 0; i < parts.Length; i++)
-                parts[i] = "[" + parts[i].Trim().TrimStart('[').TrimEnd(']').Replace("]", "]]") + "]";
+                parts[i] = parts[i].Trim() == "*" ? "*" : "[" + parts[i].Trim().TrimStart('[').TrimEnd(']').Replace("]", "]]") + "]";
             return String.Join(".", parts);
         }
     }

@@ -510,6 +510,10 @@ namespace SolreNia.Rules
 							{
 								Row insertedRecord = insertedRecords[i];
 								Row deletedRecord = deletedRecords[i];
+								// old and new rows are paired by the identity column where the table has one
+								for( int index = 0; index < reader.Columns.Count; index++ )
+									if( reader.Columns[index].IsAutoIncrement )
+										deletedRecord = deletedRecords.Find( r => r.Values[index].Equals( insertedRecord.Values[index] ) ) ?? deletedRecord;
 								string values = "";
 								string criteria = "";
 								List<IDbDataParameter> parameters = new List<IDbDataParameter>();

@@ -107,6 +107,7 @@ namespace Core.Tests
 			Assert.Equal( "4", Sql.Aggregate<SQLUnderstandSumProperty>( "1.5", "2.5" ) );
 			Assert.Equal( "1", Sql.Aggregate<SQLUnderstandRangeProperty>( "9", "10" ) );
 			Assert.Equal( "Overflow", Sql.Aggregate<SQLUnderstandProductProperty>( 1e200, 1e200 ) );
+			Assert.Equal( "Overflow", Sql.Aggregate<SQLUnderstandSumProperty>( 1e308, 1e308 ) );
 			string prefix = "{SolreNia.Understand.Properties.Number.MeanProperty|Core|TrimmedCount=2}";
 			Assert.Equal( "3", Sql.Aggregate<SQLUnderstandDataProperty>( prefix + "3", prefix + "3", prefix + "3" ) );
 		}

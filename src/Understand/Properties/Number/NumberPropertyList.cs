@@ -297,7 +297,7 @@ namespace SolreNia.Understand.Properties.Number
         public override object Terminate()
         {
             base.Terminate();
-            if (_sumOverflow)
+            if (_sumOverflow || _squareSumOverflow)
             {
                 return "Overflow";
             }
@@ -338,7 +338,7 @@ namespace SolreNia.Understand.Properties.Number
         public override object Terminate()
         {
             base.Terminate();
-            if (_sumOverflow)
+            if (_sumOverflow || _squareSumOverflow)
             {
                 return "Overflow";
             }
@@ -379,7 +379,7 @@ namespace SolreNia.Understand.Properties.Number
         public override object Terminate()
         {
             base.Terminate();
-            if (_sumOverflow)
+            if (_sumOverflow || _squareSumOverflow)
             {
                 return "Overflow";
             }

@@ -22,6 +22,8 @@ namespace SolreNia.Understand.Properties.Number
 		public override object Terminate()
 		{
 			base.Terminate();
+			if (_sumOverflow)
+				return "Overflow";
 
 			return _sum;
 		}
